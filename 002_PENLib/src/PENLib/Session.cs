@@ -1,0 +1,13 @@
+using System;
+namespace PENLib
+{
+    /// <summary>
+    /// Result of one run: when, any error text, and result text.
+    /// </summary>
+    public class Session
+    {
+        public DateTime Date;
+        public string Error;
+        public string Result;
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using sessioninterfaces.Filter;
+
+/// <summary>
+/// stores a filter criterion: parameter name, value and clause
+/// </summary>
+internal sealed class FilterCriterion
+{
+    /// <summary>
+    /// parameter value
+    /// </summary>
+    private IComparable value;
+    
+    /// <summary>
+    /// parameter name
+    /// </summary>
+    private String parameter_name = String.Empty;
+    
+    /// <summary>
+    /// filter clause used to compare values
+    /// </summary>
+    private FilterClause clause;
+    
+    /// <summary>
+    /// default constructor
+    /// </summary>
+    /// <param name="par_name">parameter name</param>
+    /// <param name="parameter_value">parameter value</param>
+    /// <param name="type">filter clause</param>
+    public FilterCriterion(String par_name, IComparable parameter_value, FilterClause type)
+    {
+        this.parameter_name = par_name;
+        this.value = parameter_value;
+        this.clause = type;
+    }
+
+    /// <summary>
+    /// parameter name accessor
+    /// </summary>
+    /// <returns>parameter name</returns>
+    public String GetPropertyName()
+    {
+        if (this.parameter_name == null)
+            this.parameter_name = String.Empty;
+        return this.parameter_name;
+    }
+    
+    /// <summary>
+    /// parameter value accessor
+    /// </summary>
+    /// <returns>parameter value</returns>
+    public IComparable GetValue()
+    {
+        return value;
+    }
+    
+    /// <summary>
+    /// filter clause accessor
+    /// </summary>
+    /// <returns>filter clause</returns>
+    public FilterClause GetClause()
+    {
+        return clause;
+    }
+}
+
+namespace sessioninterfaces.Filter
+{
+    /// <summary>
+    /// filter parameter operator
+    /// </summary>
+    public enum FilterOperand
+    {
+        And,
+        Or
+    };
+    
+    /// <summary>
+    /// filter clause
+    /// </summary>
+    public enum FilterClause
+    {
+        Equals,
+        IsNotEqualTo,
+        Less,
+        Greater
+    };
+}
+
+/// <summary>
+/// extended dictionary for storing filter data
+/// </summary>
+internal sealed class FilterCollection : IEnumerable
+{
+    /// <summary>
+    /// temp filter parameters dictionary
+    /// </summary>
+    private Dictionary<FilterCriterion, sessioninterfaces.Filter.FilterOperand> m_Dictionary
+        = new Dictionary<FilterCriterion, sessioninterfaces.Filter.FilterOperand>();
+
+    public FilterCollection()
+    { 
+    }
+    
+    /// <summary>
+    /// adds value to the temp dictionary
+    /// </summary>
+    /// <param name="tum_val">parameter value</param>
+    /// <param name="operand">filter clause</param>
+    public void AddClause(FilterCriterion tum_val, sessioninterfaces.Filter.FilterOperand operand)
+    {
+        m_Dictionary.Add(tum_val, operand);
+    }
+    
+    /// <summary>
+    /// adds FilterCriterion to the dictionary
+    /// </summary>
+    /// <param name="tum_val">FilterCriterion</param>
+    public void AddOrClause(FilterCriterion tum_val)
+    {
+        m_Dictionary.Add(tum_val, sessioninterfaces.Filter.FilterOperand.Or);
+    }
+    
+    /// <summary>
+    /// parameter presence determination
+    /// </summary>
+    /// <param name="tum_val">filter parameter</param>
+    public bool ContainsClause(FilterCriterion tum_val)
+    {
+        return m_Dictionary.ContainsKey(tum_val);
+    }
+    
+    /// <summary>
+    /// Value count of the dictionary
+    /// </summary>
+    /// <returns>size od dictionary</returns>
+    public int ClauseCount()
+    {
+        return m_Dictionary.Count;
+    }
+    
+    /// <summary>
+    /// Dictionary enumerator implementation
+    /// </summary>
+    /// <returns>temp parameters enumerator</returns>
+    public IEnumerator GetEnumerator()
+    {
+        return m_Dictionary.GetEnumerator();
+    }
+}

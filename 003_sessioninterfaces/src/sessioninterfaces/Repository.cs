@@ -1,0 +1,41 @@
+namespace sessioninterfaces
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Runtime.Remoting;
+
+    public class Repository
+    {
+        /// <summary>
+        /// Without a full version, always returns the console default path. With a full version,
+        /// reads the path from NCM_Installation.dll under the core path. Any failure to load, cast
+        /// or read is logged and falls back to the default.
+        /// </summary>
+        public static string GetConfigurationRepositary(bool bFullVersion)
+        {
+            string objectName = Shared_Methods.GetConsoleDefaultRepositaryPath();
+            if (!bFullVersion)
+            {
+                return objectName;
+            }
+            try
+            {
+                string strAssemblyPath = Path.Combine(Shared_Methods.GetEMC_CorePath(), "NCM_Installation.dll");
+                string typeName = "NCM_Installation.NCM_InstallationHelper";
+                ObjectHandle handle = Activator.CreateInstanceFrom(strAssemblyPath, typeName);
+                INCMInstallationHelper helper = (INCMInstallationHelper) handle.Unwrap();
+                objectName = helper.Configuration_Settings_RepositorySettings_StoreDataPath;
+                // Drops the helper reference before Perform_GC.
+                helper = null;
+                Shared_Methods.Perform_GC();
+                return objectName;
+            }
+            catch (Exception exception)
+            {
+                Trace.TraceError("GetConfigurationRepositary|error:" + exception.ToString());
+                return objectName;
+            }
+        }
+    }
+}
