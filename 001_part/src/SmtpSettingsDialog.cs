@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using NetWrixLib;
-using NetWrixLib.Controls;
+using EllaVanLib;
+using EllaVanLib.Controls;
 using PENLib;
 
 public sealed class SmtpSettingsDialog : Form
@@ -273,7 +273,7 @@ public sealed class SmtpSettingsDialog : Form
             }
             else
             {
-                CTemplateEditorDlg t = new CTemplateEditorDlg(TaskInfo.AdminReportTemplate);
+                PenTemplateEditor t = new PenTemplateEditor(TaskInfo, TaskInfo.AdminReportTemplate);
                 t.ShowDialog(this);
             }
         });
@@ -391,7 +391,7 @@ public sealed class SmtpSettingsDialog : Form
     {
         // A false result from ShowPages means the pages could not be shown, so the user gets a
         // warning instead.
-        bool ShowHelpWindow = NetWrixLib.TaskScheduler.CScheduledTaskMaster.ShowPages();
+        bool ShowHelpWindow = EllaVanLib.TaskScheduler.CScheduledTaskMaster.ShowPages();
         if (!ShowHelpWindow)
         {
             MessageBox.Show(DialogMessages.FeatureHelpMessage(),

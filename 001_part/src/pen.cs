@@ -5,9 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
-using NetWrixLib;
+using EllaVanLib;
 using PENLib;
-using NetWrixLib.TaskScheduler;
+using EllaVanLib.TaskScheduler;
 using sessioninterfaces;
 using Microsoft.Win32;
 
@@ -171,8 +171,8 @@ internal static class AppStartup
         try
         {
             if (TraceLevel > 4)
-                NetWrixLib.TraceHelper.TraceLevel = System.Diagnostics.TraceLevel.Verbose;
-            NetWrixLib.TraceHelper.InitTracing();
+                EllaVanLib.TraceHelper.TraceLevel = System.Diagnostics.TraceLevel.Verbose;
+            EllaVanLib.TraceHelper.InitTracing();
             CScheduledTaskMaster.SetJobName(JobName);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             Application.EnableVisualStyles();
@@ -228,7 +228,7 @@ internal static class AppStartup
             List<string> taskList;
             // If the real scheduled task name cannot be resolved, exit with code 1 before any
             // licence check.
-            if (!NetWrix.ChangeReporterProviderLib.Shared_Methods.GetShedTaskRealName(bIsManual, taskNames, TaskTarget, ref jobNameForSetting, out taskList, false))
+            if (!sessioninterfaces.Shared_Methods.GetShedTaskRealName(bIsManual, taskNames, TaskTarget, ref jobNameForSetting, out taskList, false))
                 return 1;
 
             if (TraceLevel > 4)
@@ -287,7 +287,7 @@ internal static class AppStartup
             if (TraceLevel > 4)
                 Trace.TraceInformation("Try to show form");
             // The licence and the About data must be set before any form is shown.
-            PENLib.Program.MLh = License;
+            PENLib.Program.License = License;
             ConfigureAbout();
             CTaskInfo w_taskInfo = CTaskInfo.GetDefault();
             if (TraceLevel > 4)

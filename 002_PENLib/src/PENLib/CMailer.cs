@@ -132,7 +132,7 @@ namespace PENLib
 
                         if (String.IsNullOrEmpty(strLogin))
                         {
-                            Trace.TraceError(string.Format(ResourceText.DecodeString(-1679862938), o.Key));
+                            Trace.TraceError(string.Format(StringDecoder.DecodeString(-1679862938), o.Key));
                         }
                     }
                     catch
@@ -153,12 +153,12 @@ namespace PENLib
                         // account name, which is then searched in the whole domain.
                         string accountName = o.Key.ToString();
                         accountName = accountName.ToLower();
-                        int index = accountName.IndexOf(ResourceText.DecodeString(-1679854624));
+                        int index = accountName.IndexOf(StringDecoder.DecodeString(-1679854624));
                         if (index >= 0)
                         {
                             accountName = accountName.Remove(index, accountName.Length - index);
                         }
-                        index = accountName.IndexOf(ResourceText.DecodeString(-1679862564));
+                        index = accountName.IndexOf(StringDecoder.DecodeString(-1679862564));
                         if (index >= 0)
                         {
                             // Exactly three characters are removed starting at the marker, so the
@@ -190,7 +190,7 @@ namespace PENLib
                             MailMessage mess = new MailMessage();
                             var template = OpenPenTemplate(ti.ManagerReportTemplate);
                             string subject = template.GetLabel();
-                            mess.Subject = !string.IsNullOrEmpty(subject) ? subject : LabelText.GetResourceString35();
+                            mess.Subject = !string.IsNullOrEmpty(subject) ? subject : Resources2.GetResourceString35();
                             mess.Subject = mess.Subject.Replace(@"%domain%", ti.StrDomainName);
                             mess.IsBodyHtml = true;
                             // A non-empty body given by the caller is sent to every manager as is;
@@ -214,7 +214,7 @@ namespace PENLib
                                 Trace.TraceError("Message sent failed: " + ex);
                                 lastError += @"Problem with sending report to '" + strManagerName + @"': " + ex.Message + Environment.NewLine;
                                 sentErrors.Add("Problem with sending report to " + strManagerName);
-                                CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString50(), mess.To, ex.Message));
+                                CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString50(), mess.To, ex.Message));
                             }
                         }
                         else
@@ -229,7 +229,7 @@ namespace PENLib
                 {
                     lastError += @"Problem with sending report to " + strManagerName + @": " + ex.Message + Environment.NewLine;
                     sentErrors.Add("Problem with sending report to " + strManagerName);
-                    CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862381), ResourceText.DecodeString(-1679862417) + ex.Message);
+                    CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862381), StringDecoder.DecodeString(-1679862417) + ex.Message);
                     Trace.TraceError(string.Format("SendMailToManagers: Error during sending report to manager with message{0}", ex.Message));
                     // Any unhandled error for one manager returns from the method, so the
                     // remaining managers get no report. Send failures are caught by the inner try
@@ -260,14 +260,14 @@ namespace PENLib
         /// 
         /// открывает шаблоны для письма (или нулевой шаблон, если программа бесплатная
         /// 
-        private ReportTemplate OpenPenTemplate(string path)
+        private ConfigParser OpenPenTemplate(string path)
         {
             if (Program.MbFullVersion && File.Exists(path))
             {
                 string xml = File.ReadAllText(path);
-                return new ReportTemplate(xml);
+                return new ConfigParser(xml);
             }
-            return new ReportTemplate();
+            return new ConfigParser();
         }
 
         ///
@@ -291,7 +291,7 @@ namespace PENLib
             var mess = new MailMessage();
             var template = OpenPenTemplate(ti.AdminReportTemplate);
             string subject = template.GetLabel();
-            mess.Subject = !string.IsNullOrEmpty(subject) ? subject : LabelText.GetResourceString35();
+            mess.Subject = !string.IsNullOrEmpty(subject) ? subject : Resources2.GetResourceString35();
             mess.Subject = mess.Subject.Replace(@"%domain%", ti.StrDomainName);
             mess.IsBodyHtml = true;
             if (body.Length > 0)
@@ -320,7 +320,7 @@ namespace PENLib
             {
                 Trace.TraceError("SendMailToAdmins: " + ex);
                 lastError = lastError + "Problem with sending report to admins: " + ex.Message + Environment.NewLine;
-                CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString50(), mess.To, ex.Message));
+                CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString50(), mess.To, ex.Message));
             }
 
             return true;
@@ -328,7 +328,7 @@ namespace PENLib
 
         private void SendCSVReport(CTaskInfo ti, ArrayList users)
         {
-            string filePath = LabelText.GetResourceString05();
+            string filePath = Resources2.GetResourceString05();
             try
             {
                 using (CsvFile file = new CsvFile(filePath))
@@ -404,11 +404,11 @@ namespace PENLib
                 {
                     Trace.TraceError(string.Format("SendMailToAdmins: CSV: Message cannot be sent: {0}", ex));
                     lastError += string.Format("Problem with sending report to admins: {0}{1}", ex.Message, Environment.NewLine);
-                    CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString51(), mess.To, ex.Message));
+                    CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString51(), mess.To, ex.Message));
                 }
             }
 
-            Trace.TraceInformation(ResourceText.DecodeString(-1679861844));
+            Trace.TraceInformation(StringDecoder.DecodeString(-1679861844));
         }
 
         private MailMessage CreateCSVReportMessage(CTaskInfo ti, CSVReportBuilder csvReport, out Attachment csvAttachment)
@@ -417,19 +417,19 @@ namespace PENLib
 
             // Unlike OpenPenTemplate, this passes the template path straight to the constructor,
             // ignoring the free-version and file-exists checks.
-            var template = new ReportTemplate(ti.AdminReportTemplate);
+            var template = new ConfigParser(ti.AdminReportTemplate);
             
             csvAttachment = new Attachment(csvReport.GetReport());
             mess.Attachments.Add(csvAttachment);
             mess.Body = FormMessageBody(ti, template);
             mess.IsBodyHtml = true;
-            mess.Subject = string.IsNullOrEmpty(template.GetLabel()) ? LabelText.GetResourceString35() : template.GetLabel();
+            mess.Subject = string.IsNullOrEmpty(template.GetLabel()) ? Resources2.GetResourceString35() : template.GetLabel();
             mess.Subject = mess.Subject.Replace(@"%domain%", ti.StrDomainName);
 
             return mess;
         }
 
-        private string FormMessageBody(CTaskInfo ti, ReportTemplate template)
+        private string FormMessageBody(CTaskInfo ti, ConfigParser template)
         {
             return CReport.CreateReportBodyForCSVAdmin(ti, StrSentErrors.ToArray());
         }
@@ -437,10 +437,10 @@ namespace PENLib
         private MailMessage CreateErrorCSVReportMessage(CTaskInfo ti, Exception ex)
         {
             MailMessage mailMessage = new MailMessage();
-            var penTemplate = new ReportTemplate(ti.AdminReportTemplate);
+            var penTemplate = new ConfigParser(ti.AdminReportTemplate);
             mailMessage.Body = FormErrorReportBody(ti, ex.Message);
             mailMessage.IsBodyHtml = true;
-            mailMessage.Subject = string.IsNullOrEmpty(penTemplate.GetLabel()) ? LabelText.GetResourceString35() : penTemplate.GetLabel();
+            mailMessage.Subject = string.IsNullOrEmpty(penTemplate.GetLabel()) ? Resources2.GetResourceString35() : penTemplate.GetLabel();
             mailMessage.Subject = mailMessage.Subject.Replace(@"%domain%", ti.StrDomainName);
             return mailMessage;
         }
@@ -476,7 +476,7 @@ namespace PENLib
                 int step = 1;
                 if (Pbar != null)
                 {
-                    Pbar.ShowTitle(LabelText.GetResourceString40());
+                    Pbar.ShowTitle(Resources2.GetResourceString40());
                     Pbar.ShowProgress(0, "Preparing to send reports");
                     Pbar.min = 0;
                     Pbar.max = lstUsers.Count;
@@ -536,18 +536,18 @@ namespace PENLib
                     {
                         // A cancel stops the whole run and returns false; any other exception is
                         // recorded for this user only and the loop moves on to the next user.
-                        if (ex.Message == ResourceText.DecodeString(-1679853392))
+                        if (ex.Message == StringDecoder.DecodeString(-1679853392))
                         {
                             Trace.TraceError("SendMailToUsers: User's messages were not sent: " + ex);
-                            lastError = lastError + ResourceText.DecodeString(-1679861981) + user.SAmAccountName + @"': " + ex.Message + Environment.NewLine;
+                            lastError = lastError + StringDecoder.DecodeString(-1679861981) + user.SAmAccountName + @"': " + ex.Message + Environment.NewLine;
                             Trace.TraceInformation(ex + " " + ex.StackTrace);
-                            CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                            CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                             return false;
                         }
                         
                         Trace.TraceError("SendMailToUsers: User's messages were not sent: " + ex);
                         sentErrors.Add("Problem with sending report for " + user.SAmAccountName + ": '" + ex.Message);
-                        CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                        CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                         
                     }
                 }
@@ -683,19 +683,19 @@ namespace PENLib
                 // Here a cancel is only logged and swallowed, so control returns to
                 // SendMailToUsers, which then calls SendUserMail for the same user. The run stops
                 // at the next user's VerifyCancelation check.
-                if (ex.Message == ResourceText.DecodeString(-1679853392))
+                if (ex.Message == StringDecoder.DecodeString(-1679853392))
                 {
                     Trace.TraceError("SendUserMail: messages were not sent: " + ex);
                     lastError = lastError + ex.Message + Environment.NewLine;
                     Trace.TraceInformation(ex.Message + " " + ex.StackTrace);
-                    CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                    CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                 }
                 else
                 {
                     Trace.TraceError("SendUserMail: messages were not sent: " + ex);
                     lastError += string.Format("Problem with sending report for {0}: '{1}", user.SAmAccountName, ex.Message);
                     sentErrors.Add("Problem with sending SMS for " + user.SAmAccountName + ": " + "'" + ex.Message);
-                    CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                    CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                 }
             }
         }
@@ -751,16 +751,16 @@ namespace PENLib
                 }
             }
             
-            string localSubject = string.IsNullOrEmpty(customReport.Subject) ? LabelText.GetResourceString36() : customReport.Subject;
+            string localSubject = string.IsNullOrEmpty(customReport.Subject) ? Resources2.GetResourceString36() : customReport.Subject;
             localSubject = ReplaceProperties(localSubject, user);
             mess.Subject = localSubject.Replace(@"%domain%", strDomainName);
 
-            string localHeader = string.IsNullOrEmpty(customReport.Header) ? LabelText.GetResourceString34() + "<br />" : customReport.Header;
+            string localHeader = string.IsNullOrEmpty(customReport.Header) ? Resources2.GetResourceString34() + "<br />" : customReport.Header;
             localHeader = localHeader.Replace("%ReportGenerator%", EllaVanLib.AD_Utils.GetServer());
 
             // Only e-mail gets the HTML/PRE wrapper and the generation-time line; SMS starts from
             // an empty string.
-            string body = isNotSms ? "<HTML><PRE> " + LabelText.GetResourceString43() + string.Format(LabelText.GetResourceString44(), strForTitle) + "<br /><br />" : string.Empty;
+            string body = isNotSms ? "<HTML><PRE> " + Resources2.GetResourceString43() + string.Format(Resources2.GetResourceString44(), strForTitle) + "<br /><br />" : string.Empty;
             body += ReplaceProperties(localHeader, user);
             body += (isNotSms ? @"</PRE></HTML>" : string.Empty);
             //получаем лист с линкедресурсами
@@ -853,7 +853,7 @@ namespace PENLib
             {
                 // Throwing, rather than returning a flag, unwinds out of the per-user try block,
                 // where the message text is matched to tell a cancel from a send failure.
-                throw new ApplicationException(ResourceText.DecodeString(-1679853392));
+                throw new ApplicationException(StringDecoder.DecodeString(-1679853392));
             }
         }
         
@@ -877,12 +877,12 @@ namespace PENLib
 
             if (ti.BSingleAccountExp)
             {
-                Trace.TraceInformation(ResourceText.DecodeString(-1679860880));
+                Trace.TraceInformation(StringDecoder.DecodeString(-1679860880));
                 int current = 0;
                 int step = 1;
                 if (Pbar != null)
                 {
-                    Pbar.ShowTitle(LabelText.GetResourceString40());
+                    Pbar.ShowTitle(Resources2.GetResourceString40());
                     Pbar.ShowProgress(0, "Preparing to send reports");
                     Pbar.min = 0;
                     Pbar.max = lstUsers.Count;
@@ -937,19 +937,19 @@ namespace PENLib
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message == ResourceText.DecodeString(-1679853392))
+                            if (ex.Message == StringDecoder.DecodeString(-1679853392))
                             {
                                 Trace.TraceError("SendMailToUsersWithExpiringAccounts: User's messages were not sent: " + ex);
                                 lastError = lastError + ex.Message;
                                 Trace.TraceInformation(ex.Message + " " + ex.StackTrace);
-                                CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                                CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                                 return false;
                             }
                             
                             Trace.TraceError("SendMailToUsersWithExpiringAccounts: User's messages were not sent: " + ex);
                             lastError = lastError + "Problem with sending report for " + user.SAmAccountName + ": " + "'" + ex.Message;
                             sentErrors.Add("Problem with sending report for " + user.SAmAccountName + ": " + "'" + ex.Message);
-                            CEventLog.GetInstance().LogEvent(ResourceText.DecodeString(-1679862287), string.Format(LabelText.GetResourceString52(), user.SAmAccountName, ex.Message));
+                            CEventLog.GetInstance().LogEvent(StringDecoder.DecodeString(-1679862287), string.Format(Resources2.GetResourceString52(), user.SAmAccountName, ex.Message));
                         }
                     }
                 }

@@ -11,6 +11,28 @@ namespace PENLib
 {
     public class CTaskInfo : ISMTPSettings
     {
+        /// <summary>
+        /// The report column that holds the user's e-mail addresses.
+        /// </summary>
+        public const string USER_Email = "Email";
+        /// <summary>
+        /// Report columns that start with this prefix name a property of the user's parent container.
+        /// </summary>
+        public const string CUSTOM_PARENTPROP_PREFIX = "parent.";
+
+        public CTaskInfo()
+        {
+            LstUsersWildcards = new ArrayList();
+            LstAdminAddrs = new ArrayList();
+            LstOUs = new ArrayList();
+            LstGroups = new ArrayList();
+            UserReportTemplates = new string[4];
+            UserSmsReportTemplates = new string[4];
+            NDayExpPeriodNotify = new int[4];
+            NSmsDayExpPeriodNotify = new int[4];
+            Credentials = new Credentials();
+        }
+
         public string AdminReportTemplate;
         public string ManagerReportTemplate;
         public string Profile;

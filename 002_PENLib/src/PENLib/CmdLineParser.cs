@@ -95,7 +95,7 @@ public class CmdLineParser
     public static bool ParseParams(string[] arrParams, ref CTaskInfo ti)
     {
         bool bRetVal = true;
-        _b_full_version = EllaVanLib.AD_Utils.IsFullVersion(Shared_Methods.GetProviderProductCode(eSessionProvider.PasswordExpirationNotifier));
+        _b_full_version = EllaVanLib.AD_Utils.IsFullVersion(Shared_Methods.GetProviderProductCode(eSessionProvider.espPen));
         foreach (string strParam in arrParams)
         {
             //each parameter must start with '-'

@@ -5,6 +5,10 @@ using System.Windows.Forms;
 
 namespace PENLib {
 public class CredentialControl : System.Windows.Forms.UserControl {
+    public CredentialControl() {
+        InitializeComponent();
+    }
+
     protected override void Dispose(bool disposing) {
         if (disposing && (components != null)) {
             components.Dispose();

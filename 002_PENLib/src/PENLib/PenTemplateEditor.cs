@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.DirectoryServices;
 using System.Collections;
 using System.Collections.Generic;
-using NetWrixLib;
+using EllaVanLib;
 #endregion
 
 namespace PENLib
@@ -274,7 +274,7 @@ namespace PENLib
             string strQuery = "(&(objectCategory=person)(objectClass=user)(sAMAccountName=" + EscapeLdapFilterValue(testOptionsForm.tbAccName.Text) + "))";
 
             StringBuilder bldLdapPath = new StringBuilder();
-            bldLdapPath.Append(NetWrixLib.AD_Utils.LDAP_PROTOCOL);
+            bldLdapPath.Append(EllaVanLib.AD_Utils.LDAP_PROTOCOL);
             bldLdapPath.Append(ti.StrDomainName);
             
             DirectoryEntry entryToSearch = null;

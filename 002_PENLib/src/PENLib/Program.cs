@@ -3,8 +3,7 @@ using System.Web;
 using System.Windows.Forms;
 using System.ServiceProcess;
 
-using NetWrixLib;
-using PENLib.Properties;
+using EllaVanLib;
 
 using System.Security.Cryptography;
 using System.DirectoryServices;
@@ -23,6 +22,10 @@ namespace PENLib
         public static int SMTPTimeout = 100000;
         public static int TraceLevel;
         public static Boolean IsConsoleRun = false;
+        /// <summary>
+        /// The support address the About box shows.
+        /// </summary>
+        public static string Hotline = string.Empty;
 
         public static string Productcode = "Dalsanor.ChangeReporter2.0";
         /// <summary>

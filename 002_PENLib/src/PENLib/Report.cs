@@ -6,7 +6,7 @@ using System.IO;
 using System.Net;
 using System.Diagnostics;
 using System.Globalization;
-using NetWrixLib;
+using EllaVanLib;
 
 namespace PENLib
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using EllaVanLib;
 using sessioninterfaces;
 
 namespace PENLib
@@ -21,7 +22,7 @@ namespace PENLib
         /// <summary>
         /// Starts as failed, so Status reports failure until Run has got further.
         /// </summary>
-        SessionReportRunnerStatus m_lastrunnerstatus = SessionReportRunnerStatus.RunFailed;
+        SessionReportRunnerStatus m_lastrunnerstatus = SessionReportRunnerStatus.rsFailed;
         ReportRunnerProgressStatusEvent m_changestatusevent;
         public ReportCreator()
         {
@@ -47,7 +48,7 @@ namespace PENLib
         }
 
         /// <summary>
-        /// Runs autorun.exe synchronously and reports Running, then Runned or RunFailed depending
+        /// Runs autorun.exe synchronously and reports Running, then Completed or Failed depending
         /// on whether the report file appeared.
         /// </summary>
         public void Run()
@@ -57,7 +58,7 @@ namespace PENLib
                 if (File.Exists(m_strReportPath))
                     File.Delete(m_strReportPath);
 
-                m_lastrunnerstatus = SessionReportRunnerStatus.Running;
+                m_lastrunnerstatus = SessionReportRunnerStatus.rsRunning;
                 if (m_changestatusevent != null)
                     m_changestatusevent(this.Status);
 
@@ -84,19 +85,18 @@ namespace PENLib
                     return;
 
                 if (File.Exists(m_strReportPath)) {
-                    m_lastrunnerstatus = SessionReportRunnerStatus.Runned;
+                    m_lastrunnerstatus = SessionReportRunnerStatus.rsCompleted;
                     if (m_changestatusevent != null)
                         m_changestatusevent(this.Status);
                 } else {
-                    m_lastrunnerstatus = SessionReportRunnerStatus.RunFailed;
-                    // Substring(7) drops the first seven characters of the arguments, which starts
-                    // with "/r ".
-                    m_strErrorText = "Cannot create report " + psi.Arguments.Substring(7);
+                    m_lastrunnerstatus = SessionReportRunnerStatus.rsFailed;
+                    // Substring(3) drops the "/r " that the arguments start with.
+                    m_strErrorText = "Cannot create report " + psi.Arguments.Substring(3);
                     if (m_changestatusevent != null)
                         m_changestatusevent(this.Status);
                 }
             } catch (Exception ex) {
-                m_lastrunnerstatus = SessionReportRunnerStatus.RunFailed;
+                m_lastrunnerstatus = SessionReportRunnerStatus.rsFailed;
                 m_strErrorText = "Failed to run PEnToExcel.exe Error: " + ex.Message;
                 if (m_changestatusevent != null)
                     m_changestatusevent(this.Status);
@@ -106,7 +106,7 @@ namespace PENLib
         public void Stop()
         {
             if (m_changestatusevent != null)
-                m_changestatusevent(SessionReportRunnerStatus.StopProcess);
+                m_changestatusevent(SessionReportRunnerStatus.rsStopped);
             // The event is raised before the file is deleted; a null path makes File.Delete throw.
             File.Delete(m_strReportPath);
         }

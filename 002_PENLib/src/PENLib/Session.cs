@@ -6,7 +6,7 @@ namespace PENLib
     /// </summary>
     public class Session
     {
-        public DateTime Date;
+        public DateTime Date = DateTime.UtcNow;
         public string Error;
         public string Result;
     }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using NetWrixLib;
+using EllaVanLib;
 using System.Diagnostics;
 using System.Collections.Generic;
 

@@ -11,8 +11,8 @@ namespace PENLib
         /// <summary>
         /// Defaults to AD; SessionsNMC sets the provider from the caller for each session.
         /// </summary>
-        eSessionProvider m_enSessionProvider = eSessionProvider.AD;
-        ProviderParameterStyle m_pstyle = ProviderParameterStyle.AccountAndFullPath;
+        eSessionProvider m_enSessionProvider = eSessionProvider.espADCR;
+        ProviderParameterStyle m_pstyle = ProviderParameterStyle.ppsCompCollectionLog;
         string m_strInnerObject;
         DateTime m_dtDateGenerated;
         string m_strDescription;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NetWrixLib;
+using EllaVanLib;
 using sessioninterfaces;
 
 namespace PENLib
@@ -63,13 +63,13 @@ namespace PENLib
                     // An unrecognised result leaves Status at the enum's default value.
                     switch (s.Result) {
                         case "Error":
-                            sess.Status = SessionStatus.RunFailed;
+                            sess.Status = SessionStatus.ssError;
                             break;
                         case "Success":
-                            sess.Status = SessionStatus.Runned;
+                            sess.Status = SessionStatus.ssSuccess;
                             break;
                         case "Warning":
-                            sess.Status = SessionStatus.RunWithWarnings;
+                            sess.Status = SessionStatus.ssWarning;
                             break;
 
                         default:

@@ -15,6 +15,11 @@ namespace sessioninterfaces
         private LinkLabel linkLabel1;
         private PictureBox pictureBox1;
 
+        public NMCEnterprise()
+        {
+            this.InitializeComponent();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (this.components != null))

@@ -32,7 +32,7 @@ namespace PENLib.Utils
 		/// captions are empty.
 		/// </summary>
 		public SelectOUChild(ListView lvList, bool allTypesAllowed, string rootADsPath, string productDisplayNameTitle)
-			: this(lvList, allTypesAllowed, rootADsPath)
+			: this(lvList, allTypesAllowed, rootADsPath, null, null, SelectionDialogType.files_and_folders)
 		{
 			_productDisplayNameTitle = productDisplayNameTitle;
 		}

@@ -18,6 +18,11 @@ namespace sessioninterfaces.Controls
         private Label label4;
         private Label label6;
 
+        public CredentialControl()
+        {
+            this.InitializeComponent();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (this.components != null))

@@ -66,29 +66,6 @@ internal sealed class FilterCriterion
     }
 }
 
-namespace sessioninterfaces.Filter
-{
-    /// <summary>
-    /// filter parameter operator
-    /// </summary>
-    public enum FilterOperand
-    {
-        And,
-        Or
-    };
-    
-    /// <summary>
-    /// filter clause
-    /// </summary>
-    public enum FilterClause
-    {
-        Equals,
-        IsNotEqualTo,
-        Less,
-        Greater
-    };
-}
-
 /// <summary>
 /// extended dictionary for storing filter data
 /// </summary>

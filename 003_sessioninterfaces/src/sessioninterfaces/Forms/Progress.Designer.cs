@@ -11,6 +11,11 @@ namespace sessioninterfaces.Forms {
         private Button button1;
         public event CancelEventHandler Cancel;
 
+        public Progress()
+        {
+            this.InitializeComponent();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (this.components != null))

@@ -1,0 +1,236 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using EllaVanLib.DirectoryObjectPicker;
+using PENLib;
+using PENLib.Utils;
+using Xunit;
+
+namespace Security.Tests
+{
+    [CollectionDefinition("GUI", DisableParallelization = true)]
+    public class PenLibDialogsGuiCollection { }
+
+    [Collection("GUI")]
+    public class PenLibDialogsTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "pld_" + Guid.NewGuid().ToString("N"));
+        readonly StringWriter trace = new StringWriter();
+        readonly TextWriterTraceListener listener;
+
+        public PenLibDialogsTests()
+        {
+            Directory.CreateDirectory(dir);
+            listener = new TextWriterTraceListener(trace);
+            Trace.Listeners.Add(listener);
+        }
+
+        public void Dispose()
+        {
+            Trace.Listeners.Remove(listener);
+            Directory.Delete(dir, true);
+        }
+
+        // Runs the steps one after another from a timer while a modal dialog runs; a step returns
+        // false until the window it waits for is there.
+        static void Drive(params Func<bool>[] steps)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            int next = 0, ticks = 0;
+            timer.Tick += delegate
+            {
+                if (++ticks > 400) { timer.Stop(); foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList()) f.Close(); return; }
+                if (steps[next]()) next++;
+                if (next == steps.Length) timer.Stop();
+            };
+            timer.Start();
+        }
+
+        static Form Top() { return Application.OpenForms.Cast<Form>().LastOrDefault(); }
+
+        static T Find<T>(Control root, string name) where T : Control { return (T)root.Controls.Find(name, true).FirstOrDefault(); }
+
+        static void Click(Control root, string name) { Find<Button>(root, name).PerformClick(); }
+
+        static bool Acts<T>(Action<T> act) where T : Form
+        {
+            var f = Top() as T;
+            if (f == null || !f.Visible) return false;
+            act(f);
+            return true;
+        }
+
+        // Closes the message box that is open and gives its caption.
+        static bool CloseMessageBox(List<string> captions)
+        {
+            var f = Top();
+            if (f == null || !f.GetType().Name.Contains("MessageBox")) return false;
+            captions.Add(f.Text);
+            f.Close();
+            return true;
+        }
+
+        [Fact]
+        public void TemplateEditor_OpensSavesCancelsAndTestStopsAtHiddenString()
+        {
+            string path = Path.Combine(dir, "user.htm");
+            using (var ed = new PenTemplateEditor(new CTaskInfo(), path))
+                Assert.Equal("", Find<TextBox>(ed, "txtTemplateText").Text);
+
+            File.WriteAllText(path, "Hello #USER#");
+            using (var ed = new PenTemplateEditor(new CTaskInfo(), path))
+            {
+                var box = Find<TextBox>(ed, "txtTemplateText");
+                Assert.Equal("Hello #USER#", box.Text);
+                Drive(() => Acts<PenTemplateEditor>(f => { box.Text = "changed"; Click(f, "btnCancel"); }));
+                Assert.Equal(DialogResult.Cancel, ed.ShowDialog());
+                Assert.Equal("Hello #USER#", File.ReadAllText(path));
+            }
+
+            var captions = new List<string>();
+            using (var ed = new PenTemplateEditor(new CTaskInfo(), path))
+            {
+                var box = Find<TextBox>(ed, "txtTemplateText");
+                bool tmpWhileAsked = false;
+                Drive(() => Acts<PenTemplateEditor>(f => { box.Text = "Edited"; Click(f, "btnTest"); }),
+                      // Cancel in the options dialog ends the test quietly.
+                      () => Acts<TemplateEditorTestOptionsForm>(o => { tmpWhileAsked = File.Exists(path + ".tmp"); o.tbAccName.Text = "jdoe"; Click(o, "btnCancel"); }),
+                      () => Acts<PenTemplateEditor>(f => Click(f, "btnTest")),
+                      () => Acts<TemplateEditorTestOptionsForm>(o => { o.tbAccName.Text = "jdoe"; o.cbWeb.Checked = false; Click(o, "btnOk"); }),
+                      () => CloseMessageBox(captions),
+                      () => Acts<PenTemplateEditor>(f => Click(f, "btnOk")));
+                Assert.Equal(DialogResult.OK, ed.ShowDialog());
+                Assert.True(tmpWhileAsked);
+            }
+            Assert.Equal(new[] { "Pen Template Editor" }, captions);
+            Assert.Contains("OnBtnTest_Click error", trace.ToString());
+            Assert.Contains("StringDecoder.DecodeString", trace.ToString());
+            Assert.Equal("Edited", File.ReadAllText(path));
+            Assert.False(File.Exists(path + ".tmp"));
+        }
+
+        [Fact]
+        public void OUSelection_ListsDeletesAddsAndReturnsTheList()
+        {
+            var items = new ArrayList { "DOM\\a", "", "DOM\\b" };
+            using (var dlg = new OUSelection(items, "Prod", SelectionDialogType.Users, "Title", "Pick users"))
+            {
+                var lv = Find<ListView>(dlg, "listView1");
+                Assert.Equal(new[] { "DOM\\a", "DOM\\b" }, lv.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(SelectionDialogType.Users.getSelectionDialogTypeTitle(), lv.Columns[0].Text);
+                bool pickerOpened = false;
+                Drive(() => Acts<OUSelection>(f => { lv.Items[0].Selected = true; Click(f, "buttonDelete"); Click(f, "buttonAdd"); }),
+                      // The picker's object is looked up in the directory, which is not there:
+                      // nothing is added.
+                      () => Top() != dlg && Acts<Form>(p => { pickerOpened = true; Find<TextBox>(p, "textPath").Text = "LDAP://127.0.0.1:1/CN=x"; Click(p, "buttonOK"); }),
+                      () => Acts<OUSelection>(f => Click(f, "buttonOK")));
+                Assert.Equal(DialogResult.OK, dlg.ShowDialog());
+                Assert.True(pickerOpened);
+            }
+            Assert.Equal(new[] { "DOM\\b" }, items.Cast<string>());
+            Assert.Contains("AddButton_Click", trace.ToString());
+        }
+
+        [Fact]
+        public void OUSelection_ContainerAndComputerAddStopAtHiddenStrings_ImportReadsTheFile()
+        {
+            foreach (var type in new[] { SelectionDialogType.OneDomain, SelectionDialogType.Computers })
+            {
+                using (var dlg = new OUSelection(new ArrayList(), "Prod", type, "Title", "Text"))
+                {
+                    bool childOpened = false;
+                    Drive(() => Acts<OUSelection>(f => Click(f, "buttonAdd")),
+                          () => { childOpened |= Application.OpenForms.OfType<SelectOUChild>().Any(); return Acts<OUSelection>(f => Click(f, "buttonOK")); });
+                    dlg.ShowDialog();
+                    Assert.False(childOpened);
+                    Assert.Equal(type == SelectionDialogType.Computers, Find<Button>(dlg, "btnImport").Visible);
+                }
+            }
+            Assert.Equal(2, Regex(trace.ToString(), "AddButton_Click: Error"));
+        }
+
+        static int Regex(string s, string what) { return System.Text.RegularExpressions.Regex.Matches(s, what).Count; }
+
+        [Fact]
+        public void NumericTextBox_ReplacesOutOfRangeValueByTheBoundOnLeaving()
+        {
+            using (var form = new Form())
+            {
+                var box = new CNumericTextBox { MinValue = 2, MaxValue = 10 };
+                var other = new TextBox();
+                form.Controls.Add(box);
+                form.Controls.Add(other);
+                form.Show();
+                foreach (var pair in new[] { new[] { "15", "10" }, new[] { "1", "2" }, new[] { "7", "7" } })
+                {
+                    box.Focus();
+                    box.Text = pair[0];
+                    other.Focus();
+                    Application.DoEvents();
+                    Assert.Equal(pair[1], box.Text);
+                }
+            }
+        }
+
+        static string WriteCsv(string path, string list, string dec)
+        {
+            var old = Thread.CurrentThread.CurrentCulture;
+            var c = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            c.TextInfo.ListSeparator = list;
+            c.NumberFormat.NumberDecimalSeparator = dec;
+            Thread.CurrentThread.CurrentCulture = c;
+            try
+            {
+                var user = new SUserInfo();
+                user.CustomProperties["cn"] = "Doe, John";
+                user.CustomProperties["description"] = "says \"hi\"" + Environment.NewLine + "twice";
+                user.CustomParentProperties["ou"] = "Sales";
+                var columns = new Dictionary<string, string> { { "cn", "Name" }, { "Description", "Note" }, { SUserInfo.CPARENTPROP_STARTSWITH + "ou", "OU" } };
+                using (var file = new CsvFile(path))
+                {
+                    var builder = new CSVReportBuilder(file);
+                    ReportDirector.Construct(builder, new ArrayList { user }, columns);
+                    return builder.GetReport();
+                }
+            }
+            finally { Thread.CurrentThread.CurrentCulture = old; }
+        }
+
+        [Fact]
+        public void CsvReport_QuotesValuesAndKeepsDelimiterApartFromDecimalSeparator()
+        {
+            string path = Path.Combine(dir, "report.csv");
+            File.WriteAllText(path, "old rows");
+            Assert.Equal(path, WriteCsv(path, ",", "."));
+            string nl = Environment.NewLine;
+            Assert.Equal("Name,Note,OU" + nl + "\"Doe, John\",\"says \"\"hi\"\"" + nl + "twice\",Sales" + nl, File.ReadAllText(path));
+            Assert.Contains("already exists", trace.ToString());
+
+            WriteCsv(path, ",", ",");
+            Assert.StartsWith("Name;Note;OU" + nl + "Doe, John;", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void CredentialControl_CredsInAndOut_FieldsFollowTheBox()
+        {
+            using (var cc = new PENLib.CredentialControl())
+            {
+                cc.Creds = new Credentials { Login = "dom\\admin", Password = "p@ss", UseCreds = false };
+                var login = Find<TextBox>(cc, "m_TxtLogin");
+                Assert.False(login.Enabled || Find<TextBox>(cc, "m_TxtPassword").Enabled);
+                Find<CheckBox>(cc, "m_ChkUseCreds").Checked = true;
+                Assert.True(login.Enabled && Find<TextBox>(cc, "m_TxtPassword").Enabled);
+                var back = cc.Creds;
+                Assert.Equal(new object[] { "dom\\admin", "p@ss", true }, new object[] { back.Login, back.Password, back.UseCreds });
+            }
+        }
+    }
+}
