@@ -73,7 +73,7 @@ namespace EllaVanLib
         }
 
         /// <summary>
-        /// Puts a backslash before each occurrence of any of chars in s.
+        /// Replaces each occurrence of any of chars in s by % and its code in hex, e.g. "a/b" gives "a%2Fb".
         /// </summary>
         public static string EscapeString(string s, string chars)
         {
@@ -81,8 +81,9 @@ namespace EllaVanLib
             foreach (char c in s)
             {
                 if (chars.IndexOf(c) >= 0)
-                    sb.Append('\\');
-                sb.Append(c);
+                    sb.Append('%').Append(((int)c).ToString("X2"));
+                else
+                    sb.Append(c);
             }
             return sb.ToString();
         }

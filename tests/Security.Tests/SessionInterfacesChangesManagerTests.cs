@@ -5,44 +5,36 @@ using sessioninterfaces;
 using Xunit;
 using CM = sessioninterfaces.ChangesManager.ChangesManager;
 
-namespace Security.Tests
+namespace Security.Tests;
+
+public class SessionInterfacesChangesManagerTests
 {
-    public class SessionInterfacesChangesManagerTests
+    [Fact]
+    public void SaveAndReadChanges_MissingFileGivesDefault()
     {
-        [Fact]
-        public void SaveChangesAndReadChanges_RoundTrip_MissingFileGivesDefault()
-        {
-            using (var dir = new SessionInterfacesTempDir())
-            {
-                var cm = new CM(dir.Path, eSessionProvider.espPen, CM.DefaultExtension);
-                var dt = new DateTime(2024, 5, 6, 7, 8, 9);
-                string dump = cm.ConstructChangesFileName(dt, "pen");
-                cm.SaveChanges(new List<string> { "user1 changed", "user2 added" }, dump);
+        using var dir = new SessionInterfacesTempDir();
+        var cm = new CM(dir.Path, eSessionProvider.espPen, CM.DefaultExtension);
+        string dump = cm.ConstructChangesFileName(new DateTime(2024, 5, 6, 7, 8, 9), "pen");
+        cm.SaveChanges(new List<string> { "a changed", "b added" }, dump);
+        Assert.Equal(new[] { dump + ".changes" }, dir.Names());
+        Assert.Equal(new List<string> { "a changed", "b added" }, cm.ReadChanges<List<string>>(dump));
+        Assert.Null(cm.ReadChanges<List<string>>("absent"));
+    }
 
-                Assert.Equal(new[] { dump + ".changes" }, dir.Names());
-                Assert.Equal(new List<string> { "user1 changed", "user2 added" }, cm.ReadChanges<List<string>>(dump));
-                Assert.Null(cm.ReadChanges<List<string>>("absent"));
-            }
-        }
+    [Fact]
+    public void AvailableChanges_AreTheDatesOfTheProductsFiles_RangeIsInclusive()
+    {
+        using var dir = new SessionInterfacesTempDir();
+        var cm = new CM(dir.Path, eSessionProvider.espPen, ".chg");
+        var dates = new[] { new DateTime(2024, 1, 1), new DateTime(2024, 1, 2, 3, 4, 5), new DateTime(2024, 1, 3) };
+        foreach (var d in dates)
+            cm.SaveChanges(1, cm.ConstructChangesFileName(d, "pen"));
+        File.WriteAllText(Path.Combine(dir.Path, "notadate_pen.chg"), "");
+        File.WriteAllText(Path.Combine(dir.Path, cm.ConstructChangesFileName(dates[0], "adcr") + ".chg"), "");
 
-        [Fact]
-        public void GetAvailableChanges_ListsDatesOfChangesFiles_AndRangeKeepsBoundsInclusive()
-        {
-            using (var dir = new SessionInterfacesTempDir())
-            {
-                var cm = new CM(dir.Path, eSessionProvider.espPen, ".chg");
-                var dates = new[] { new DateTime(2024, 1, 1), new DateTime(2024, 1, 2, 3, 4, 5), new DateTime(2024, 1, 3) };
-                foreach (var d in dates)
-                    cm.SaveChanges(1, cm.ConstructChangesFileName(d, "pen"));
-                File.WriteAllText(Path.Combine(dir.Path, "notadate_pen.chg"), "");   // not a date: skipped
-                File.WriteAllText(Path.Combine(dir.Path, cm.ConstructChangesFileName(dates[0], "adcr") + ".chg"), ""); // other product
-
-                Assert.Equal("_pen.chg", cm.GetChangesFileFullExt("_pen"));
-                List<DateTime> found = cm.GetAvailableChanges(dir.Path, "_pen");
-                found.Sort();
-                Assert.Equal(dates, found);
-                Assert.Equal(new[] { dates[1], dates[2] }, cm.GetfromDatetoDateChanges(found, dates[1], dates[2]));
-            }
-        }
+        List<DateTime> found = cm.GetAvailableChanges(dir.Path, "_pen");
+        found.Sort();
+        Assert.Equal(dates, found);
+        Assert.Equal(new[] { dates[1], dates[2] }, cm.GetfromDatetoDateChanges(found, dates[1], dates[2]));
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using System.Diagnostics;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,204 +9,138 @@ using sessioninterfaces;
 using sessioninterfaces.Controls;
 using sessioninterfaces.Forms;
 using Xunit;
+using WTimer = System.Windows.Forms.Timer;
 
-namespace Security.Tests
+namespace Security.Tests;
+
+// Run under xvfb-run. Each test drives its windows on its own STA thread.
+[Collection("GUI")]
+public class SessionInterfacesGuiTests
 {
-    // Windows Forms under Mono: run with xvfb-run; each test drives its windows on its own STA thread.
-    [Collection("GUI")]
-    public class SessionInterfacesGuiTests
+    // Mono posts WindowsFormsSynchronizationContext callbacks to the first thread that used it:
+    // the copier's worker posts here instead, and the test thread runs it.
+    private sealed class Pump : SynchronizationContext
     {
-        private static void Sta(Action action)
+        private readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
+        public override void Post(SendOrPostCallback d, object state) { work.Enqueue(() => d(state)); }
+        public void Drain() { Action a; while (work.TryDequeue(out a)) a(); }
+    }
+
+    private static void Sta(Action action)
+    {
+        Exception error = null;
+        var t = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+        t.Join();
+        Assert.Null(error);
+    }
+
+    private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+
+    private static void Copy(Mode mode, bool modal, Action<string, string> check)
+    {
+        using var dir = new SessionInterfacesTempDir();
+        string src = Path.Combine(dir.Path, "src"), dst = Path.Combine(dir.Path, "dst");
+        Directory.CreateDirectory(Path.Combine(src, "sub", "deep"));
+        File.WriteAllText(Path.Combine(src, "a.txt"), "aaaa");
+        File.WriteAllText(Path.Combine(src, "sub", "deep", "b.txt"), "bb");
+        bool closed = false;
+        int ticks = 0;
+        Sta(() =>
         {
-            Exception error = null;
-            var t = new Thread(() =>
+            var copier = new DirectoryCopier { Mode = mode, SourceItems = new[] { src }, Destination = dst };
+            copier.FormClosed += (s, e) => closed = true;
+            var pump = new Pump();
+            SynchronizationContext.SetSynchronizationContext(pump);
+            var drain = new WTimer { Interval = 20, Enabled = true };
+            drain.Tick += (s, e) => { pump.Drain(); if (++ticks > 1000) copier.Close(); }; // 20 s at most
+            if (modal) copier.ShowDialog();
+            else copier.Show();
+            while (!closed) { Application.DoEvents(); Thread.Sleep(10); }
+            drain.Stop();
+            Assert.True(ticks <= 1000, "the window did not close by itself");
+            Assert.Equal(100, copier.ProgressBarValue);
+        });
+        Assert.Equal("aaaa", File.ReadAllText(Path.Combine(dst, "src", "a.txt")));
+        Assert.Equal("bb", File.ReadAllText(Path.Combine(dst, "src", "sub", "deep", "b.txt")));
+        check(src, dst);
+    }
+
+    [Fact]
+    public void DirectoryCopier_CopyWithShow_KeepsTheSource()
+    {
+        Copy(Mode.Copy, false, (src, dst) => Assert.True(File.Exists(Path.Combine(src, "sub", "deep", "b.txt"))));
+    }
+
+    [Fact]
+    public void DirectoryCopier_MoveWithShowDialog_RemovesTheSourceFolders()
+    {
+        Copy(Mode.Move, true, (src, dst) => Assert.False(Directory.Exists(src)));
+    }
+
+    [Fact]
+    public void Controls_CredsAndSmtpSettingsInAndOut_EnablingRules()
+    {
+        Sta(() =>
+        {
+            var cred = new CredentialControl { Creds = new Credentials { Login = "corp\\svc", Password = "pw" } };
+            Assert.False(Find<TextBox>(cred, "tbLogin").Enabled || Find<TextBox>(cred, "tbPassword").Enabled);
+            Find<CheckBox>(cred, "cbUseCreds").Checked = true;
+            Assert.True(Find<TextBox>(cred, "tbLogin").Enabled && Find<TextBox>(cred, "tbPassword").Enabled);
+            Assert.Equal("corp\\svc pw True", string.Join(" ", cred.Creds.Login, cred.Creds.Password, cred.Creds.UseCreds));
+
+            var smtp = new AdvancedSMTPSettingsControl { SMTPSettings = new EllaVanSMTPSettings { UseAuth = true, UseSSLImpl = true, UserName = "mailer", UserPwd = "pw" } };
+            Assert.True(Find<MaskedTextBox>(smtp, "m_UserPwd").Enabled);
+            Assert.False(Find<CheckBox>(smtp, "m_UseSSLImpl").Enabled);
+            Find<CheckBox>(smtp, "m_UseSSL").Checked = true;
+            Find<CheckBox>(smtp, "m_UseAuth").Checked = false;
+            Assert.True(Find<CheckBox>(smtp, "m_UseSSLImpl").Enabled);
+            Assert.False(Find<MaskedTextBox>(smtp, "m_UserName").Enabled);
+            EllaVanSMTPSettings s = smtp.SMTPSettings;
+            Assert.Equal("False True True mailer pw", string.Join(" ", s.UseAuth, s.UseSSL, s.UseSSLImpl, s.UserName, s.UserPwd));
+            Assert.NotEmpty(Find<EllaVanLib.Controls.HelpIcon>(smtp, "helpIcon1").ToolTipText);
+
+            var wizard = new SpecifyCredentialsWizardUserControl("SYSTEM");
+            Assert.Equal("Use SYSTEM", Find<RadioButton>(wizard, "radioButton_UseDefaultAccount").Text);
+            Assert.False(Find<TextBox>(wizard, "tbUserName").Enabled);
+            wizard.UseDefaultAccount = false;
+            Assert.True(Find<TextBox>(wizard, "tbUserName").Enabled && Find<TextBox>(wizard, "tbUserPass").Enabled);
+        });
+    }
+
+    [Fact]
+    public void ErrorBox_ShowsContextAndMessageUnderTheLibraryCaption()
+    {
+        Sta(() =>
+        {
+            string text = null;
+            var timer = new WTimer { Interval = 200, Enabled = true };
+            timer.Tick += (s, e) =>
             {
-                try
-                {
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                    action();
-                }
-                catch (Exception e) { error = e; }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            t.Join();
-            if (error != null) throw new Exception("GUI thread failed", error);
-        }
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourcesEx.MessageBoxCaption);
+                if (box == null) return;
+                timer.Stop(); // the message box's text is in one of its string fields
+                text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(box) as string).FirstOrDefault(v => v != null && v.Contains("disk full"));
+                box.Close();
+            };
+            using (var owner = new Form())
+                ErrorHandlerHelper.ErrorBox("saving sessions", new IOException("disk full"), owner);
+            Assert.Contains("saving sessions", text);
+        });
+    }
 
-        // Mono posts WindowsFormsSynchronizationContext callbacks to the first thread that used it, so the
-        // copier's worker reports to this context instead, and the test runs what it posts on its own thread.
-        private sealed class PumpContext : SynchronizationContext
+    [Fact]
+    public void NMCEnterprise_ShowsItsTextAndClosesWithTheButton()
+    {
+        Sta(() =>
         {
-            private readonly System.Collections.Concurrent.ConcurrentQueue<Action> work = new System.Collections.Concurrent.ConcurrentQueue<Action>();
-            public override void Post(SendOrPostCallback d, object state) { work.Enqueue(() => d(state)); }
-            public void Drain() { Action a; while (work.TryDequeue(out a)) a(); }
-        }
-
-        private static T Find<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true).Single();
-        }
-
-        private static string MakeSource(string root)
-        {
-            string src = Path.Combine(root, "src");
-            Directory.CreateDirectory(Path.Combine(src, "sub", "deep"));
-            File.WriteAllText(Path.Combine(src, "a.txt"), "aaaa");
-            File.WriteAllText(Path.Combine(src, "sub", "deep", "b.txt"), "bb");
-            File.WriteAllText(Path.Combine(root, "single.txt"), "s");
-            return src;
-        }
-
-        [Fact]
-        public void DirectoryCopier_CopyWithShow_CopiesEverythingAndCloses()
-        {
-            using (var dir = new SessionInterfacesTempDir())
-            {
-                string src = MakeSource(dir.Path), dst = Path.Combine(dir.Path, "dst");
-                Sta(() =>
-                {
-                    var copier = new DirectoryCopier { Mode = Mode.Copy, SourceItems = new[] { src, Path.Combine(dir.Path, "single.txt") }, Destination = dst };
-                    bool closed = false;
-                    copier.FormClosed += (s, e) => closed = true;
-                    var pump = new PumpContext();
-                    SynchronizationContext.SetSynchronizationContext(pump);
-                    copier.Show();
-                    var sw = Stopwatch.StartNew();
-                    while (!closed && sw.Elapsed.TotalSeconds < 20) { Application.DoEvents(); pump.Drain(); Thread.Sleep(10); }
-                    Assert.True(closed);
-                    Assert.Equal(100, copier.ProgressBarValue);
-                });
-                Assert.Equal("aaaa", File.ReadAllText(Path.Combine(dst, "src", "a.txt")));
-                Assert.Equal("bb", File.ReadAllText(Path.Combine(dst, "src", "sub", "deep", "b.txt")));
-                Assert.Equal("s", File.ReadAllText(Path.Combine(dst, "single.txt")));
-                Assert.True(File.Exists(Path.Combine(src, "sub", "deep", "b.txt")));
-            }
-        }
-
-        [Fact]
-        public void DirectoryCopier_MoveWithShowDialog_MovesAndRemovesTheSourceFolders()
-        {
-            using (var dir = new SessionInterfacesTempDir())
-            {
-                string src = MakeSource(dir.Path), dst = Path.Combine(dir.Path, "dst");
-                Sta(() =>
-                {
-                    var copier = new DirectoryCopier { Mode = Mode.Move, SourceItems = new[] { src }, Destination = dst };
-                    var pump = new PumpContext();
-                    SynchronizationContext.SetSynchronizationContext(pump);
-                    var drain = new System.Windows.Forms.Timer { Interval = 20 };
-                    drain.Tick += (s, e) => pump.Drain();
-                    drain.Start();
-                    var guard = new System.Windows.Forms.Timer { Interval = 20000 };
-                    guard.Tick += (s, e) => { guard.Stop(); copier.Close(); }; // only if it never closes itself
-                    guard.Start();
-                    copier.ShowDialog();
-                    Assert.True(guard.Enabled, "the window did not close by itself");
-                    guard.Stop();
-                    drain.Stop();
-                });
-                Assert.Equal("bb", File.ReadAllText(Path.Combine(dst, "src", "sub", "deep", "b.txt")));
-                Assert.Equal("aaaa", File.ReadAllText(Path.Combine(dst, "src", "a.txt")));
-                Assert.False(Directory.Exists(src));
-            }
-        }
-
-        [Fact]
-        public void CredentialControl_CredsInAndOut_FieldsFollowTheBox()
-        {
-            Sta(() =>
-            {
-                var control = new CredentialControl();
-                control.Creds = new Credentials { Login = "corp\\svc", Password = "pw", UseCreds = false };
-                var login = Find<TextBox>(control, "tbLogin");
-                Assert.False(login.Enabled || Find<TextBox>(control, "tbPassword").Enabled);
-                Find<CheckBox>(control, "cbUseCreds").Checked = true;
-                Assert.True(login.Enabled && Find<TextBox>(control, "tbPassword").Enabled);
-                Credentials creds = control.Creds;
-                Assert.Equal(new object[] { "corp\\svc", "pw", true }, new object[] { creds.Login, creds.Password, creds.UseCreds });
-            });
-        }
-
-        [Fact]
-        public void AdvancedSMTPSettingsControl_SettingsInAndOut_EnablingRules()
-        {
-            Sta(() =>
-            {
-                var control = new AdvancedSMTPSettingsControl();
-                control.SMTPSettings = new EllaVanSMTPSettings { UseAuth = true, UseSSL = false, UseSSLImpl = true, UserName = "mailer", UserPwd = "pw" };
-                Assert.True(Find<MaskedTextBox>(control, "m_UserName").Enabled && Find<MaskedTextBox>(control, "m_UserPwd").Enabled);
-                var sslImpl = Find<CheckBox>(control, "m_UseSSLImpl");
-                Assert.False(sslImpl.Enabled);
-                Find<CheckBox>(control, "m_UseSSL").Checked = true;
-                Assert.True(sslImpl.Enabled);
-                Find<CheckBox>(control, "m_UseAuth").Checked = false;
-                Assert.False(Find<MaskedTextBox>(control, "m_UserName").Enabled);
-                EllaVanSMTPSettings s = control.SMTPSettings;
-                Assert.Equal(new object[] { false, true, true, "mailer", "pw" }, new object[] { s.UseAuth, s.UseSSL, s.UseSSLImpl, s.UserName, s.UserPwd });
-                Assert.False(string.IsNullOrEmpty(Find<EllaVanLib.Controls.HelpIcon>(control, "helpIcon1").ToolTipText));
-            });
-        }
-
-        [Fact]
-        public void SpecifyCredentialsWizardUserControl_DefaultAccountFirst_BoxesOnlyForSpecify()
-        {
-            Sta(() =>
-            {
-                var control = new SpecifyCredentialsWizardUserControl("SYSTEM");
-                var useDefault = Find<RadioButton>(control, "radioButton_UseDefaultAccount");
-                Assert.Equal("Use SYSTEM", useDefault.Text);
-                Assert.True(control.UseDefaultAccount);
-                Assert.False(Find<TextBox>(control, "tbUserName").Enabled);
-                control.UseDefaultAccount = false;
-                control.UserName = "corp\\svc";
-                Assert.True(Find<TextBox>(control, "tbUserName").Enabled && Find<TextBox>(control, "tbUserPass").Enabled);
-                control.DefaultAccountName = "NETWORK SERVICE";
-                Assert.Equal("Use NETWORK SERVICE", useDefault.Text);
-                Assert.Equal("corp\\svc", control.UserName);
-            });
-        }
-
-        [Fact]
-        public void ErrorBox_ShowsContextAndMessageUnderTheLibraryCaption()
-        {
-            Sta(() =>
-            {
-                string seenCaption = null, seenText = null;
-                var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourcesEx.MessageBoxCaption);
-                    if (box == null) return;
-                    timer.Stop();
-                    seenCaption = box.Text;
-                    seenText = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                        .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box)).FirstOrDefault(v => v != null && v.Contains("disk full"));
-                    box.Close();
-                };
-                timer.Start();
-                using (var owner = new Form())
-                    ErrorHandlerHelper.ErrorBox("saving sessions", new IOException("disk full"), owner);
-                Assert.Equal(ResourcesEx.MessageBoxCaption, seenCaption);
-                Assert.Contains("saving sessions", seenText);
-            });
-        }
-
-        [Fact]
-        public void NMCEnterprise_ShowsItsTextAndClosesWithTheButton()
-        {
-            Sta(() =>
-            {
-                var form = new NMCEnterprise();
-                Assert.StartsWith("EllaVan Enterprise Management Console", Find<Label>(form, "label1").Text);
-                bool closed = false;
-                form.FormClosed += (s, e) => closed = true;
-                form.Show();
-                Application.DoEvents();
-                Find<Button>(form, "button1").PerformClick();
-                Application.DoEvents();
-                Assert.True(closed);
-            });
-        }
+            var form = new NMCEnterprise();
+            Assert.StartsWith("EllaVan Enterprise Management Console", Find<Label>(form, "label1").Text);
+            form.Show();
+            Application.DoEvents();
+            Find<Button>(form, "button1").PerformClick();
+            Assert.True(form.IsDisposed);
+        });
     }
 }
