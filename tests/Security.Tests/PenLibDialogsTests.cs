@@ -58,7 +58,8 @@ namespace Security.Tests
 
         static T Find<T>(Control root, string name) where T : Control { return (T)root.Controls.Find(name, true).FirstOrDefault(); }
 
-        static void Click(Control root, string name) { Find<Button>(root, name).PerformClick(); }
+        // Posted, so that a dialog the click opens runs its loop after the timer's tick has ended.
+        static void Click(Control root, string name) { var b = Find<Button>(root, name); b.BeginInvoke((Action)b.PerformClick); }
 
         static bool Acts<T>(Action<T> act) where T : Form
         {
@@ -139,6 +140,8 @@ namespace Security.Tests
             Assert.Contains("AddButton_Click", trace.ToString());
         }
 
+        static IEnumerable<Control> All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))); }
+
         [Fact]
         public void OUSelection_ContainerAndComputerAddStopAtHiddenStrings_ImportReadsTheFile()
         {
@@ -146,18 +149,48 @@ namespace Security.Tests
             {
                 using (var dlg = new OUSelection(new ArrayList(), "Prod", type, "Title", "Text"))
                 {
-                    bool childOpened = false;
-                    Drive(() => Acts<OUSelection>(f => Click(f, "buttonAdd")),
+                    bool childOpened = false, import = false;
+                    Drive(() => Acts<OUSelection>(f => { import = Find<Button>(f, "btnImport").Visible; Click(f, "buttonAdd"); }),
                           () => { childOpened |= Application.OpenForms.OfType<SelectOUChild>().Any(); return Acts<OUSelection>(f => Click(f, "buttonOK")); });
                     dlg.ShowDialog();
                     Assert.False(childOpened);
-                    Assert.Equal(type == SelectionDialogType.Computers, Find<Button>(dlg, "btnImport").Visible);
+                    Assert.Equal(type == SelectionDialogType.Computers, import);
                 }
             }
             Assert.Equal(2, Regex(trace.ToString(), "AddButton_Click: Error"));
+
+            string names = Path.Combine(dir, "computers.txt");
+            File.WriteAllText(names, "PC01" + Environment.NewLine + "PC02");
+            using (var dlg = new OUSelection(new ArrayList(), "Prod", SelectionDialogType.Computers, "Title", "Text"))
+            {
+                Drive(() => Acts<OUSelection>(f => Click(f, "btnImport")),
+                      // Mono's file dialog: the file name box and Open.
+                      () => { var f = Top(); if (f is OUSelection) return false; All(f).OfType<ComboBox>().Last(c => c.GetType() == typeof(ComboBox)).Text = names; All(f).OfType<Button>().First(b => b.Text == "Open").PerformClick(); return true; },
+                      () => Acts<OUSelection>(f => Click(f, "buttonOK")));
+                dlg.ShowDialog();
+                Assert.Equal(0, Find<ListView>(dlg, "listView1").Items.Count);
+            }
+            // The names are read and looked up in the directory, which is not there.
+            Assert.Contains("GetSIDsFromText", trace.ToString());
         }
 
         static int Regex(string s, string what) { return System.Text.RegularExpressions.Regex.Matches(s, what).Count; }
+
+        [Fact]
+        public void SelectOUChild_ComputersModeAddsTypedNamesAndStaysOpen()
+        {
+            var lv = new ListView();
+            using (var dlg = new SelectOUChild(lv, true, "", "Computer name:", "Add computer", SelectionDialogType.computers, "Prod"))
+            {
+                bool browse = true, stayed = false;
+                Drive(() => Acts<SelectOUChild>(f => { browse = Find<Button>(f, "btBrowse").Visible; Find<TextBox>(f, "txtBoxPath").Text = "PC01"; Click(f, "btn_Ok"); }),
+                      () => lv.Items.Count > 0 && Acts<SelectOUChild>(f => { stayed = true; Click(f, "btn_Cancel"); }));
+                Assert.Equal(DialogResult.Cancel, dlg.ShowDialog());
+                Assert.False(browse);
+                Assert.True(stayed);
+            }
+            Assert.Equal(new[] { "PC01" }, lv.Items.Cast<ListViewItem>().Select(i => i.Text));
+        }
 
         [Fact]
         public void NumericTextBox_ReplacesOutOfRangeValueByTheBoundOnLeaving()

@@ -13,7 +13,7 @@ using WTimer = System.Windows.Forms.Timer;
 
 namespace Security.Tests;
 
-// Run under xvfb-run. Each test drives its windows on its own STA thread.
+// Run under xvfb-run.
 [Collection("GUI")]
 public class SessionInterfacesGuiTests
 {
@@ -26,13 +26,26 @@ public class SessionInterfacesGuiTests
         public void Drain() { Action a; while (work.TryDequeue(out a)) a(); }
     }
 
+    // One STA thread runs every GUI test: Mono's Windows Forms keep state tied to the first thread.
+    private static readonly BlockingCollection<Action> gui = StartGuiThread();
+
+    private static BlockingCollection<Action> StartGuiThread()
+    {
+        var queue = new BlockingCollection<Action>();
+        var t = new Thread(() => { foreach (Action a in queue.GetConsumingEnumerable()) a(); }) { IsBackground = true };
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+        return queue;
+    }
+
     private static void Sta(Action action)
     {
         Exception error = null;
-        var t = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
-        t.SetApartmentState(ApartmentState.STA);
-        t.Start();
-        t.Join();
+        using (var done = new ManualResetEventSlim())
+        {
+            gui.Add(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+            done.Wait();
+        }
         Assert.Null(error);
     }
 
