@@ -23,7 +23,7 @@ public class SessionInterfacesGuiTests
     {
         private readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
         public override void Post(SendOrPostCallback d, object state) { work.Enqueue(() => d(state)); }
-        public void Drain() { Action a; while (work.TryDequeue(out a)) a(); }
+        public void Drain() { while (work.TryDequeue(out var a)) a(); }
     }
 
     // One STA thread runs every GUI test: Mono's Windows Forms keep state tied to the first thread.
@@ -41,17 +41,16 @@ public class SessionInterfacesGuiTests
     private static void Sta(Action action)
     {
         Exception error = null;
-        using (var done = new ManualResetEventSlim())
-        {
-            gui.Add(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-            done.Wait();
-        }
+        using var done = new ManualResetEventSlim();
+        gui.Add(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+        done.Wait();
         Assert.Null(error);
     }
 
     private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+    private static bool On(Control parent, params string[] names) => names.All(n => Find<Control>(parent, n).Enabled);
 
-    private static void Copy(Mode mode, bool modal, Action<string, string> check)
+    private static void Copy(Mode mode, bool modal, Action<string> check)
     {
         using var dir = new SessionInterfacesTempDir();
         string src = Path.Combine(dir.Path, "src"), dst = Path.Combine(dir.Path, "dst");
@@ -65,6 +64,7 @@ public class SessionInterfacesGuiTests
             var copier = new DirectoryCopier { Mode = mode, SourceItems = new[] { src }, Destination = dst };
             copier.FormClosed += (s, e) => closed = true;
             var pump = new Pump();
+            var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(pump);
             var drain = new WTimer { Interval = 20, Enabled = true };
             drain.Tick += (s, e) => { pump.Drain(); if (++ticks > 1000) copier.Close(); }; // 20 s at most
@@ -72,25 +72,20 @@ public class SessionInterfacesGuiTests
             else copier.Show();
             while (!closed) { Application.DoEvents(); Thread.Sleep(10); }
             drain.Stop();
+            SynchronizationContext.SetSynchronizationContext(previous);
             Assert.True(ticks <= 1000, "the window did not close by itself");
             Assert.Equal(100, copier.ProgressBarValue);
         });
         Assert.Equal("aaaa", File.ReadAllText(Path.Combine(dst, "src", "a.txt")));
         Assert.Equal("bb", File.ReadAllText(Path.Combine(dst, "src", "sub", "deep", "b.txt")));
-        check(src, dst);
+        check(src);
     }
 
     [Fact]
-    public void DirectoryCopier_CopyWithShow_KeepsTheSource()
-    {
-        Copy(Mode.Copy, false, (src, dst) => Assert.True(File.Exists(Path.Combine(src, "sub", "deep", "b.txt"))));
-    }
+    public void DirectoryCopier_CopyWithShow_KeepsTheSource() => Copy(Mode.Copy, false, src => Assert.True(File.Exists(Path.Combine(src, "sub", "deep", "b.txt"))));
 
     [Fact]
-    public void DirectoryCopier_MoveWithShowDialog_RemovesTheSourceFolders()
-    {
-        Copy(Mode.Move, true, (src, dst) => Assert.False(Directory.Exists(src)));
-    }
+    public void DirectoryCopier_MoveWithShowDialog_RemovesTheSourceFolders() => Copy(Mode.Move, true, src => Assert.False(Directory.Exists(src)));
 
     [Fact]
     public void Controls_CredsAndSmtpSettingsInAndOut_EnablingRules()
@@ -98,27 +93,25 @@ public class SessionInterfacesGuiTests
         Sta(() =>
         {
             var cred = new CredentialControl { Creds = new Credentials { Login = "corp\\svc", Password = "pw" } };
-            Assert.False(Find<TextBox>(cred, "tbLogin").Enabled || Find<TextBox>(cred, "tbPassword").Enabled);
+            Assert.False(On(cred, "tbLogin") || On(cred, "tbPassword"));
             Find<CheckBox>(cred, "cbUseCreds").Checked = true;
-            Assert.True(Find<TextBox>(cred, "tbLogin").Enabled && Find<TextBox>(cred, "tbPassword").Enabled);
+            Assert.True(On(cred, "tbLogin", "tbPassword"));
             Assert.Equal("corp\\svc pw True", string.Join(" ", cred.Creds.Login, cred.Creds.Password, cred.Creds.UseCreds));
 
             var smtp = new AdvancedSMTPSettingsControl { SMTPSettings = new EllaVanSMTPSettings { UseAuth = true, UseSSLImpl = true, UserName = "mailer", UserPwd = "pw" } };
-            Assert.True(Find<MaskedTextBox>(smtp, "m_UserPwd").Enabled);
-            Assert.False(Find<CheckBox>(smtp, "m_UseSSLImpl").Enabled);
+            Assert.True(On(smtp, "m_UserName", "m_UserPwd") && !On(smtp, "m_UseSSLImpl"));
             Find<CheckBox>(smtp, "m_UseSSL").Checked = true;
             Find<CheckBox>(smtp, "m_UseAuth").Checked = false;
-            Assert.True(Find<CheckBox>(smtp, "m_UseSSLImpl").Enabled);
-            Assert.False(Find<MaskedTextBox>(smtp, "m_UserName").Enabled);
+            Assert.True(On(smtp, "m_UseSSLImpl") && !On(smtp, "m_UserName"));
             EllaVanSMTPSettings s = smtp.SMTPSettings;
             Assert.Equal("False True True mailer pw", string.Join(" ", s.UseAuth, s.UseSSL, s.UseSSLImpl, s.UserName, s.UserPwd));
             Assert.NotEmpty(Find<EllaVanLib.Controls.HelpIcon>(smtp, "helpIcon1").ToolTipText);
 
             var wizard = new SpecifyCredentialsWizardUserControl("SYSTEM");
             Assert.Equal("Use SYSTEM", Find<RadioButton>(wizard, "radioButton_UseDefaultAccount").Text);
-            Assert.False(Find<TextBox>(wizard, "tbUserName").Enabled);
+            Assert.False(On(wizard, "tbUserName"));
             wizard.UseDefaultAccount = false;
-            Assert.True(Find<TextBox>(wizard, "tbUserName").Enabled && Find<TextBox>(wizard, "tbUserPass").Enabled);
+            Assert.True(On(wizard, "tbUserName", "tbUserPass"));
         });
     }
 
@@ -144,8 +137,9 @@ public class SessionInterfacesGuiTests
     }
 
     [Fact]
-    public void NMCEnterprise_ShowsItsTextAndClosesWithTheButton()
+    public void NMCEnterpriseAndResourcesEx_ShowTheLibrarysTexts()
     {
+        Assert.Equal("Success Warning Error Session", string.Join(" ", ResourcesEx.SuccessStatus, ResourcesEx.WarningStatus, ResourcesEx.ErrorStatus, ResourcesEx.SessionLabel));
         Sta(() =>
         {
             var form = new NMCEnterprise();

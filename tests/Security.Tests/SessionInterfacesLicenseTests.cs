@@ -11,17 +11,16 @@ public class SessionInterfacesLicenseTests
     public void LicenseHelperNMC_FirstValueWins_ChangeReportersShareTheAdcrEntry()
     {
         LicenseHelperNMC.htLicInfoAllProducts = null;
-        bool used = true;
-        Assert.Equal(LicenseType.UnLicensed, LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.espPen, ref used));
-        Assert.False(used);
+        bool used = false;
         LicenseHelperNMC.SetLicInfoThisProvider(eSessionProvider.espADCR, LicenseType.Enterprise);
         LicenseHelperNMC.SetLicInfoThisProvider(eSessionProvider.espADCR, LicenseType.Free); // ignored
         LicenseHelperNMC.SetLicInfoThisProvider(eSessionProvider.espPen, LicenseType.Free);
-
         Assert.Equal(LicenseType.Enterprise, LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.espGPCR, ref used));
         Assert.True(used);
         Assert.False(LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.espPen));
         Assert.True(LicenseHelperNMC.IsThisProviderSimpleCommercial(eSessionProvider.espPen));
+        Assert.Equal(LicenseType.UnLicensed, LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.espIUT, ref used));
+        Assert.False(used);
         LicenseHelperNMC.htLicInfoAllProducts = null;
     }
 

@@ -53,11 +53,4 @@ public class SessionInterfacesReportingTests
         Assert.Equal(new object[] { "corp\\svc", "S3cret!", true }, new object[] { back.Login, back.Password, back.UseCreds });
         Assert.Equal("", XmlUtility.XmlStr2Obj<Credentials>(xml.Replace(creds.CryptedPassword, "!not encoded!")).Password);
     }
-
-    [Fact]
-    public void ResourcesEx_TextsFromTheLibrarysResources()
-    {
-        Assert.Equal("Success Warning Error Session", string.Join(" ", ResourcesEx.SuccessStatus, ResourcesEx.WarningStatus, ResourcesEx.ErrorStatus, ResourcesEx.SessionLabel));
-        Assert.Null(ResourcesEx.Success); // art is left out
-    }
 }

@@ -39,7 +39,7 @@ public class SessionInterfacesSharedMethodsTests
     [Fact]
     public void GetShedTaskRealName_FindsTheTargetsTask_FailsOnlyForAScheduledRunWithoutOne()
     {
-        // Tasks of the EllaVanLib stand-in scheduler: LocalApplicationData\EllaVan\Tasks\<name>.task
+        // the stand-in scheduler keeps LocalApplicationData\EllaVan\Tasks\<name>.task
         var names = new TaskNames();
         string tasks = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EllaVan", "Tasks");
         string targetTask = "Pen" + names.MiddlePart + "OU=Sales%2FEast,DC=corp_Task";
