@@ -105,8 +105,16 @@ namespace Security.Tests
                 MethodInfo click = typeof(SmtpSettingsDialog).GetMethod("buttTemplate_Click", BindingFlags.NonPublic | BindingFlags.Instance);
                 CScheduledTaskMaster.SetJobName(@"\Pen_Schedule");
 
+                var host = new Form();
+                var control = new sessioninterfaces.Controls.AdvancedSMTPSettingsControl();
+                host.Controls.Add(control);
+                host.Show();
+
                 List<string> shown = Messages(() => click.Invoke(dialog, new object[] { null, EventArgs.Empty }));
-                Assert.Equal(new[] { DialogMessages.FeatureHelpMessage() }, shown);
+                shown.AddRange(Messages(() => Find<Button>(control, "m_Config_Button").PerformClick()));
+                Assert.Equal(DialogMessages.FeatureHelpMessage(), shown[0]);
+                Assert.Contains("Task Scheduler", shown[1]);
+                host.Close();
 
                 CScheduledTaskMaster.SetCmdLineParameters("-profile=corp.example");
                 string pages = null;
