@@ -162,7 +162,7 @@ public sealed class TaskForm : Form
         TaskInfo.Profile = TaskInfo.StrDomainName;
         TaskInfo.StoreTaskInfo(Path.Combine(HelperFunc.GetConsoleDefaultPath(), Shared_Methods.ConvertNormalToEncodedManObjName(TaskInfo.Profile)));
         if (string.IsNullOrEmpty(CScheduledTaskMaster.GetCmdLineParameters()))
-            CScheduledTaskMaster.SetJobName("\\" + AppStartup.ProductCode + "_Schedule");
+            CScheduledTaskMaster.SetJobName(new SheduleTaskNames().OldTaskName);
         CScheduledTaskMaster.SetCmdLineParameters(CmdLineParser.GenerateCmdLine(TaskInfo));
     }
 }

@@ -19,23 +19,17 @@ namespace Security.Tests
     /// data folder (XDG_DATA_HOME), traces to a temporary folder.
     /// </summary>
     [Collection("GUI")]
-    public class PenAppTests : IDisposable
+    public class PenAppTests : TempDataHome
     {
-        private readonly string dataHome = Path.Combine(Path.GetTempPath(), "pen-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
+        /// <summary>
+        /// Where pen.exe's Main, run in this process, writes the templates: beside the test host.
+        /// </summary>
+        private static readonly string HostDir = Path.GetDirectoryName(Application.ExecutablePath);
 
         public PenAppTests()
         {
-            Directory.CreateDirectory(dataHome);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             TaskForm.bQuiet = false;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            Directory.Delete(dataHome, true);
         }
 
         private sealed class Capture : TraceListener
@@ -125,28 +119,20 @@ namespace Security.Tests
         public void NoArgument_WritesTemplatesAndOpensTaskFormOnDefaults()
         {
             CTaskInfo defaults = CTaskInfo.GetDefault();
-            string templates = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "templates",
-                Shared_Methods.ConvertNormalToEncodedManObjName(defaults.StrDomainName));
+            string templates = Templates(HostDir, Shared_Methods.ConvertNormalToEncodedManObjName(defaults.StrDomainName));
             string domainShown = null, adminsShown = null;
-            try
+            int code = RunMain(f =>
             {
-                int code = RunMain(f =>
-                {
-                    domainShown = Find<TextBox>(f, "txtDomain").Text;
-                    adminsShown = Find<TextBox>(f, "txtAdmins").Text;
-                    f.Close();
-                }, out string trace);
+                domainShown = Find<TextBox>(f, "txtDomain").Text;
+                adminsShown = Find<TextBox>(f, "txtAdmins").Text;
+                f.Close();
+            }, out string trace);
 
-                Assert.Equal(0, code);
-                Assert.Equal(defaults.StrDomainName, domainShown);
-                Assert.Equal(defaults.SmtpUserFrom, adminsShown);
-                Assert.Equal(11, Directory.GetFiles(templates).Length);
-                Assert.Contains("%Login%", File.ReadAllText(Path.Combine(templates, "userreporttemplate0_default.html")));
-            }
-            finally
-            {
-                if (Directory.Exists(templates)) Directory.Delete(templates, true);
-            }
+            Assert.Equal(0, code);
+            Assert.Equal(defaults.StrDomainName, domainShown);
+            Assert.Equal(defaults.SmtpUserFrom, adminsShown);
+            Assert.Equal(11, Directory.GetFiles(templates).Length);
+            Assert.Contains("%Login%", File.ReadAllText(Path.Combine(templates, "userreporttemplate0_default.html")));
         }
 
         [Fact]
@@ -166,24 +152,17 @@ namespace Security.Tests
         [Fact]
         public void CommandLineRun_ParsesTheTaskAndStopsAtTheFirstHiddenString()
         {
-            string templates = Path.Combine(BinDir, "templates", "corp.example");
-            try
-            {
-                int code = RunPen(out string trace, "-DomainName=corp.example", "-SmtpSrv=localhost", "-port=25",
-                    "-SmtpUserF=pen@corp.example", "-nuser=true", "-UsrEx=14,14,7,3", "-nap=true",
-                    "-Admins=admin@corp.example", "-AdmmEx=14");
+            string templates = Templates(BinDir, "corp.example");
+            int code = RunPen(out string trace, "-DomainName=corp.example", "-SmtpSrv=localhost", "-port=25",
+                "-SmtpUserF=pen@corp.example", "-nuser=true", "-UsrEx=14,14,7,3", "-nap=true",
+                "-Admins=admin@corp.example", "-AdmmEx=14");
 
-                Assert.Equal(0, code);
-                Assert.Contains("StrDomainName: [corp.example", trace);
-                Assert.Contains("SmtpPort: [25", trace);
-                Assert.Contains("Begin process of making session", trace);
-                Assert.Contains("StringDecoder.DecodeString", trace);
-                Assert.True(File.Exists(Path.Combine(templates, "admin_default.html")));
-            }
-            finally
-            {
-                if (Directory.Exists(templates)) Directory.Delete(templates, true);
-            }
+            Assert.Equal(0, code);
+            Assert.Contains("StrDomainName: [corp.example", trace);
+            Assert.Contains("SmtpPort: [25", trace);
+            Assert.Contains("Begin process of making session", trace);
+            Assert.Contains("StringDecoder.DecodeString", trace);
+            Assert.True(File.Exists(Path.Combine(templates, "admin_default.html")));
         }
 
         [Fact]
@@ -236,20 +215,13 @@ namespace Security.Tests
             Assert.Equal(9, stored.NDayExpPeriodNotify[1]);
 
             string domainShown = null, portShown = null;
-            string templates = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "templates", "saved.example");
-            try
+            Templates(HostDir, "saved.example");
+            RunMain(f =>
             {
-                RunMain(f =>
-                {
-                    domainShown = Find<TextBox>(f, "txtDomain").Text;
-                    portShown = Find<TextBox>(f, "txtPort").Text;
-                    f.Close();
-                }, out string trace);
-            }
-            finally
-            {
-                if (Directory.Exists(templates)) Directory.Delete(templates, true);
-            }
+                domainShown = Find<TextBox>(f, "txtDomain").Text;
+                portShown = Find<TextBox>(f, "txtPort").Text;
+                f.Close();
+            }, out string trace);
             Assert.Equal("saved.example", domainShown);
             Assert.Equal("65535", portShown);
         }
@@ -261,19 +233,12 @@ namespace Security.Tests
             task.StrDomainName = "profile.example";
             task.SmtpPort = 2525;
             task.StoreTaskInfo(Path.Combine(EllaVanLib.HelperFunc.GetConsoleDefaultPath(), "profile.example"));
-            string templates = Path.Combine(BinDir, "templates", "profile.example");
-            try
-            {
-                int code = RunPen(out string trace, "-profile=profile.example");
+            Templates(BinDir, "profile.example");
+            int code = RunPen(out string trace, "-profile=profile.example");
 
-                Assert.Equal(0, code);
-                Assert.Contains("SmtpPort: [2525", trace);
-                Assert.Contains("StringDecoder.DecodeString", trace);
-            }
-            finally
-            {
-                if (Directory.Exists(templates)) Directory.Delete(templates, true);
-            }
+            Assert.Equal(0, code);
+            Assert.Contains("SmtpPort: [2525", trace);
+            Assert.Contains("StringDecoder.DecodeString", trace);
         }
 
         [Fact]
@@ -284,23 +249,16 @@ namespace Security.Tests
             task.StoreTaskInfo(Path.Combine(EllaVanLib.HelperFunc.GetConsoleDefaultPath(), "sched.example"));
             CScheduledTaskMaster.SetJobName(@"\Pen_sched.example_Schedule");
             CScheduledTaskMaster.SetCmdLineParameters("-profile=sched.example");
-            string templates = Path.Combine(BinDir, "templates", "sched.example");
-            try
-            {
-                int code = RunPen(out string trace, "/run", "-profile=sched.example", "sched.example");
-                Assert.Equal(1, code);
-                Assert.Contains("Task in schedule", trace);
-                Assert.Contains("StringDecoder.DecodeString", trace);
+            Templates(BinDir, "sched.example");
+            int code = RunPen(out string trace, "/run", "-profile=sched.example", "sched.example");
+            Assert.Equal(1, code);
+            Assert.Contains("Task in schedule", trace);
+            Assert.Contains("StringDecoder.DecodeString", trace);
 
-                code = RunPen(out trace, "/run", "-profile=sched.example", "other.example");
-                Assert.Equal(1, code);
-                Assert.DoesNotContain("licenseExpired", trace);
-                Assert.DoesNotContain("Task in schedule", trace);
-            }
-            finally
-            {
-                if (Directory.Exists(templates)) Directory.Delete(templates, true);
-            }
+            code = RunPen(out trace, "/run", "-profile=sched.example", "other.example");
+            Assert.Equal(1, code);
+            Assert.DoesNotContain("licenseExpired", trace);
+            Assert.DoesNotContain("Task in schedule", trace);
         }
 
         [Fact]

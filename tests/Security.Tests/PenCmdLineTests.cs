@@ -10,21 +10,8 @@ namespace Security.Tests
     /// The rules pen.exe's start rests on: the command line and the stored task.
     /// </summary>
     [Collection("GUI")]
-    public class PenCmdLineTests : IDisposable
+    public class PenCmdLineTests : TempDataHome
     {
-        private readonly string dataHome = Path.Combine(Path.GetTempPath(), "pen-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-
-        public PenCmdLineTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            if (Directory.Exists(dataHome)) Directory.Delete(dataHome, true);
-        }
 
         private static CTaskInfo Parse(out bool ok, params string[] args)
         {
@@ -109,7 +96,6 @@ namespace Security.Tests
         public void StoredTask_KeepsPasswordsOnlyEncoded_AndAMissingFileGivesTheDefaults()
         {
             string file = Path.Combine(dataHome, "task.xml");
-            Directory.CreateDirectory(dataHome);
             CTaskInfo task = CTaskInfo.GetDefault();
             task.SmtpPass = "S3cret-smtp";
             task.Credentials.Password = "S3cret-ad";

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using EllaVanLib.TaskScheduler;
@@ -96,10 +95,7 @@ namespace Security.Tests
         [Fact]
         public void ScheduleButton_ShowsTheTasksPages_OrWarnsWhenThereIsNoTask()
         {
-            string dataHome = Path.Combine(Path.GetTempPath(), "pen-tests-" + Guid.NewGuid().ToString("N"));
-            string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-            try
+            using (new TempDataHome())
             {
                 SmtpSettingsDialog dialog = Open(CTaskInfo.GetDefault(), false);
                 MethodInfo click = typeof(SmtpSettingsDialog).GetMethod("buttTemplate_Click", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -126,11 +122,6 @@ namespace Security.Tests
                 }, () => click.Invoke(dialog, new object[] { null, EventArgs.Empty }));
                 Assert.Equal("-profile=corp.example", pages);
                 dialog.Close();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-                if (Directory.Exists(dataHome)) Directory.Delete(dataHome, true);
             }
         }
     }
