@@ -273,8 +273,8 @@ public sealed class SmtpSettingsDialog : Form
             }
             else
             {
-                PenTemplateEditor t = new PenTemplateEditor(TaskInfo, TaskInfo.AdminReportTemplate);
-                t.ShowDialog(this);
+                using (PenTemplateEditor t = new PenTemplateEditor(TaskInfo, TaskInfo.AdminReportTemplate))
+                    t.ShowDialog(this);
             }
         });
         this.label2.Anchor = (AnchorStyles.Bottom);

@@ -166,6 +166,7 @@ internal static class AppStartup
 
         // This runs outside the try block below, so any exception thrown while reading the
         // registry is not caught by its handler.
+        IsFullVersion = AD_Utils.IsFullVersion(ProductCode);
         LoadRegistrySettings(ProductCode);
         bool bIsManual = false;
         try
@@ -368,38 +369,40 @@ internal static class AppStartup
     /// </summary>
     public static void LoadRegistrySettings(string productKey)
     {
-        RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\NetWrix\" + productKey);
-        if (key == null) return;
-
-        object value = key.GetValue(cmdParams.KEY_SMTPTimeout);
-        if (value != null) SmtpTimeout = (int)value;
-        // The library copy is assigned even when the registry value is absent, so both sides
-        // always agree.
-        PENLib.Program.SMTPTimeout = SmtpTimeout;
-
-        value = key.GetValue(cmdParams.KEY_TRACE);
-        if (value != null)
-            TraceLevel = (int)value;
-        PENLib.Program.TraceLevel = TraceLevel;
-
-        // The notification e-mail type is read only when IsFullVersion is already true at the time
-        // of this call.
-        if (!IsFullVersion)
-            return;
-        try
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\NetWrix\" + productKey))
         {
-            value = key.GetValue(cmdParams.KEY_EMAIL);
+            if (key == null) return;
 
+            object value = key.GetValue(cmdParams.KEY_SMTPTimeout);
+            if (value != null) SmtpTimeout = (int)value;
+            // The library copy is assigned even when the registry value is absent, so both sides
+            // always agree.
+            PENLib.Program.SMTPTimeout = SmtpTimeout;
+
+            value = key.GetValue(cmdParams.KEY_TRACE);
             if (value != null)
+                TraceLevel = (int)value;
+            PENLib.Program.TraceLevel = TraceLevel;
+
+            // The notification e-mail type is read only when IsFullVersion is already true at the time
+            // of this call: Main determines the edition before it calls this.
+            if (!IsFullVersion)
+                return;
+            try
             {
-                // An empty string in the registry keeps the current NotifyEmailType.
-                string test = (string)value;
-                if (!string.IsNullOrEmpty(test)) NotifyEmailType = test;
+                value = key.GetValue(cmdParams.KEY_EMAIL);
+
+                if (value != null)
+                {
+                    // An empty string in the registry keeps the current NotifyEmailType.
+                    string test = (string)value;
+                    if (!string.IsNullOrEmpty(test)) NotifyEmailType = test;
+                }
+                PENLib.Program.StrNotifyEmailType = NotifyEmailType;
             }
-            PENLib.Program.StrNotifyEmailType = NotifyEmailType;
-        }
-        catch
-        {
+            catch
+            {
+            }
         }
     }
 
@@ -427,7 +430,7 @@ internal static class AppStartup
     {
         // Templates are kept per target, under "templates\<encoded name>" next to the executable.
         // The name is encoded so that it can be used as a folder name.
-        string target = pTaskInfo.BisOU ? pTaskInfo.profilenameforsessions : pTaskInfo.StrDomainName;
+        string target = pTaskInfo.BisOU ? ((String.IsNullOrEmpty(pTaskInfo.profilenameforsessions)) ? pTaskInfo.LstOUs[0].ToString() : pTaskInfo.profilenameforsessions) : pTaskInfo.StrDomainName;
         {
             target = Shared_Methods.ConvertNormalToEncodedManObjName(target);
             string path = System.IO.Path.GetDirectoryName(Application.ExecutablePath);

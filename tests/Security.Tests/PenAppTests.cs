@@ -180,6 +180,7 @@ namespace Security.Tests
         {
             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\NetWrix\Pen");
             key.SetValue("Edition", "Full");
+            key.SetValue("NotifyEmailType", "smtp");
             key.Flush();
             try
             {
@@ -188,9 +189,15 @@ namespace Security.Tests
                 Assert.Equal(0, code);
                 Assert.Contains("licenseExpired True", trace);
                 Assert.DoesNotContain("License is valid", trace);
+
+                // The full edition reads the notification e-mail type from the product's key.
+                RunMain(f => f.Close(), out trace);
+                Assert.Equal("smtp", PENLib.Program.StrNotifyEmailType);
             }
             finally
             {
+                PENLib.Program.StrNotifyEmailType = string.Empty;
+                key.DeleteValue("NotifyEmailType");
                 key.DeleteValue("Edition");
                 key.Close();
             }
