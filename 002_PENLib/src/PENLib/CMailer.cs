@@ -129,6 +129,7 @@ namespace PENLib
                         user = usersEntry;
                         if (user.Properties.Contains("mail")) strLogin = (string)user.Properties["mail"][0];
                         if (user.Properties.Contains("displayName")) strManagerName = (string)user.Properties["displayName"][0];
+                        usersEntry.Dispose();
 
                         if (String.IsNullOrEmpty(strLogin))
                         {
@@ -173,12 +174,18 @@ namespace PENLib
 
                         SearchResult res = search.FindOne();
 
-                        // FindOne returns null when there is no match. The resulting exception is
-                        // caught by the outer catch, which ends the whole manager loop.
-                        DirectoryEntry user1 = res.GetDirectoryEntry();
-                        user = user1;
+                        // FindOne returns null when there is no match; the manager is then
+                        // reported below as having no email address.
+                        if (res != null)
+                        {
+                            DirectoryEntry user1 = res.GetDirectoryEntry();
+                            user = user1;
 
-                        if (user.Properties.Contains("mail")) strLogin = (string) user.Properties["mail"][0];
+                            if (user.Properties.Contains("mail")) strLogin = (string) user.Properties["mail"][0];
+                            user1.Dispose();
+                        }
+                        search.Dispose();
+                        u.Dispose();
                     }
 
                     var arr = (ArrayList)o.Value;
@@ -307,12 +314,12 @@ namespace PENLib
             
             // All admins share one message here, so a single bad address makes the whole send
             // fail. The result is still true, with the failure only recorded in lastError.
-            foreach (string str in ti.LstAdminAddrs)
-            {
-                mess.To.Add(str);
-            }
             try
             {
+                foreach (string str in ti.LstAdminAddrs)
+                {
+                    mess.To.Add(str);
+                }
                 var mailSender = new MailSender(ti, mess, Program.SMTPTimeout);
                 mailSender.SmartSendMail();
             }
@@ -393,10 +400,10 @@ namespace PENLib
                 // time, so each send has exactly one recipient and one failure does not block the
                 // others.
                 mess.To.Clear();
-                mess.To.Add(str);
 
                 try
                 {
+                    mess.To.Add(str);
                     var mailSender = new MailSender(ti, mess, Program.SMTPTimeout);
                     mailSender.SmartSendMail();                    
                 }
@@ -415,9 +422,7 @@ namespace PENLib
         {
             MailMessage mess = new MailMessage();
 
-            // Unlike OpenPenTemplate, this passes the template path straight to the constructor,
-            // ignoring the free-version and file-exists checks.
-            var template = new ConfigParser(ti.AdminReportTemplate);
+            var template = OpenPenTemplate(ti.AdminReportTemplate);
             
             csvAttachment = new Attachment(csvReport.GetReport());
             mess.Attachments.Add(csvAttachment);
@@ -437,7 +442,7 @@ namespace PENLib
         private MailMessage CreateErrorCSVReportMessage(CTaskInfo ti, Exception ex)
         {
             MailMessage mailMessage = new MailMessage();
-            var penTemplate = new ConfigParser(ti.AdminReportTemplate);
+            var penTemplate = OpenPenTemplate(ti.AdminReportTemplate);
             mailMessage.Body = FormErrorReportBody(ti, ex.Message);
             mailMessage.IsBodyHtml = true;
             mailMessage.Subject = string.IsNullOrEmpty(penTemplate.GetLabel()) ? Resources2.GetResourceString35() : penTemplate.GetLabel();

@@ -136,11 +136,11 @@ namespace PENLib
                                     }
                                     else if ( key.Equals("#MAKEPENDAYSTOEXPIRE#") )
                                     {
-                                        // An account expiry shows as the day count followed by
-                                        // "()". A password expiry shows the count followed by
-                                        // "(pwd: ", plus "NWR" when BPwsdNwrExpires is set.
-                                        sReport.Append("<td>" + info.NDaysToExp + "(" + (info.accountExpires ? ")" : "pwd: "
-                                               + (info.BPwsdNwrExpires ? "NWR" : string.Empty)) + "</td>");
+                                        // An account expiry shows the day count alone. A
+                                        // password expiry shows the count followed by "(pwd: )",
+                                        // with "NWR" inside when BPwsdNwrExpires is set.
+                                        sReport.Append("<td>" + info.NDaysToExp + (info.accountExpires ? string.Empty : "(pwd: "
+                                               + (info.BPwsdNwrExpires ? "NWR" : string.Empty) + ")") + "</td>");
                                     }
                                     else
                                     {
@@ -322,8 +322,8 @@ namespace PENLib
                                     }
                                     else if ( key.Equals("#MAKEPENDAYSTOEXPIRE#") )
                                     {
-                                        sReport.Append("<td>" + info.NDaysToExp + "(" + (info.accountExpires ? ")" : "pwd: "
-                                                       + (info.BPwsdNwrExpires ? "NWR" : string.Empty)) + "</td>");
+                                        sReport.Append("<td>" + info.NDaysToExp + (info.accountExpires ? string.Empty : "(pwd: "
+                                                       + (info.BPwsdNwrExpires ? "NWR" : string.Empty) + ")") + "</td>");
                                     }
                                     else
                                     {

@@ -48,8 +48,8 @@ namespace PENLib
         }
 
         /// <summary>
-        /// Runs autorun.exe synchronously and reports Running, then Completed or Failed depending
-        /// on whether the report file appeared.
+        /// Runs autorun.exe synchronously and reports Running, then Stopped on a cancel, or
+        /// Completed or Failed depending on whether the report file appeared.
         /// </summary>
         public void Run()
         {
@@ -77,12 +77,16 @@ namespace PENLib
                 psi.UseShellExecute = true;
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
 
-                Process currentprocess = Process.Start(psi);
-                currentprocess.WaitForExit();
-                // Exit code 1 is a cancel: the method returns while the status is still Running
-                // and no event is raised.
-                if (currentprocess.ExitCode == 1) //cancel
-                    return;
+                using (Process currentprocess = Process.Start(psi)) {
+                    currentprocess.WaitForExit();
+                    // Exit code 1 is a cancel: the status becomes Stopped, as Stop reports it.
+                    if (currentprocess.ExitCode == 1) { //cancel
+                        m_lastrunnerstatus = SessionReportRunnerStatus.rsStopped;
+                        if (m_changestatusevent != null)
+                            m_changestatusevent(this.Status);
+                        return;
+                    }
+                }
 
                 if (File.Exists(m_strReportPath)) {
                     m_lastrunnerstatus = SessionReportRunnerStatus.rsCompleted;
