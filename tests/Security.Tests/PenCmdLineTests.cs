@@ -20,6 +20,11 @@ namespace Security.Tests
             return task;
         }
 
+        private class ParamsLine : CmdLineParser
+        {
+            public static string Of(CTaskInfo task) { return GetParamsLine(task); }
+        }
+
         [Fact]
         public void Options_SetTheTask_WithListsAndIntervals()
         {
@@ -32,8 +37,13 @@ namespace Security.Tests
             Assert.Equal(new object[] { "a@corp.example", "b@corp.example" }, task.LstAdminAddrs.ToArray());
             Assert.Equal(new object[] { "adm*", "svc?" }, task.LstUsersWildcards.ToArray());
             Assert.Equal(new[] { 14, 7, 3, 1 }, task.NDayExpPeriodNotify);
-            Assert.Empty(task.NSmsDayExpPeriodNotify);
+            Assert.Equal(new[] { 5 }, task.NSmsDayExpPeriodNotify);
             Assert.True(task.BNotifyUser);
+
+            string line = ParamsLine.Of(task);
+            Assert.Contains("-Admins=a@corp.example;b@corp.example;", line);
+            Assert.Contains("-UsrEx=14,7,3,1;", line);
+            Assert.Contains("-AlertSInterval=5;", line);
         }
 
         [Fact]

@@ -16,7 +16,7 @@ public class CmdLineParser
 {
     /// <summary>
     /// Splits list values (wildcards, OUs, groups) on parse and joins them when writing; admin
-    /// addresses are split on ';' instead.
+    /// addresses are split and joined on ';' instead.
     /// </summary>
     public static string Separator = ",";
     //Domain info
@@ -124,8 +124,8 @@ public class CmdLineParser
             if (!bRetVal)
                 break;
         }
-        // Without a -profile token, an OU-based task is saved under the encoded name of its first
-        // OU.
+        // Without a -profile token, an OU-based task that parsed is saved under the encoded name of
+        // its first OU.
         if (!_b_profile_selected)
         {
             if (ti.BisOU)
@@ -133,7 +133,8 @@ public class CmdLineParser
                 ti.Profile = ti.StrDomainName;
                 // Throws if BisOU is true but LstOUs is empty.
                 ti.profilenameforsessions = ti.LstOUs[0] as string;
-                ti.StoreTaskInfo(Path.Combine(HelperFunc.GetConsoleDefaultPath(), Shared_Methods.ConvertNormalToEncodedManObjName(ti.profilenameforsessions)));
+                if (bRetVal)
+                    ti.StoreTaskInfo(Path.Combine(HelperFunc.GetConsoleDefaultPath(), Shared_Methods.ConvertNormalToEncodedManObjName(ti.profilenameforsessions)));
             }
             Trace.WriteLine("saveprofile");
         }
@@ -280,12 +281,14 @@ public class CmdLineParser
         return bRetVal;
     }
 
-    //interval: sequence of four integers, otherwise an empty array
+    //interval: one integer or a sequence of four integers, otherwise an empty array
     private static int[] ParseInterval(string str)
     {
-        // A single number such as "7" gives an empty array, although GetParamsLine writes a
-        // one-element interval that way.
+        // A single number such as "7" gives a one-element array, the form GetParamsLine writes
+        // for a one-element interval.
         string[] arr_str = str.Split(",".ToCharArray());
+        if (arr_str.Length == 1 && str.Length > 0)
+            return new int[] { int.Parse(str) };
         if (arr_str.Length != 4)
             return new int[0];
         int[] arrInt = new int[4];
@@ -314,7 +317,7 @@ public class CmdLineParser
         OptionSMTPSrvPass, ti.SmtpPassOld,
 
         OptionSMTPNotifyAdmind, ti.BNotifyAdmins,
-        OptionAdmins, string.Join(Separator, (string[])ti.LstAdminAddrs.ToArray(typeof(string))),
+        OptionAdmins, string.Join(";", (string[])ti.LstAdminAddrs.ToArray(typeof(string))),
 
         OptionFilterAcc, ti.BFilterByAccountName,
         OptionWildcards, string.Join(Separator, (string[])ti.LstUsersWildcards.ToArray(typeof(string))),
