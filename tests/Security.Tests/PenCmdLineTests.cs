@@ -40,10 +40,12 @@ namespace Security.Tests
             Assert.Equal(new[] { 5 }, task.NSmsDayExpPeriodNotify);
             Assert.True(task.BNotifyUser);
 
-            string line = ParamsLine.Of(task);
-            Assert.Contains("-Admins=a@corp.example;b@corp.example;", line);
-            Assert.Contains("-UsrEx=14,7,3,1;", line);
-            Assert.Contains("-AlertSInterval=5;", line);
+            CTaskInfo back = CTaskInfo.GetDefault();
+            Assert.True(CmdLineParser.ParseParams(ParamsLine.Of(task), ref back));
+            Assert.Equal("corp.example", back.StrDomainName);
+            Assert.Equal(task.LstAdminAddrs.ToArray(), back.LstAdminAddrs.ToArray());
+            Assert.Equal(task.NDayExpPeriodNotify, back.NDayExpPeriodNotify);
+            Assert.Equal(task.NSmsDayExpPeriodNotify, back.NSmsDayExpPeriodNotify);
         }
 
         [Fact]

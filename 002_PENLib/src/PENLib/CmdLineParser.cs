@@ -303,12 +303,12 @@ public class CmdLineParser
     protected static string GetParamsLine(CTaskInfo ti)
     {
         // Names and values alternate, so with 32 options the highest index is 63; adding an option
-        // needs two new placeholders.
-        return string.Format("-{0}={1};-{2}={3};-{4}={5};-{6}={7};-{8}={9};" +
-        "-{10}={11};-{12}={13};-{14}={15};-{16}={17};-{18}={19};-{20}={21};-{22}={23};" +
-        "-{24}={25};-{26}={27};-{28}={29};-{30}={31};-{32}={33};-{34}={35};-{36}={37};" +
-        "-{38}={39};-{40}={41};-{42}={43};-{44}={45};-{46}={47};-{48}={49};-{50}={51};" +
-        "-{52}={53};-{54}={55};-{56}={57};-{58}={59};-{60}={61};-{62}={63}"
+        // needs two new placeholders. Options are separated by spaces, as ParseParams splits them.
+        return string.Format("-{0}={1} -{2}={3} -{4}={5} -{6}={7} -{8}={9} " +
+        "-{10}={11} -{12}={13} -{14}={15} -{16}={17} -{18}={19} -{20}={21} -{22}={23} " +
+        "-{24}={25} -{26}={27} -{28}={29} -{30}={31} -{32}={33} -{34}={35} -{36}={37} " +
+        "-{38}={39} -{40}={41} -{42}={43} -{44}={45} -{46}={47} -{48}={49} -{50}={51} " +
+        "-{52}={53} -{54}={55} -{56}={57} -{58}={59} -{60}={61} -{62}={63}"
             ,
         OptionDomainName, ti.StrDomainName,
         OptionSMTPSrv, ti.SmtpServer,
