@@ -116,6 +116,30 @@ namespace Security.Tests
             Assert.Contains("StringDecoder.DecodeString", trace.ToString());
             Assert.Equal("Edited", File.ReadAllText(path));
             Assert.False(File.Exists(path + ".tmp"));
+
+            // Save into a folder that is not there shows the error and the editor stays open; a
+            // template that cannot be read is shown as an error and Save cannot empty it.
+            var errors = new List<string>();
+            using (var ed = new PenTemplateEditor(new CTaskInfo(), Path.Combine(dir, "gone", "user.htm")))
+            {
+                Drive(() => Acts<PenTemplateEditor>(f => Click(f, "btnOk")),
+                      () => CloseMessageBox(errors),
+                      () => Acts<PenTemplateEditor>(f => Click(f, "btnCancel")));
+                Assert.Equal(DialogResult.Cancel, ed.ShowDialog());
+            }
+            PenTemplateEditor unread;
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Drive(() => CloseMessageBox(errors));
+                unread = new PenTemplateEditor(new CTaskInfo(), path);
+            }
+            using (unread)
+            {
+                Drive(() => Acts<PenTemplateEditor>(f => { Click(f, "btnOk"); Click(f, "btnCancel"); }));
+                Assert.Equal(DialogResult.Cancel, unread.ShowDialog());
+            }
+            Assert.Equal("Edited", File.ReadAllText(path));
+            Assert.Equal(new[] { "Pen Template Editor", "Pen Template Editor" }, errors);
         }
 
         [Fact]
@@ -130,8 +154,9 @@ namespace Security.Tests
                 bool pickerOpened = false;
                 Drive(() => Acts<OUSelection>(f => { lv.Items[0].Selected = true; Click(f, "buttonDelete"); Click(f, "buttonAdd"); }),
                       // The picker's object is looked up in the directory, which is not there:
-                      // nothing is added.
+                      // nothing is added and the error is shown.
                       () => Top() != dlg && Acts<Form>(p => { pickerOpened = true; Find<TextBox>(p, "textPath").Text = "LDAP://127.0.0.1:1/CN=x"; Click(p, "buttonOK"); }),
+                      () => CloseMessageBox(new List<string>()),
                       () => Acts<OUSelection>(f => Click(f, "buttonOK")));
                 Assert.Equal(DialogResult.OK, dlg.ShowDialog());
                 Assert.True(pickerOpened);
@@ -151,7 +176,8 @@ namespace Security.Tests
                 {
                     bool childOpened = false, import = false;
                     Drive(() => Acts<OUSelection>(f => { import = Find<Button>(f, "btnImport").Visible; Click(f, "buttonAdd"); }),
-                          () => { childOpened |= Application.OpenForms.OfType<SelectOUChild>().Any(); return Acts<OUSelection>(f => Click(f, "buttonOK")); });
+                          () => { childOpened |= Application.OpenForms.OfType<SelectOUChild>().Any(); return CloseMessageBox(new List<string>()); },
+                          () => Acts<OUSelection>(f => Click(f, "buttonOK")));
                     dlg.ShowDialog();
                     Assert.False(childOpened);
                     Assert.Equal(type == SelectionDialogType.Computers, import);

@@ -14,10 +14,7 @@ public class CNumericTextBox : TextBox {
                 int nVal = int.Parse(Text);
                 e.Cancel = nVal > nMaxVal;
                 if (e.Cancel) Text = nMaxVal.ToString();
-                // Overwrites the first result, so an over-maximum value is replaced by nMaxVal but
-                // focus is still released.
-                e.Cancel = nVal < nMinVal;
-                if (e.Cancel) Text = nMinVal.ToString();
+                if (nVal < nMinVal) { e.Cancel = true; Text = nMinVal.ToString(); }
             }
             catch (Exception) { e.Cancel = true; MessageBox.Show(Resources2.GetResourceString24(), Resources2.GetResourceString25(),MessageBoxButtons.OK,MessageBoxIcon.Error); }
         };

@@ -154,14 +154,18 @@ namespace PENLib
         /// </summary>
         private void InitializeDialog()
         {
-            // A missing or unreadable template opens the editor empty instead of failing, so Save
-            // would then write an empty template.
+            // A missing template opens the editor empty. One that exists but could not be read is
+            // shown as an error and Save is disabled, so it is not overwritten with empty text.
             try {
                 using (StreamReader reader = new StreamReader(strTemplatePath))
                     txtTemplateText.Text = reader.ReadToEnd();
             } catch (Exception ex) {
                 txtTemplateText.Text = String.Empty;
                 Trace.TraceError("Failed to initialize template editor. Error: " + ex);
+                if (File.Exists(strTemplatePath)) {
+                    btnOk.Enabled = false;
+                    MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
         /// <summary>
@@ -169,21 +173,24 @@ namespace PENLib
         /// </summary>
         private void OnbtnOk_Click(object x, EventArgs y)
         {
-            // Save errors are only traced, so the dialog still closes with OK when the file could
-            // not be written.
-            SaveTemplate(strTemplatePath);
-            DialogResult = DialogResult.OK;
+            // A save error is shown by SaveTemplate and the dialog stays open, so it closes with
+            // OK only when the file was written.
+            if (SaveTemplate(strTemplatePath))
+                DialogResult = DialogResult.OK;
         }
         /// <summary>
-        /// Saves the template
+        /// Saves the template; a failure is shown and gives false
         /// </summary>
-        private void SaveTemplate(string strPath)
+        private bool SaveTemplate(string strPath)
         {
             try {
                 using (StreamWriter writer = new StreamWriter(strPath))
                     writer.Write(this.txtTemplateText.Text);
+                return true;
             } catch (Exception ex) {
                 Trace.TraceError("Failed to save templates. Error: " + ex);
+                MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }
 
@@ -227,6 +234,7 @@ namespace PENLib
 
                 if (hklmKey != null) {
                     Object objTraceLevel = hklmKey.GetValue("TraceLevel");
+                    hklmKey.Close();
                     // The cast throws if the registry value is not a DWORD; the catch below then
                     // only traces it and the old level stays.
                     if (objTraceLevel != null)
@@ -302,6 +310,8 @@ namespace PENLib
             // the unsaved text.
             bool bDone = expPassFinder.DoQuery(strQuery, dsLDAPUsersSrch, expPassAge, ti, ref arrUsers, ref arrMissedUsers, new string[] { templatePath }
                 , out htblDisabled, out usersWithNoEmail);
+            dsLDAPUsersSrch.Dispose();
+            entryToSearch.Dispose();
 
             //send mail
             if (bDone && arrUsers.Count > 0) {

@@ -213,6 +213,7 @@ namespace PENLib.Utils
 			// The default naming context's distinguished name is read before the search and is
 			// used only in the error message.
 			string ldapPrefix = (string) entry.Properties["distinguishedName"][0];
+			entry.Dispose();
 						
 			try
 			{
@@ -220,6 +221,7 @@ namespace PENLib.Utils
 				DirectorySearcher ds = new DirectorySearcher(filt);
 
 				SearchResult sr = ds.FindOne();
+				ds.Dispose();
 				// An entry whose systemFlags is zero or negative counts as not found. A null
 				// result from FindOne also throws and reaches the same handler.
 				if (Int32.Parse(sr.Properties["systemFlags"][0].ToString()) <= 0)
@@ -281,12 +283,13 @@ namespace PENLib.Utils
 			try
 			{
 			
-				// One unresolved line gives a null SID, the ToString call throws, and the whole
-				// import returns an empty list.
+				// An unresolved line gives a null SID; AccNameToSID has shown its error and the line
+				// is skipped, so the other lines are still imported.
 				foreach (string str in candidatesForSID)
 				{
 					SecurityIdentifier accountSID = AccNameToSID(str);
-					SIDs.Add(accountSID.ToString());
+					if (accountSID != null)
+						SIDs.Add(accountSID.ToString());
 				}
 			}
 			catch (Exception e)
@@ -324,6 +327,9 @@ namespace PENLib.Utils
 						foreach (var item in lines)
 						{
 							var domain = item.Trim();
+							// Blank rows are skipped.
+							if (string.IsNullOrEmpty(domain))
+								continue;
 							// A non-empty row without a dot stops the import at that row. Rows
 							// added before it remain in the view.
 							if (!string.IsNullOrEmpty(domain) && !domain.Contains(@"."))
@@ -558,6 +564,7 @@ namespace PENLib.Utils
 				{
 					System.Diagnostics.Trace.TraceError("AddButton_Click: Error: " + ex.Message);
 					System.Diagnostics.Trace.TraceError("AddButton_Click: Trace: " + ex.StackTrace);
+					MessageBox.Show(this, ex.Message, productDispName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					this.Enabled = true;
 				}
 			});

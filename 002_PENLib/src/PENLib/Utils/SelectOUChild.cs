@@ -131,10 +131,12 @@ namespace PENLib.Utils
 							}
 							else
 							{
-								// If nothing is selected this is null, and the null comparison
-								// below finds no match, so a null item can be added.
+								// If nothing is selected this is null.
 								account = (string)cmbServiceAccounts.SelectedItem;
 							}
+							// An empty or null entry is not added.
+							if (string.IsNullOrEmpty(account))
+								return;
 							bool findCopy = false;
 							foreach (ListViewItem lvi in lvListView.Items)
 							{
@@ -221,8 +223,8 @@ namespace PENLib.Utils
 					bi.flags = 0x1000000;
 					if (!string.IsNullOrEmpty(_rootADsPath))
 					{
-						// Memory from StringToHGlobalAuto must be released with FreeHGlobal; this
-						// handler never releases it.
+						// Memory from StringToHGlobalAuto must be released with FreeHGlobal; it is
+						// freed once the browser is closed.
 						bi.rootPath = Marshal.StringToHGlobalAuto(_rootADsPath);
 					}
 					else
@@ -246,6 +248,8 @@ namespace PENLib.Utils
 							status = DsBrowseForContainer.ShowDialog(ref bi, out adsPath);
 						}
 					}
+					if (bi.rootPath != IntPtr.Zero)
+						Marshal.FreeHGlobal(bi.rootPath);
 
 					// A status of -1 is reported as an error; any status other than 1, including
 					// cancel, then leaves the text box unchanged.
@@ -411,6 +415,8 @@ namespace PENLib.Utils
 					{
 						outype = reslt.Properties["distinguishedName"][0].ToString();
 					}
+					deSearch.Dispose();
+					de.Dispose();
 				}
 				catch
 				{
