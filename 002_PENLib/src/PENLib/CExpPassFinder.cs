@@ -331,8 +331,8 @@ namespace PENLib
         private string BuildUserFilter(CTaskInfo task)
         {
             // Bit 2 in userAccountControl is ACCOUNTDISABLE, so disabled accounts are left out.
-            // The finished filter ORs this user filter with the normal-account sAMAccountType, so
-            // any normal account also matches.
+            // The finished filter ANDs this user filter with the normal-account sAMAccountType, so
+            // only normal accounts match.
             string sFilter = "(!(UserAccountControl:1.2.840.113556.1.4.803:=2))";
             if (task.BIgnoreUsersWithoutEmails)
                 sFilter = string.Format("(&{0}(mail=*))", sFilter);
@@ -343,7 +343,7 @@ namespace PENLib
                                         ? "(&{0}(pwdLastSet=*))"
                                         : "(&{0}(msDS-UserPasswordExpiryTimeComputed=*))",
                                     sFilter);
-            sFilter = string.Format("(|({0})({1}))", sFilter, GetAccountTypeFilter());
+            sFilter = string.Format("(&({0})({1}))", sFilter, GetAccountTypeFilter());
             sFilter = string.Format("({0})", sFilter);
             if ( Program.TraceLevel > 5 )
             {
@@ -406,11 +406,12 @@ namespace PENLib
 
             TraceTaskSettings(strFilter);
 
+            SearchResultCollection mySearchResultColl = null;
             try
             {
                 processedCount = 0;
                 progressStep = 1;
-                SearchResultCollection mySearchResultColl = mySearcher.FindAll();
+                mySearchResultColl = mySearcher.FindAll();
                 // The initial step of 1 keeps ReportProgress from dividing by zero when there is
                 // no progress bar.
                 progressStep = InitProgress(mySearchResultColl);
@@ -469,6 +470,8 @@ namespace PENLib
                 // Managers is handed out even when the query failed, so callers always get a
                 // table.
                 managersInternal = managers;
+                if (mySearchResultColl != null)
+                    mySearchResultColl.Dispose();
             }
         }
 
@@ -538,7 +541,15 @@ namespace PENLib
                 TraceUserIdentity(mySearchResultPE, data);
 
                 LogElapsed(stopWatch, "CopyExtensibleProperties: {0}");
-                EvaluateUser(mySearchResultPE, data);
+                // Console runs set the task's periods to each user's own days left, so those
+                // evaluations run one at a time.
+                if (Program.IsConsoleRun)
+                {
+                    lock (taskInfo)
+                        EvaluateUser(mySearchResultPE, data);
+                }
+                else
+                    EvaluateUser(mySearchResultPE, data);
 
                 LogElapsed(stopWatch, "End SearchResultElaborate: {0}");
 
@@ -1028,11 +1039,11 @@ namespace PENLib
                 {
                     if (searchResult.Properties.Contains("msDS-UserPasswordExpiryTimeComputed"))
                     {
-                        var sUserPasswordExpiryTimeComputed =
-                            searchResult.Properties["msDS-UserPasswordExpiryTimeComputed"][0].ToString();
-                        // The computed expiry time is formatted into an LDAP path and passed to
-                        // GetPwdAge, which then looks it up as a directory object.
-                        user.pwdAge = GetPwdAge(string.Format("LDAP://{0}", sUserPasswordExpiryTimeComputed));
+                        var userPasswordExpiryTimeComputed =
+                            Convert.ToInt64(searchResult.Properties["msDS-UserPasswordExpiryTimeComputed"][0]);
+                        // The computed expiry time is a file time, so the age is its distance from
+                        // pwdLastSet; Int64.MaxValue means the password never expires.
+                        user.pwdAge = userPasswordExpiryTimeComputed == Int64.MaxValue ? TimeSpan.MinValue : new TimeSpan(userPasswordExpiryTimeComputed - user.NPwdLastSet);
                         if (user.pwdAge == TimeSpan.MinValue)
                         {
                             user.NFlags = user.NFlags | 65536; //UF_DONT_EXPIRE_PASSWD
@@ -1070,6 +1081,8 @@ namespace PENLib
                     catch (Exception e)
                     {
                         Trace.WriteLine("Get Pwd age info using GetPssoObject fails: " + e);
+                        // As with a failed lookup in GetPwdAge, the domain maximum age stands in.
+                        user.pwdAge = domainPwdAge;
                     }
                     if (user.pwdAge == TimeSpan.MinValue)
                     {
@@ -1100,9 +1113,9 @@ namespace PENLib
                         {
                             Trace.WriteLine("Try to get user password age with property msDS-UserPasswordExpiryTimeComputed specified for user");
                         }
-                        var sUserPasswordExpiryTimeComputed =
-                            searchResult.Properties["msDS-UserPasswordExpiryTimeComputed"][0].ToString();
-                        user.pwdAge = GetPwdAge(string.Format("LDAP://{0}", sUserPasswordExpiryTimeComputed));
+                        var userPasswordExpiryTimeComputed =
+                            Convert.ToInt64(searchResult.Properties["msDS-UserPasswordExpiryTimeComputed"][0]);
+                        user.pwdAge = userPasswordExpiryTimeComputed == Int64.MaxValue ? TimeSpan.MinValue : new TimeSpan(userPasswordExpiryTimeComputed - user.NPwdLastSet);
                         if (user.pwdAge == TimeSpan.MinValue)
                         {
                             user.NFlags = user.NFlags | 65536; //UF_DONT_EXPIRE_PASSWD
@@ -1371,7 +1384,10 @@ namespace PENLib
                     {
                         foreach (string lcDn in (entry.Properties["memberOf"]))
                         {
-                            if ( !groupSidCache.ContainsKey( lcDn ) )
+                            bool isCached;
+                            lock ( groupSidCache )
+                                isCached = groupSidCache.ContainsKey( lcDn );
+                            if ( !isCached )
                             {
                                 var groupSids = GetGroupSidList( lcDn );
                                 // Another thread may have filled the same DN first; AddToCacheSafe
@@ -1379,9 +1395,12 @@ namespace PENLib
                                 AddToCacheSafe( groupSidCache, lcDn, groupSids );
                             }
 
+                            List<string> cachedSids;
+                            lock ( groupSidCache )
+                                cachedSids = groupSidCache[ lcDn ];
                             foreach ( string m in taskInfo.LstGroups )
                             {
-                                if ( groupSidCache[ lcDn ].Contains( m ) )
+                                if ( cachedSids.Contains( m ) )
                                 {
                                     isMember = true;
                                     break;
@@ -1433,12 +1452,15 @@ namespace PENLib
         {
             if (Pbar != null)
             {
-                processedCount++;
-                // The bar is redrawn every progressStep users (1% of the total) and on the last
-                // user.
-                if (((processedCount % progressStep) == 0) || (processedCount == Pbar.max))
+                lock (Pbar)
                 {
-                    Pbar.ShowProgress(processedCount, string.Format("User {0} of {1}", Pbar.current, Pbar.max));
+                    processedCount++;
+                    // The bar is redrawn every progressStep users (1% of the total) and on the last
+                    // user.
+                    if (((processedCount % progressStep) == 0) || (processedCount == Pbar.max))
+                    {
+                        Pbar.ShowProgress(processedCount, string.Format("User {0} of {1}", Pbar.current, Pbar.max));
+                    }
                 }
             }
         }
@@ -1673,9 +1695,12 @@ namespace PENLib
         {
             // Cache is keyed on the collection instance, so it only hits when the very same
             // collection object is passed again.
-            if (psoPwdAgeCache.ContainsKey(mySourcesResultPropertyValueCollection))
+            lock (psoPwdAgeCache)
             {
-                return psoPwdAgeCache[mySourcesResultPropertyValueCollection];
+                if (psoPwdAgeCache.ContainsKey(mySourcesResultPropertyValueCollection))
+                {
+                    return psoPwdAgeCache[mySourcesResultPropertyValueCollection];
+                }
             }
             if ( Program.TraceLevel > 5 )
             {
@@ -1769,9 +1794,12 @@ namespace PENLib
             try
             {
                 strParameter = EscapeLdapPsoPath(strParameter);
-                if (pwdAgeCache.ContainsKey(strParameter))
+                lock (pwdAgeCache)
                 {
-                    return pwdAgeCache[strParameter];
+                    if (pwdAgeCache.ContainsKey(strParameter))
+                    {
+                        return pwdAgeCache[strParameter];
+                    }
                 }
                 if ( Program.TraceLevel > 5 )
                 {
@@ -1796,7 +1824,7 @@ namespace PENLib
                         // msDS-MaximumPasswordAge is stored as a negative 100-ns interval split
                         // into two 32-bit halves; the sign is flipped so that, for example,
                         // -864000000000 (one day) becomes a positive TimeSpan of one day.
-                        var lValue = -(((long)li2.HighPart << 32) + li2.LowPart);
+                        var lValue = -(((long)li2.HighPart << 32) + (uint)li2.LowPart);
                         if ( Program.TraceLevel > 5 )
                         {
                             Trace.WriteLine("msDS-MaximumPasswordAge: " + lValue);
@@ -1981,6 +2009,7 @@ namespace PENLib
 
             string[] requiredProperty = new[] { "maxPwdAge" };
 
+            using (entry)
             using (var finder = new DirectorySearcher(entry, "(objectClass=*)", requiredProperty, SearchScope.Base))
             {
                 try
@@ -2151,9 +2180,9 @@ namespace PENLib
                         {
                             int l = buf.IndexOf('{');
                             int r = buf.IndexOf('}');
-                            // Only braces after position 0 are taken, so a key right at the start
-                            // of a line is not read.
-                            if (l > 0 && r > 0)
+                            // A key is read wherever its braces stand, also at the start of a
+                            // line.
+                            if (l >= 0 && r > 0)
                             {
                                 string key = buf.Substring(l + 1, r - l - 1);
                                 keys.Add(key);
@@ -2320,7 +2349,7 @@ namespace PENLib
                     sbx.Append( s );
                     sbx.Append( ")" );
                 }
-                sbx.Append( ")" );
+                sbx.Append( "))" );
             }
             catch ( Exception )
             {
@@ -2413,6 +2442,11 @@ namespace PENLib
             catch (Exception exc)
             {
                 Trace.TraceError(@"Reading rgistry parameters fails: {0}", exc);
+            }
+            finally
+            {
+                if (monitorOne != null)
+                    monitorOne.Close();
             }
 
             return searchTimeoutValue;
