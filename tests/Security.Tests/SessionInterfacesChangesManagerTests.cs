@@ -10,7 +10,7 @@ namespace Security.Tests;
 public class SessionInterfacesChangesManagerTests
 {
     [Fact]
-    public void SaveAndReadChanges_MissingFileGivesDefault()
+    public void SaveAndReadChanges_AlsoWhileAnotherReaderHasTheFile_MissingFileGivesDefault()
     {
         using var dir = new SessionInterfacesTempDir();
         var cm = new CM(dir.Path, eSessionProvider.espPen, CM.DefaultExtension);
@@ -18,6 +18,8 @@ public class SessionInterfacesChangesManagerTests
         cm.SaveChanges(new List<string> { "a changed", "b added" }, dump);
         Assert.Equal(new[] { dump + ".changes" }, dir.Names());
         Assert.Equal(new List<string> { "a changed", "b added" }, cm.ReadChanges<List<string>>(dump));
+        using (File.OpenRead(Path.Combine(dir.Path, dump + ".changes")))
+            Assert.Equal(new List<string> { "a changed", "b added" }, cm.ReadChanges<List<string>>(dump));
         Assert.Null(cm.ReadChanges<List<string>>("absent"));
     }
 

@@ -50,32 +50,51 @@ public class SessionInterfacesGuiTests
     private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
     private static bool On(Control parent, params string[] names) => names.All(n => Find<Control>(parent, n).Enabled);
 
-    private static void Copy(Mode mode, bool modal, Action<string> check)
+    // Runs the copier until its window closes by itself: whether it showed the library's error box, and the bar's value.
+    private static (bool, int) Run(Mode mode, bool modal, string[] sources, string dst)
     {
-        using var dir = new SessionInterfacesTempDir();
-        string src = Path.Combine(dir.Path, "src"), dst = Path.Combine(dir.Path, "dst");
-        Directory.CreateDirectory(Path.Combine(src, "sub", "deep"));
-        File.WriteAllText(Path.Combine(src, "a.txt"), "aaaa");
-        File.WriteAllText(Path.Combine(src, "sub", "deep", "b.txt"), "bb");
-        bool closed = false;
-        int ticks = 0;
+        bool closed = false, error = false;
+        int ticks = 0, value = 0;
         Sta(() =>
         {
-            var copier = new DirectoryCopier { Mode = mode, SourceItems = new[] { src }, Destination = dst };
+            var copier = new DirectoryCopier { Mode = mode, SourceItems = sources, Destination = dst };
             copier.FormClosed += (s, e) => closed = true;
             var pump = new Pump();
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(pump);
             var drain = new WTimer { Interval = 20, Enabled = true };
             drain.Tick += (s, e) => { pump.Drain(); if (++ticks > 1000) copier.Close(); }; // 20 s at most
+            var boxes = new WTimer { Interval = 50, Enabled = true }; // the error box stays open inside a drain tick
+            boxes.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourcesEx.MessageBoxCaption);
+                if (box != null) { error = true; box.Close(); }
+            };
             if (modal) copier.ShowDialog();
             else copier.Show();
             while (!closed) { Application.DoEvents(); Thread.Sleep(10); }
             drain.Stop();
+            boxes.Stop();
             SynchronizationContext.SetSynchronizationContext(previous);
             Assert.True(ticks <= 1000, "the window did not close by itself");
-            Assert.Equal(100, copier.ProgressBarValue);
+            value = copier.ProgressBarValue;
         });
+        return (error, value);
+    }
+
+    private static void Copy(Mode mode, bool modal, Action<string> check)
+    {
+        using var dir = new SessionInterfacesTempDir();
+        string src = Path.Combine(dir.Path, "src"), dst = Path.Combine(dir.Path, "dst"), top = Path.Combine(dir.Path, "top.txt");
+        Directory.CreateDirectory(Path.Combine(src, "sub", "deep"));
+        Directory.CreateDirectory(Path.Combine(dst, "src"));
+        File.WriteAllText(Path.Combine(src, "a.txt"), "aaaa");
+        File.WriteAllText(Path.Combine(src, "sub", "deep", "b.txt"), "bb");
+        File.WriteAllText(top, "top");
+        File.WriteAllText(Path.Combine(dst, "top.txt"), "old"); // the destination holds older copies
+        File.WriteAllText(Path.Combine(dst, "src", "a.txt"), "old");
+        Assert.Equal((false, 100), Run(mode, modal, new[] { top, src }, dst));
+        Assert.Equal("top", File.ReadAllText(Path.Combine(dst, "top.txt")));
         Assert.Equal("aaaa", File.ReadAllText(Path.Combine(dst, "src", "a.txt")));
         Assert.Equal("bb", File.ReadAllText(Path.Combine(dst, "src", "sub", "deep", "b.txt")));
         check(src);
@@ -86,6 +105,23 @@ public class SessionInterfacesGuiTests
 
     [Fact]
     public void DirectoryCopier_MoveWithShowDialog_RemovesTheSourceFolders() => Copy(Mode.Move, true, src => Assert.False(Directory.Exists(src)));
+
+    [Fact]
+    public void DirectoryCopier_CopiesEmptyFiles_IntoItsOwnFolderKeepsTheFile_FailureShowsTheErrorBox()
+    {
+        using var dir = new SessionInterfacesTempDir();
+        string src = Path.Combine(dir.Path, "src"), a = Path.Combine(src, "a.txt");
+        Directory.CreateDirectory(src);
+        File.WriteAllText(a, "");
+        Assert.Equal((false, 100), Run(Mode.Copy, false, new[] { src }, Path.Combine(dir.Path, "dst")));
+        Assert.True(File.Exists(Path.Combine(dir.Path, "dst", "src", "a.txt")));
+
+        File.WriteAllText(a, "aaaa");
+        Assert.Equal((true, 100), Run(Mode.Copy, true, new[] { src }, dir.Path)); // into its own folder: a.txt is itself
+        Assert.Equal("aaaa", File.ReadAllText(a));
+        Assert.Equal((false, 100), Run(Mode.Move, false, new[] { src }, dir.Path));
+        Assert.Equal("aaaa", File.ReadAllText(a));
+    }
 
     [Fact]
     public void Controls_CredsAndSmtpSettingsInAndOut_EnablingRules()

@@ -41,7 +41,10 @@ namespace sessioninterfaces
             }
             else
             {
-                new Process { StartInfo = { FileName = ReportFileName } }.Start();
+                using (Process process = new Process { StartInfo = { FileName = ReportFileName } })
+                {
+                    process.Start();
+                }
             }
         }
 

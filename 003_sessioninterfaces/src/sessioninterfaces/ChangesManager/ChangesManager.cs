@@ -61,10 +61,12 @@ namespace sessioninterfaces.ChangesManager
             string path_to_file = Path.Combine(m_pathToDump, dump_name + CustomExtension);
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            FileStream f = new FileStream(path_to_file, FileMode.Create);
-            formatter.Serialize(f, changes);
-            f.Flush();
-            f.Close();
+            using (FileStream f = new FileStream(path_to_file, FileMode.Create))
+            {
+                formatter.Serialize(f, changes);
+                f.Flush();
+                f.Close();
+            }
         }
 
         /// <summary>
@@ -85,7 +87,7 @@ namespace sessioninterfaces.ChangesManager
                 if (!File.Exists(path_to_file))
                     return default(T);
 
-                FileStream f = new FileStream(path_to_file, FileMode.Open);
+                FileStream f = new FileStream(path_to_file, FileMode.Open, FileAccess.Read);
                 try
                 {
                     try

@@ -266,11 +266,14 @@ namespace sessioninterfaces.Forms
                                     // Progress is reported before the copy and already counts this
                                     // file. The arithmetic is done in long, so 100 * bytesread
                                     // cannot overflow int; for example 500 of 2000 bytes reports
-                                    // 25.
-                                    this.backgroundWorker1.ReportProgress((int)((100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
+                                    // 25. Sources whose files are all empty total 0 bytes and report
+                                    // 100.
+                                    this.backgroundWorker1.ReportProgress((int)(this.denominator == 0 ? 100 : (100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
 
-                                    // Copy the source file to its destination
-                                    File.Copy(s, location);
+                                    // Copy the source file to its destination, replacing a file of the
+                                    // same name there. The source is never copied onto itself, which
+                                    // would empty it under Mono; that throws IOException instead.
+                                    File.Copy(s, location, !String.Equals(CopyFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase));
                                 }
                             }
                                 // check for directory
@@ -383,7 +386,14 @@ namespace sessioninterfaces.Forms
                                     bytesread += CopyFile.Length;
 
                                     string location = Path.Combine(destination, CopyFile.Name); //Build file path after copy
-                                    this.backgroundWorker1.ReportProgress((int)((100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
+                                    this.backgroundWorker1.ReportProgress((int)(this.denominator == 0 ? 100 : (100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
+
+                                    // A file of the same name in the destination is replaced, unless
+                                    // it is the source file itself
+                                    if (File.Exists(location) && !String.Equals(CopyFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        File.Delete(location);
+                                    }
 
                                     // Copy the source file to its destination
                                     File.Move(s, location);
@@ -439,7 +449,10 @@ namespace sessioninterfaces.Forms
                                     }
                                     catch {}
                                 }
-                                catch { }
+                                catch (Exception ex)
+                                {
+                                    Trace.TraceError(ex.ToString());
+                                }
                             }
                         }
                         catch (UnauthorizedAccessException ex)
@@ -475,11 +488,15 @@ namespace sessioninterfaces.Forms
         }
 
         /// <summary>
-        /// Closes the form whether the work finished, was cancelled or threw. e.Error is not
-        /// examined.
+        /// Closes the form whether the work finished, was cancelled or threw. When it threw, the
+        /// error is shown first.
         /// </summary>
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                ErrorHandlerHelper.ErrorBox(this.labelCopying.Text, e.Error, this);
+            }
             this.Close();
         }
 

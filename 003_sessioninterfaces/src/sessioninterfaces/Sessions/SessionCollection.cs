@@ -6,8 +6,8 @@ namespace sessioninterfaces.Sessions
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// List-backed and allows duplicates. Add, Remove, RemoveAt and Clear raise events so that
-    /// owners such as SessionManager can track changes.
+    /// List-backed and allows duplicates. Add, Remove, RemoveAt, Clear and the indexer raise events
+    /// so that owners such as SessionManager can track changes.
     /// </summary>
     public class SessionCollection<T> : ICollection<T>, IEnumerable<T>, ISessionCollection<T>, IEnumerable where T: ISession
     {
@@ -138,10 +138,13 @@ namespace sessioninterfaces.Sessions
             {
                 return this.items[index];
             }
-            // Replaces the item without raising any event.
+            // Raises RemoveEvent for the replaced item, then AddEvent for the new one.
             set
             {
+                T element = this.items[index];
                 this.items[index] = value;
+                this.OnRemoveEvent(new CollectionChangedEventArgs<T>(element));
+                this.OnAddEvent(new CollectionChangedEventArgs<T>(value));
             }
         }
 
