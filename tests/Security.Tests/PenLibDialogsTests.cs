@@ -187,6 +187,9 @@ namespace Security.Tests
 
             string names = Path.Combine(dir, "computers.txt");
             File.WriteAllText(names, "PC01" + Environment.NewLine + "PC02");
+            // Mono's file dialog falls back to the Desktop folder, and stops at a message box where there is none.
+            string oldDesktop = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", dir);
             using (var dlg = new OUSelection(new ArrayList(), "Prod", SelectionDialogType.Computers, "Title", "Text"))
             {
                 Drive(() => Acts<OUSelection>(f => Click(f, "btnImport")),
@@ -196,6 +199,7 @@ namespace Security.Tests
                 dlg.ShowDialog();
                 Assert.Equal(0, Find<ListView>(dlg, "listView1").Items.Count);
             }
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", oldDesktop);
             // The names are read and looked up in the directory, which is not there.
             Assert.Contains("GetSIDsFromText", trace.ToString());
         }
