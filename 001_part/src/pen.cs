@@ -15,9 +15,9 @@ internal sealed class NotificationSender
 {
     protected CTaskInfo TaskInfo;
     private Hashtable MAdminsMngs;
-    public NotificationSender(CTaskInfo old_taskInfo)
+    public NotificationSender(CTaskInfo taskInfo)
     {
-        TaskInfo = old_taskInfo;
+        TaskInfo = taskInfo;
     }
     public void SendNotifications()
     {
@@ -133,8 +133,7 @@ internal sealed class NotificationSender
     /// </summary>
     string SessionProfileName()
     {
-        string w_name = TaskInfo.BisOU ? ((String.IsNullOrEmpty(TaskInfo.profilenameforsessions))?TaskInfo.LstOUs[0].ToString():TaskInfo.profilenameforsessions) : TaskInfo.StrDomainName;
-        return w_name;
+        return TaskInfo.BisOU ? ((String.IsNullOrEmpty(TaskInfo.profilenameforsessions))?TaskInfo.LstOUs[0].ToString():TaskInfo.profilenameforsessions) : TaskInfo.StrDomainName;
     }
 }
 
@@ -395,8 +394,8 @@ internal static class AppStartup
                 if (value != null)
                 {
                     // An empty string in the registry keeps the current NotifyEmailType.
-                    string test = (string)value;
-                    if (!string.IsNullOrEmpty(test)) NotifyEmailType = test;
+                    string emailType = (string)value;
+                    if (!string.IsNullOrEmpty(emailType)) NotifyEmailType = emailType;
                 }
                 PENLib.Program.StrNotifyEmailType = NotifyEmailType;
             }
