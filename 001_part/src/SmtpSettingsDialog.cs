@@ -16,9 +16,9 @@ public sealed class SmtpSettingsDialog : Form
     private CheckBox chkIgnoreExpired;
     private Label label1;
     private Button btnTemplate;
-    private Label smtpUserNameLabel;
-    private TextBox txtSmtpPass;
     private Label smtpPasswordLabel;
+    private TextBox txtSmtpPass;
+    private Label smtpUserNameLabel;
     private TextBox txtSmtpUserName;
     private CheckBox chkSmtpAuthUse;
     private Button cmdOK;
@@ -56,7 +56,7 @@ public sealed class SmtpSettingsDialog : Form
         // paid controls are both on. Changing Checked here fires checkBox1_CheckedChanged, which
         // enables the text boxes.
         chkSmtpAuthUse.Checked = ti.SmtpAuth && AppStartup.IsFullVersion && TaskInfo.BCommercialControlsEnabled;
-        smtpPasswordLabel.Enabled = smtpUserNameLabel.Enabled = chkSmtpAuthUse.Checked;
+        smtpUserNameLabel.Enabled = smtpPasswordLabel.Enabled = chkSmtpAuthUse.Checked;
         chkSmtpAuthUse.Enabled = TaskInfo.BCommercialControlsEnabled;
         txtSmtpUserName.Text = ti.SmtpUserName;
         txtSmtpPass.Text = ti.SmtpPass;
@@ -102,9 +102,9 @@ public sealed class SmtpSettingsDialog : Form
         this.chkIgnoreExpired = new CheckBox();
         this.label1 = new Label();
         this.btnTemplate = new Button();
-        this.smtpUserNameLabel = new Label();
-        this.txtSmtpPass = new TextBox();
         this.smtpPasswordLabel = new Label();
+        this.txtSmtpPass = new TextBox();
+        this.smtpUserNameLabel = new Label();
         this.txtSmtpUserName = new TextBox();
         this.chkSmtpAuthUse = new CheckBox();
         this.cmdOK = new Button();
@@ -169,13 +169,13 @@ public sealed class SmtpSettingsDialog : Form
         this.btnTemplate.Text = CLocalization.SIGN_IN_EDIT;
         this.btnTemplate.UseVisualStyleBackColor = true;
         this.btnTemplate.Click += new System.EventHandler(this.buttTemplate_Click);
-        this.smtpUserNameLabel.Anchor = (AnchorStyles.Bottom);
-        this.smtpUserNameLabel.AutoSize = true;
-        this.smtpUserNameLabel.Location = new System.Drawing.Point(32, 320);
-        this.smtpUserNameLabel.Name = "smtpUserNameLabel";
-        this.smtpUserNameLabel.Size = new System.Drawing.Size(56, 13);
-        this.smtpUserNameLabel.TabIndex = 15;
-        this.smtpUserNameLabel.Text = CLocalization.SIGN_IN_PASSWORD;
+        this.smtpPasswordLabel.Anchor = (AnchorStyles.Bottom);
+        this.smtpPasswordLabel.AutoSize = true;
+        this.smtpPasswordLabel.Location = new System.Drawing.Point(32, 320);
+        this.smtpPasswordLabel.Name = "smtpPasswordLabel";
+        this.smtpPasswordLabel.Size = new System.Drawing.Size(56, 13);
+        this.smtpPasswordLabel.TabIndex = 15;
+        this.smtpPasswordLabel.Text = CLocalization.SIGN_IN_PASSWORD;
         this.txtSmtpPass.Anchor = (AnchorStyles.Bottom);
         this.txtSmtpPass.Enabled = false;
         this.txtSmtpPass.Location = new System.Drawing.Point(93, 315);
@@ -183,13 +183,13 @@ public sealed class SmtpSettingsDialog : Form
         this.txtSmtpPass.Size = new System.Drawing.Size(244, 20);
         this.txtSmtpPass.TabIndex = 16;
         this.txtSmtpPass.UseSystemPasswordChar = true;
-        this.smtpPasswordLabel.Anchor = (AnchorStyles.Bottom);
-        this.smtpPasswordLabel.AutoSize = true;
-        this.smtpPasswordLabel.Location = new System.Drawing.Point(32, 294);
-        this.smtpPasswordLabel.Name = "smtpPasswordLabel";
-        this.smtpPasswordLabel.Size = new System.Drawing.Size(61, 13);
-        this.smtpPasswordLabel.TabIndex = 13;
-        this.smtpPasswordLabel.Text = CLocalization.SIGN_IN_USERNAME;
+        this.smtpUserNameLabel.Anchor = (AnchorStyles.Bottom);
+        this.smtpUserNameLabel.AutoSize = true;
+        this.smtpUserNameLabel.Location = new System.Drawing.Point(32, 294);
+        this.smtpUserNameLabel.Name = "smtpUserNameLabel";
+        this.smtpUserNameLabel.Size = new System.Drawing.Size(61, 13);
+        this.smtpUserNameLabel.TabIndex = 13;
+        this.smtpUserNameLabel.Text = CLocalization.SIGN_IN_USERNAME;
         this.txtSmtpUserName.Anchor = (AnchorStyles.Bottom);
         this.txtSmtpUserName.Enabled = false;
         this.txtSmtpUserName.Location = new System.Drawing.Point(93, 292);
@@ -362,9 +362,9 @@ public sealed class SmtpSettingsDialog : Form
         this.Controls.Add(this.cbFilterByAccountName);
         this.Controls.Add(this.cmdOK);
         this.Controls.Add(this.cmdCancel);
-        this.Controls.Add(this.smtpUserNameLabel);
-        this.Controls.Add(this.txtSmtpPass);
         this.Controls.Add(this.smtpPasswordLabel);
+        this.Controls.Add(this.txtSmtpPass);
+        this.Controls.Add(this.smtpUserNameLabel);
         this.Controls.Add(this.txtSmtpUserName);
         this.Controls.Add(this.chkSmtpAuthUse);
         this.Controls.Add(this.label1);
@@ -408,8 +408,8 @@ public sealed class SmtpSettingsDialog : Form
     {
         txtSmtpUserName.Enabled = chkSmtpAuthUse.Checked;
         txtSmtpPass.Enabled = chkSmtpAuthUse.Checked;
-        smtpPasswordLabel.Enabled = chkSmtpAuthUse.Checked;
         smtpUserNameLabel.Enabled = chkSmtpAuthUse.Checked;
+        smtpPasswordLabel.Enabled = chkSmtpAuthUse.Checked;
     }
     private void checkBox1_CheckedChanged(object sender, EventArgs e)
     {
@@ -419,7 +419,7 @@ public sealed class SmtpSettingsDialog : Form
 
         if (bIsErrorMessageShow)
         {
-            smtpPasswordLabel.Enabled = smtpUserNameLabel.Enabled = false;
+            smtpUserNameLabel.Enabled = smtpPasswordLabel.Enabled = false;
             // BCommercialControlsEnabled is written straight onto TaskInfo, not in cmdOK_Click.
             // Cancel does not undo it.
             chkSmtpAuthUse.Checked = TaskInfo.BCommercialControlsEnabled = false;
@@ -486,7 +486,7 @@ public sealed class SmtpSettingsDialog : Form
 
         if (bIsErrorMessageShow)
         {
-            smtpPasswordLabel.Enabled = smtpUserNameLabel.Enabled = false;
+            smtpUserNameLabel.Enabled = smtpPasswordLabel.Enabled = false;
             chkSmtpAuthUse.Checked = TaskInfo.BCommercialControlsEnabled = false;
             chkSmtpAuthUse.Enabled = false;
             chkSmtpUseSSL.Checked = TaskInfo.BCommercialControlsEnabled = false;
