@@ -37,9 +37,7 @@ public sealed class SmtpSettingsDialog : Form
     {
         // Each character of DOT_COMMA is a separator, and empty pieces are dropped. With a
         // semicolon separator, "a;;b;" gives [a, b], and blank text gives an empty list.
-        string[] ar = sArr.Split(TaskForm.DOT_COMMA.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-        var arl = new ArrayList(ar);
-        return arl;
+        return new ArrayList(sArr.Split(TaskForm.DOT_COMMA.ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
     }
     public CTaskInfo TaskInfo;
 
@@ -53,7 +51,7 @@ public sealed class SmtpSettingsDialog : Form
         TaskInfo = ti;
         picSnapshotSmall.Image = targetDialogPictureBox.Image;
         // Authentication starts checked only when the task asks for it and the full edition and
-        // paid controls are both on. Changing Checked here fires checkBox1_CheckedChanged, which
+        // paid controls are both on. Changing Checked here fires chkSmtpAuthUse_CheckedChanged, which
         // enables the text boxes.
         chkSmtpAuthUse.Checked = ti.SmtpAuth && AppStartup.IsFullVersion && TaskInfo.BCommercialControlsEnabled;
         smtpUserNameLabel.Enabled = smtpPasswordLabel.Enabled = chkSmtpAuthUse.Checked;
@@ -77,8 +75,7 @@ public sealed class SmtpSettingsDialog : Form
         checkBoxWorkOnlyWithFineGrandedPolicies.Checked = TaskInfo.IsWorkOnlyWithFineGrandedPolicies;
         chkSmtpUseSSL.Enabled = TaskInfo.BCommercialControlsEnabled;
         // Joins with the whole DOT_COMMA string, so SplitArray reads back the same list.
-        var ar = (string[])TaskInfo.LstUsersWildcards.ToArray(typeof(string));
-        tbWildcardsByAccountName.Text = String.Join(TaskForm.DOT_COMMA, ar);
+        tbWildcardsByAccountName.Text = String.Join(TaskForm.DOT_COMMA, (string[])TaskInfo.LstUsersWildcards.ToArray(typeof(string)));
     }
     /// <summary>
     /// Designer-style disposal: components are released only on an explicit Dispose, not from a
@@ -168,7 +165,7 @@ public sealed class SmtpSettingsDialog : Form
         this.btnTemplate.TabIndex = 2;
         this.btnTemplate.Text = CLocalization.SIGN_IN_EDIT;
         this.btnTemplate.UseVisualStyleBackColor = true;
-        this.btnTemplate.Click += new System.EventHandler(this.buttTemplate_Click);
+        this.btnTemplate.Click += new System.EventHandler(this.btnTemplate_Click);
         this.smtpPasswordLabel.Anchor = (AnchorStyles.Bottom);
         this.smtpPasswordLabel.AutoSize = true;
         this.smtpPasswordLabel.Location = new System.Drawing.Point(32, 320);
@@ -204,7 +201,7 @@ public sealed class SmtpSettingsDialog : Form
         this.chkSmtpAuthUse.TabIndex = 12;
         this.chkSmtpAuthUse.Text = CLocalization.SIGN_IN_AUTH;
         this.chkSmtpAuthUse.UseVisualStyleBackColor = true;
-        this.chkSmtpAuthUse.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+        this.chkSmtpAuthUse.CheckedChanged += new System.EventHandler(this.chkSmtpAuthUse_CheckedChanged);
         this.cmdOK.Anchor = (AnchorStyles.Bottom);
         this.cmdOK.Location = new System.Drawing.Point(182, 536);
         this.cmdOK.Name = "cmdOK";
@@ -387,12 +384,11 @@ public sealed class SmtpSettingsDialog : Form
         this.ResumeLayout(false);
         this.PerformLayout();
     }
-    private void buttTemplate_Click(object sender, EventArgs e)
+    private void btnTemplate_Click(object sender, EventArgs e)
     {
         // A false result from ShowPages means the pages could not be shown, so the user gets a
         // warning instead.
-        bool ShowHelpWindow = EllaVanLib.TaskScheduler.CScheduledTaskMaster.ShowPages();
-        if (!ShowHelpWindow)
+        if (!EllaVanLib.TaskScheduler.CScheduledTaskMaster.ShowPages())
         {
             MessageBox.Show(DialogMessages.FeatureHelpMessage(),
                             DialogMessages.Caption(),
@@ -411,11 +407,11 @@ public sealed class SmtpSettingsDialog : Form
         smtpUserNameLabel.Enabled = chkSmtpAuthUse.Checked;
         smtpPasswordLabel.Enabled = chkSmtpAuthUse.Checked;
     }
-    private void checkBox1_CheckedChanged(object sender, EventArgs e)
+    private void chkSmtpAuthUse_CheckedChanged(object sender, EventArgs e)
     {
         // In the free edition, ticking the box resets it. Setting Checked to false inside this
         // handler fires it again, and that second call runs the else branch.
-        var bIsErrorMessageShow = false || (!AppStartup.IsFullVersion && chkSmtpAuthUse.Checked);
+        var bIsErrorMessageShow = !AppStartup.IsFullVersion && chkSmtpAuthUse.Checked;
 
         if (bIsErrorMessageShow)
         {
@@ -480,9 +476,9 @@ public sealed class SmtpSettingsDialog : Form
     }
     private void chkSmtpUseSSL_CheckedChanged(object sender, EventArgs e)
     {
-        // This is the same free-edition reset as checkBox1_CheckedChanged. Either box locks both
+        // This is the same free-edition reset as chkSmtpAuthUse_CheckedChanged. Either box locks both
         // the authentication and SSL options.
-        var bIsErrorMessageShow = false || (!AppStartup.IsFullVersion && chkSmtpUseSSL.Checked);
+        var bIsErrorMessageShow = !AppStartup.IsFullVersion && chkSmtpUseSSL.Checked;
 
         if (bIsErrorMessageShow)
         {

@@ -98,7 +98,7 @@ namespace Security.Tests
             using (new TempDataHome())
             {
                 SmtpSettingsDialog dialog = Open(CTaskInfo.GetDefault(), false);
-                MethodInfo click = typeof(SmtpSettingsDialog).GetMethod("buttTemplate_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo click = typeof(SmtpSettingsDialog).GetMethod("btnTemplate_Click", BindingFlags.NonPublic | BindingFlags.Instance);
                 CScheduledTaskMaster.SetJobName(@"\Pen_Schedule");
 
                 var host = new Form();
