@@ -8,7 +8,7 @@ namespace sessioninterfaces
         /// <summary>
         /// ReflectiveFilter cannot create its results collection.
         /// </summary>
-        public static string De
+        public static string The_collection_type_must_have_a_default_constructor
         {
             get
             {

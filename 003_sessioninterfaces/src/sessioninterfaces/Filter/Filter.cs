@@ -26,14 +26,14 @@ internal sealed class FilterCriterion
     /// <summary>
     /// default constructor
     /// </summary>
-    /// <param name="par_name">parameter name</param>
-    /// <param name="parameter_value">parameter value</param>
-    /// <param name="type">filter clause</param>
-    public FilterCriterion(String par_name, IComparable parameter_value, FilterClause type)
+    /// <param name="parameterName">parameter name</param>
+    /// <param name="value">parameter value</param>
+    /// <param name="clause">filter clause</param>
+    public FilterCriterion(String parameterName, IComparable value, FilterClause clause)
     {
-        this.parameter_name = par_name;
-        this.value = parameter_value;
-        this.clause = type;
+        this.parameter_name = parameterName;
+        this.value = value;
+        this.clause = clause;
     }
 
     /// <summary>
@@ -84,29 +84,29 @@ internal sealed class FilterCollection : IEnumerable
     /// <summary>
     /// adds value to the temp dictionary
     /// </summary>
-    /// <param name="tum_val">parameter value</param>
+    /// <param name="criterion">parameter value</param>
     /// <param name="operand">filter clause</param>
-    public void AddClause(FilterCriterion tum_val, sessioninterfaces.Filter.FilterOperand operand)
+    public void AddClause(FilterCriterion criterion, sessioninterfaces.Filter.FilterOperand operand)
     {
-        m_Dictionary.Add(tum_val, operand);
+        m_Dictionary.Add(criterion, operand);
     }
     
     /// <summary>
     /// adds FilterCriterion to the dictionary
     /// </summary>
-    /// <param name="tum_val">FilterCriterion</param>
-    public void AddOrClause(FilterCriterion tum_val)
+    /// <param name="criterion">FilterCriterion</param>
+    public void AddOrClause(FilterCriterion criterion)
     {
-        m_Dictionary.Add(tum_val, sessioninterfaces.Filter.FilterOperand.Or);
+        m_Dictionary.Add(criterion, sessioninterfaces.Filter.FilterOperand.Or);
     }
     
     /// <summary>
     /// parameter presence determination
     /// </summary>
-    /// <param name="tum_val">filter parameter</param>
-    public bool ContainsClause(FilterCriterion tum_val)
+    /// <param name="criterion">filter parameter</param>
+    public bool ContainsClause(FilterCriterion criterion)
     {
-        return m_Dictionary.ContainsKey(tum_val);
+        return m_Dictionary.ContainsKey(criterion);
     }
     
     /// <summary>

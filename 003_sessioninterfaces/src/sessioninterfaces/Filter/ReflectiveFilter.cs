@@ -11,33 +11,33 @@ namespace sessioninterfaces.Filter
 	public sealed class ReflectiveFilter<TClass, TCollection> where TCollection : ICollection<TClass>, new()
 	{
 		// Holds the clause/operands for passing to filter
-		private FilterCollection hashclause;
+		private FilterCollection clauses;
 
 		// Populated with the items left after filtering
-		private TCollection collectionresults;
+		private TCollection results;
 
         public ReflectiveFilter()
         {
             // Create a new clause set
-            hashclause = new FilterCollection();
+            clauses = new FilterCollection();
 
             try
             {
                 // Set the results to a new collection
-                collectionresults = ((default(TCollection) != null) ? default(TCollection) : Activator.CreateInstance<TCollection>());
+                results = ((default(TCollection) != null) ? default(TCollection) : Activator.CreateInstance<TCollection>());
             }
             catch (System.MemberAccessException)
             {
-                throw new System.MemberAccessException(LanguageStorage.De);
+                throw new System.MemberAccessException(LanguageStorage.The_collection_type_must_have_a_default_constructor);
             }
         }
 
         public void AddFilter(string property, IComparable obj, FilterClause fc, FilterOperand fo)
         {
-            FilterCriterion RC = new FilterCriterion(property,
+            FilterCriterion criterion = new FilterCriterion(property,
                         obj, fc);
 
-            hashclause.AddClause(RC, fo);
+            clauses.AddClause(criterion, fo);
         }
 
 
@@ -46,26 +46,26 @@ namespace sessioninterfaces.Filter
         /// </summary>
         public void AddFilter(string property, IComparable obj, FilterClause fc)
         {
-            FilterCriterion RC = new FilterCriterion(property,
+            FilterCriterion criterion = new FilterCriterion(property,
                         obj, fc);
 
-            hashclause.AddOrClause(RC);
+            clauses.AddOrClause(criterion);
         }
 
         public TCollection Filter(TCollection collection)
         {
             // Check to see if any filters were added
-            if ((hashclause.ClauseCount() == 0))
+            if ((clauses.ClauseCount() == 0))
             {
                 // No filters - returning original list
                 return collection;
             }
 
-            FilterRunner runner = new FilterRunner(hashclause);
-            runner.Apply(collection, collectionresults);
+            FilterRunner runner = new FilterRunner(clauses);
+            runner.Apply(collection, results);
 
             // Return the list
-            return collectionresults;
+            return results;
         }
 
         private sealed class FilterRunner
@@ -94,17 +94,17 @@ namespace sessioninterfaces.Filter
                         bool previous = true;
 
                         // Loop through the clause operands
-                        foreach (KeyValuePair<FilterCriterion, FilterOperand> dictionaryclause in clauses)
+                        foreach (KeyValuePair<FilterCriterion, FilterOperand> clause in clauses)
                         {
-                            flag = FilterEvaluator<TClass>.Matches(item, dictionaryclause.Key);
+                            flag = FilterEvaluator<TClass>.Matches(item, clause.Key);
 
                             // Last operand was an Or, and last value was true
-                            if (flag && dictionaryclause.Value == FilterOperand.Or)
+                            if (flag && clause.Value == FilterOperand.Or)
                             {
                                 break;
                             }
 
-                            if (dictionaryclause.Value == FilterOperand.And)
+                            if (clause.Value == FilterOperand.And)
                             {
                                 flag = (!flag ? false : previous);
                                 previous = flag;
