@@ -28,7 +28,7 @@ namespace sessioninterfaces
 
 
             // On a major OS version below 6 a message is shown and no process is started.
-            if (int.Parse(Environment.OSVersion.Version.Major.ToString()) < 6)
+            if (Environment.OSVersion.Version.Major < 6)
             {
                 str_params = string.Empty;
                 MessageBox.Show(LabelResources.GetLabelText(), StringResources.ResourceText23(),

@@ -27,10 +27,9 @@ namespace sessioninterfaces
         /// </summary>
         public static object GetValue(object key)
         {
-            object obj2 = null;
             if (!icons.ContainsKey(key))
             {
-                return obj2;
+                return null;
             }
             return icons[key];
         }

@@ -19,13 +19,13 @@ namespace sessioninterfaces
         /// </summary>
         public static string ReportFilePath(string _EllaVanChangeReporterReportFolderPath, string providerDisplayName, string reportFileName, bool createIfNotExists)
         {
-            string extension = Path.Combine(_EllaVanChangeReporterReportFolderPath, providerDisplayName);
-            if (createIfNotExists && !Directory.Exists(extension))
+            string path = Path.Combine(_EllaVanChangeReporterReportFolderPath, providerDisplayName);
+            if (createIfNotExists && !Directory.Exists(path))
             {
-                Directory.CreateDirectory(extension);
+                Directory.CreateDirectory(path);
             }
-            extension = Path.Combine(extension, reportFileName);
-            return extension;
+            path = Path.Combine(path, reportFileName);
+            return path;
         }
 
         /// <summary>

@@ -14,10 +14,10 @@ namespace sessioninterfaces
         /// </summary>
         public static string GetConfigurationRepositary(bool bFullVersion)
         {
-            string objectName = Shared_Methods.GetConsoleDefaultRepositaryPath();
+            string repositoryPath = Shared_Methods.GetConsoleDefaultRepositaryPath();
             if (!bFullVersion)
             {
-                return objectName;
+                return repositoryPath;
             }
             try
             {
@@ -25,16 +25,16 @@ namespace sessioninterfaces
                 string typeName = "NCM_Installation.NCM_InstallationHelper";
                 ObjectHandle handle = Activator.CreateInstanceFrom(strAssemblyPath, typeName);
                 INCMInstallationHelper helper = (INCMInstallationHelper) handle.Unwrap();
-                objectName = helper.Configuration_Settings_RepositorySettings_StoreDataPath;
+                repositoryPath = helper.Configuration_Settings_RepositorySettings_StoreDataPath;
                 // Drops the helper reference before Perform_GC.
                 helper = null;
                 Shared_Methods.Perform_GC();
-                return objectName;
+                return repositoryPath;
             }
             catch (Exception exception)
             {
                 Trace.TraceError("GetConfigurationRepositary|error:" + exception.ToString());
-                return objectName;
+                return repositoryPath;
             }
         }
     }

@@ -178,9 +178,7 @@ namespace sessioninterfaces.ChangesManager
         /// <returns>changes file name</returns>
         public string ConstructChangesFileName(DateTime dt,string extension)
         {
-            string dump_file_name = String.Empty;
-            dump_file_name = AD_Utils.ConstructFileName(dt) + "_" + extension;
-            return dump_file_name;
+            return AD_Utils.ConstructFileName(dt) + "_" + extension;
         }
     }
 }

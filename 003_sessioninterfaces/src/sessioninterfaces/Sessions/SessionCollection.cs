@@ -80,10 +80,8 @@ namespace sessioninterfaces.Sessions
         /// </summary>
         public void Clear()
         {
-            T element = default(T);
-            foreach (T local2 in this.items)
+            foreach (T element in this.items)
             {
-                element = local2;
                 this.OnRemoveEvent(new CollectionChangedEventArgs<T>(element));
             }
             this.items.Clear();

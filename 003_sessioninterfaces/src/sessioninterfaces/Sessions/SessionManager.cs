@@ -132,11 +132,11 @@ namespace sessioninterfaces.Sessions
             this.shadow.Clear();
             // Each loaded session is marked Added through AddEvent, so a Save that follows
             // rewrites every file. Directory.GetFiles throws if the folder is missing.
-            foreach (string str in Directory.GetFiles(this.folderPath, "*_*.xml"))
+            foreach (string file in Directory.GetFiles(this.folderPath, "*_*.xml"))
             {
                 try
                 {
-                    string xml = File.ReadAllText(str);
+                    string xml = File.ReadAllText(file);
                     TClass item = XmlUtility.XmlStr2Obj<TClass>(xml);
                     base.SessionCollection.Add(item);
                 }
