@@ -21,13 +21,13 @@ namespace sessioninterfaces.Forms
         /// Total bytes of all source items, added up in UpdateLabels. It is the 100% figure for the
         /// progress percentages.
         /// </summary>
-        long denominator;
+        long totalBytes;
         Mode oMode = Mode.Copy;
         /// <summary>
         /// Every file and folder found under the sources when the form is shown. A move only
         /// touches directory entries listed here.
         /// </summary>
-        List<string> lstRelaventFiles = new List<string>();
+        List<string> lstRelevantFiles = new List<string>();
         string[] strsource;
         string strDestination;
         private IContainer components;
@@ -86,7 +86,7 @@ namespace sessioninterfaces.Forms
         /// </summary>
         private void UpdateLabels()
         {
-            this.getrelaventfilestoprocess();
+            this.GetRelevantFilesToProcess();
 
             // Add all sub directories and subfiles
             foreach (string path in strsource)
@@ -96,12 +96,12 @@ namespace sessioninterfaces.Forms
                 {
                     // Paths that are neither an existing file nor an existing folder add nothing
                     // to the total.
-                    this.denominator += (new FileInfo(path).Length);
+                    this.totalBytes += (new FileInfo(path).Length);
                 }
                 
                 else if(Directory.Exists(path))
                 {
-                    this.denominator += Shared_Methods.FolderSize(path);
+                    this.totalBytes += Shared_Methods.FolderSize(path);
                 }
             }
 
@@ -203,7 +203,7 @@ namespace sessioninterfaces.Forms
             {
                 // If the destination cannot be created, this whole level and everything below it
                 // is skipped without logging.
-                bool permissionflag = true;
+                bool destinationReady = true;
 
 
                 //If the Target directory does not exist create it
@@ -219,25 +219,25 @@ namespace sessioninterfaces.Forms
                 catch (UnauthorizedAccessException)
                 {
                     // Permissions wrong on the destination
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (ArgumentNullException)
                 {
                     // Directory or the destination is null
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (PathTooLongException)
                 {
                     // path is too long
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (IOException)
                 {
                     // IO Exception
-                    permissionflag = false;
+                    destinationReady = false;
                 }
 
-                if (permissionflag)
+                if (destinationReady)
                 {
                     foreach (string s in sourceitems)
                     {
@@ -254,26 +254,26 @@ namespace sessioninterfaces.Forms
                             if (File.Exists(s))
                             {
                                 // Get a FileInfo for the file
-                                FileInfo CopyFile = new FileInfo(s);
+                                FileInfo sourceFile = new FileInfo(s);
 
                                 // Ensure the source file exists
-                                if (CopyFile.Exists)
+                                if (sourceFile.Exists)
                                 {
                                     // Add to the amount of bytes copied
-                                    bytesread += CopyFile.Length;
+                                    bytesread += sourceFile.Length;
 
-                                    string location = Path.Combine(destination, CopyFile.Name); //Build file path after copy
+                                    string location = Path.Combine(destination, sourceFile.Name); //Build file path after copy
                                     // Progress is reported before the copy and already counts this
                                     // file. The arithmetic is done in long, so 100 * bytesread
                                     // cannot overflow int; for example 500 of 2000 bytes reports
                                     // 25. Sources whose files are all empty total 0 bytes and report
                                     // 100.
-                                    this.backgroundWorker1.ReportProgress((int)(this.denominator == 0 ? 100 : (100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
+                                    this.backgroundWorker1.ReportProgress((int)(this.totalBytes == 0 ? 100 : (100 * bytesread) / this.totalBytes), new StringPair(sourceFile.FullName, location));
 
                                     // Copy the source file to its destination, replacing a file of the
                                     // same name there. The source is never copied onto itself, which
                                     // would empty it under Mono; that throws IOException instead.
-                                    File.Copy(s, location, !String.Equals(CopyFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase));
+                                    File.Copy(s, location, !String.Equals(sourceFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase));
                                 }
                             }
                                 // check for directory
@@ -328,7 +328,7 @@ namespace sessioninterfaces.Forms
             if (sourceitems != null && sourceitems.Length != 0 &&
                 !String.IsNullOrEmpty(destination) && !this.backgroundWorker1.CancellationPending)
             {
-                bool permissionflag = true;
+                bool destinationReady = true;
 
 
                 //If the Target directory does not exist create it
@@ -344,25 +344,25 @@ namespace sessioninterfaces.Forms
                 catch (UnauthorizedAccessException)
                 {
                     // Permissions wrong on the destination
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (ArgumentNullException)
                 {
                     // Directory or the destination is null
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (PathTooLongException)
                 {
                     // path is too long
-                    permissionflag = false;
+                    destinationReady = false;
                 }
                 catch (IOException)
                 {
                     // IO Exception
-                    permissionflag = false;
+                    destinationReady = false;
                 }
 
-                if (permissionflag)
+                if (destinationReady)
                 {
                     foreach (string s in sourceitems)
                     {
@@ -377,20 +377,20 @@ namespace sessioninterfaces.Forms
                             if (File.Exists(s))
                             {
                                 // Get a FileInfo for the file
-                                FileInfo CopyFile = new FileInfo(s);
+                                FileInfo sourceFile = new FileInfo(s);
 
                                 // Ensure the source file exists
-                                if (CopyFile.Exists)
+                                if (sourceFile.Exists)
                                 {
                                     // Add to the amount of bytes copied
-                                    bytesread += CopyFile.Length;
+                                    bytesread += sourceFile.Length;
 
-                                    string location = Path.Combine(destination, CopyFile.Name); //Build file path after copy
-                                    this.backgroundWorker1.ReportProgress((int)(this.denominator == 0 ? 100 : (100 * bytesread) / this.denominator), new StringPair(CopyFile.FullName, location));
+                                    string location = Path.Combine(destination, sourceFile.Name); //Build file path after copy
+                                    this.backgroundWorker1.ReportProgress((int)(this.totalBytes == 0 ? 100 : (100 * bytesread) / this.totalBytes), new StringPair(sourceFile.FullName, location));
 
                                     // A file of the same name in the destination is replaced, unless
                                     // it is the source file itself
-                                    if (File.Exists(location) && !String.Equals(CopyFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase))
+                                    if (File.Exists(location) && !String.Equals(sourceFile.FullName, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase))
                                     {
                                         File.Delete(location);
                                     }
@@ -415,7 +415,7 @@ namespace sessioninterfaces.Forms
                                     // Keeps only entries recorded before the run started, so
                                     // anything added under the source afterwards stays where it
                                     // is.
-                                    items = items.FindAll(pred);
+                                    items = items.FindAll(IsRelevantFile);
                                     // Add the contents of the directory
                                     if (items != null && items.Count > 0)
                                     {
@@ -479,12 +479,12 @@ namespace sessioninterfaces.Forms
         {
             // The worker was started from the UI thread, so this handler runs there and the labels
             // can be set directly. UserState is always the StringPair passed to ReportProgress.
-            StringPair toupdate = e.UserState as StringPair;
+            StringPair paths = e.UserState as StringPair;
             // The value must lie within 0 to 100, or ProgressBar throws
             // ArgumentOutOfRangeException.
             this.SetProgressBarValue(e.ProgressPercentage);
-            this.labelFromPath.Text = this.parseDisplayText(toupdate.GetFirst());
-            this.labelToPath.Text = this.parseDisplayText(toupdate.GetSecond());
+            this.labelFromPath.Text = this.parseDisplayText(paths.GetFirst());
+            this.labelToPath.Text = this.parseDisplayText(paths.GetSecond());
         }
 
         /// <summary>
@@ -541,22 +541,22 @@ namespace sessioninterfaces.Forms
         /// Appends to the list and is not cleared first. Inaccessible subfolders make
         /// GetDirectories or GetFiles throw out of Show.
         /// </summary>
-        private void getrelaventfilestoprocess()
+        private void GetRelevantFilesToProcess()
         {
             foreach (string path in strsource)
             {
                 // Check for directory, and add the size of all of the files within it
                 if (File.Exists(path))
                 {
-                    this.lstRelaventFiles.Add(path);
+                    this.lstRelevantFiles.Add(path);
                 }
 
                 else if (Directory.Exists(path))
                 {
-                    // Entries are built from the source paths as given, so pred only matches
+                    // Entries are built from the source paths as given, so IsRelevantFile only matches
                     // entries whose paths are formed the same way.
-                    this.lstRelaventFiles.AddRange(Directory.GetDirectories(path, "*", SearchOption.AllDirectories));
-                    this.lstRelaventFiles.AddRange(Directory.GetFiles(path, "*", SearchOption.AllDirectories));
+                    this.lstRelevantFiles.AddRange(Directory.GetDirectories(path, "*", SearchOption.AllDirectories));
+                    this.lstRelevantFiles.AddRange(Directory.GetFiles(path, "*", SearchOption.AllDirectories));
                 }
             }
         }
@@ -564,9 +564,9 @@ namespace sessioninterfaces.Forms
         /// <summary>
         /// A linear List.Contains lookup, run once for every entry the move visits.
         /// </summary>
-        private bool pred(string s)
+        private bool IsRelevantFile(string s)
         {
-            return this.lstRelaventFiles.Contains(s);
+            return this.lstRelevantFiles.Contains(s);
         }
 
         #region Windows Form Designer generated code
