@@ -7,8 +7,8 @@ namespace sessioninterfaces.Forms {
     public class Progress : Form
     {
         private IContainer components;
-        private ProgressBar progressBar1;
-        private Button button1;
+        private ProgressBar progressBarFiles;
+        private Button btnHide;
         public event CancelEventHandler Cancel;
 
         public Progress()
@@ -27,30 +27,30 @@ namespace sessioninterfaces.Forms {
 
         private void InitializeComponent()
         {
-            ComponentResourceManager manager = new ComponentResourceManager(typeof(Progress));
-            this.progressBar1 = new ProgressBar();
-            this.button1 = new Button();
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(Progress));
+            this.progressBarFiles = new ProgressBar();
+            this.btnHide = new Button();
             base.SuspendLayout();
-            this.progressBar1.Location = new Point(0x10, 0x4d);
-            this.progressBar1.Name = "progressBarFiles";
-            this.progressBar1.Size = new Size(300, 0x17);
-            this.progressBar1.TabIndex = 0;
-            this.button1.Location = new Point(0x7f, 0x6a);
-            this.button1.Name = "btnHide";
-            this.button1.Size = new Size(0x4b, 0x17);
-            this.button1.TabIndex = 1;
-            this.button1.Text = "Hide";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += delegate (object sender, EventArgs e) {
+            this.progressBarFiles.Location = new Point(16, 77);
+            this.progressBarFiles.Name = "progressBarFiles";
+            this.progressBarFiles.Size = new Size(300, 23);
+            this.progressBarFiles.TabIndex = 0;
+            this.btnHide.Location = new Point(127, 106);
+            this.btnHide.Name = "btnHide";
+            this.btnHide.Size = new Size(75, 23);
+            this.btnHide.TabIndex = 1;
+            this.btnHide.Text = "Hide";
+            this.btnHide.UseVisualStyleBackColor = true;
+            this.btnHide.Click += delegate (object sender, EventArgs e) {
                 if (this.Cancel != null)
                 {
                     this.Cancel(this, new CancelEventArgs(true));
                 }
             };
-            base.ClientSize = new Size(331, 0x86);
-            base.Controls.Add(this.progressBar1);
-            base.Controls.Add(this.button1);
-            base.Icon = (Icon)manager.GetObject("$this.Icon");
+            base.ClientSize = new Size(331, 134);
+            base.Controls.Add(this.progressBarFiles);
+            base.Controls.Add(this.btnHide);
+            base.Icon = (Icon)resources.GetObject("$this.Icon");
             this.Name = "Progress";
             base.ResumeLayout(false);
         }
@@ -59,11 +59,11 @@ namespace sessioninterfaces.Forms {
         {
             get
             {
-                return this.progressBar1.Style;
+                return this.progressBarFiles.Style;
             }
             set
             {
-                this.progressBar1.Style = value;
+                this.progressBarFiles.Style = value;
             }
         }
 
@@ -71,11 +71,11 @@ namespace sessioninterfaces.Forms {
         {
             get
             {
-                return this.progressBar1.Value;
+                return this.progressBarFiles.Value;
             }
             set
             {
-                this.progressBar1.Value = value;
+                this.progressBarFiles.Value = value;
             }
         }
 
@@ -83,11 +83,11 @@ namespace sessioninterfaces.Forms {
         {
             get
             {
-                return this.progressBar1.Minimum;
+                return this.progressBarFiles.Minimum;
             }
             set
             {
-                this.progressBar1.Minimum = value;
+                this.progressBarFiles.Minimum = value;
             }
         }
 
@@ -95,11 +95,11 @@ namespace sessioninterfaces.Forms {
         {
             get
             {
-                return this.progressBar1.Maximum;
+                return this.progressBarFiles.Maximum;
             }
             set
             {
-                this.progressBar1.Maximum = value;
+                this.progressBarFiles.Maximum = value;
             }
         }
     }
