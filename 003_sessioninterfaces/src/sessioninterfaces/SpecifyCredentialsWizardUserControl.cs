@@ -176,8 +176,8 @@ namespace sessioninterfaces
             // true during that time.
             m_bLoadingData = true;
 
-            string sDefDomainName = (string.IsNullOrEmpty(m_DefaultAccount)) ? string.Empty : m_DefaultAccount;
-            radioButton_UseDefaultAccount.Text = string.Format(Strings.strIUT_SpefyCredentialsSceneUCDefaultLabelMask, sDefDomainName);
+            string sDefAccountName = (string.IsNullOrEmpty(m_DefaultAccount)) ? string.Empty : m_DefaultAccount;
+            radioButton_UseDefaultAccount.Text = string.Format(Strings.strIUT_SpefyCredentialsSceneUCDefaultLabelMask, sDefAccountName);
             // Checking this fires CheckedChanged, which disables both text boxes, so the page
             // opens with them disabled.
             radioButton_UseDefaultAccount.Checked = true;
@@ -236,7 +236,7 @@ namespace sessioninterfaces
         /// </summary>
         private void UseDefaultAccount_StateChange(object sender, EventArgs e)
         {
-            tbUserName.Enabled = radioButton_UseCustomAccount.Checked; ;
+            tbUserName.Enabled = radioButton_UseCustomAccount.Checked;
             tbUserPass.Enabled = radioButton_UseCustomAccount.Checked;
         }
     }

@@ -21,7 +21,7 @@ namespace sessioninterfaces.Controls
         private System.Windows.Forms.CheckBox m_UseAuth;
         private string m_TargetProductName = string.Empty;
 
-        #region Contructors
+        #region Constructors
         public AdvancedSMTPSettingsControl()
         {
             // This call is required by the Windows.Forms Designer.
@@ -49,7 +49,7 @@ namespace sessioninterfaces.Controls
                 m_UseSSL.Checked = m_SMTPSettings.UseSSL;
                 m_UseSSLImpl.Checked = m_SMTPSettings.UseSSLImpl;
                 SmtpLogonSettingsCheck();
-                m_UseSSLImpl_CheckedChanged();
+                SslSettingsCheck();
             }
         }
 
@@ -70,7 +70,7 @@ namespace sessioninterfaces.Controls
         #region Events
         /// <summary>
         /// handling of the smtp use logon checkbox state change</summary>
-        private void m_UseSmptLogon_CheckedChanged(object sender, System.EventArgs e)
+        private void m_UseAuth_CheckedChanged(object sender, System.EventArgs e)
         {
             SmtpLogonSettingsCheck();
         }
@@ -91,12 +91,12 @@ namespace sessioninterfaces.Controls
         /// handling the change of the 'Use SSL' checkbox state</summary>
         private void m_UseSSL_CheckedChanged(object sender, System.EventArgs e)
         {
-            m_UseSSLImpl_CheckedChanged();
+            SslSettingsCheck();
         }
         /// <summary>
         ///  handling of the 'Use SSL' checkbox
         /// </summary>
-        private void m_UseSSLImpl_CheckedChanged()
+        private void SslSettingsCheck()
         {
             bool UseSSLCheckBoxChecked = m_UseSSL.Checked;
             m_UseSSLImpl.Enabled = UseSSLCheckBoxChecked;
@@ -232,7 +232,7 @@ namespace sessioninterfaces.Controls
             this.m_UseAuth.TabIndex = 23;
             this.m_UseAuth.Text = "SMTP server requires logon";
             this.m_UseAuth.UseVisualStyleBackColor = true;
-            this.m_UseAuth.CheckedChanged += new System.EventHandler(this.m_UseSmptLogon_CheckedChanged);
+            this.m_UseAuth.CheckedChanged += new System.EventHandler(this.m_UseAuth_CheckedChanged);
             //
             // AdvancedSMTPSettingsControl
             //
