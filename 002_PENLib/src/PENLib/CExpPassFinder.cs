@@ -950,7 +950,7 @@ namespace PENLib
             // A negative span means already expired; such users are still notified unless the task
             // ignores expired users, and never-expiring passwords (flag 0x10000) always pass.
             if (timeToExpiration.Ticks < 0)
-                return !task.BIgnoreExpiredUsers || Convert.ToBoolean(user.NFlags & 65536);
+                return !task.BIgnoreExpiredUsers || Convert.ToBoolean(user.NFlags & (int)AdObjectFlags.UfDontExpirePasswd);
             return true;
         }
 
@@ -965,8 +965,7 @@ namespace PENLib
 
         private bool IsPwdExpirationRelevant(SUserInfo user)
         {
-            // 0x10000 is UF_DONT_EXPIRE_PASSWD.
-            if (Convert.ToBoolean(user.NFlags & 65536))
+            if (Convert.ToBoolean(user.NFlags & (int)AdObjectFlags.UfDontExpirePasswd))
             {
                 return !taskInfo.BIgnorePwdNeveExpUsers;
             }
@@ -975,8 +974,7 @@ namespace PENLib
 
         private bool IsAccountEnabled(SUserInfo user)
         {
-            // 0x02 is UF_ACCOUNTDISABLE.
-            return !Convert.ToBoolean(user.NFlags & 0x02);
+            return !Convert.ToBoolean(user.NFlags & (int)AdObjectFlags.UfAccountdisable);
         }
 
         private void AddToManagers(SUserInfo user, SearchResult searchResult)
@@ -1046,7 +1044,7 @@ namespace PENLib
                         user.pwdAge = userPasswordExpiryTimeComputed == Int64.MaxValue ? TimeSpan.MinValue : new TimeSpan(userPasswordExpiryTimeComputed - user.NPwdLastSet);
                         if (user.pwdAge == TimeSpan.MinValue)
                         {
-                            user.NFlags = user.NFlags | 65536; //UF_DONT_EXPIRE_PASSWD
+                            user.NFlags = user.NFlags | (int)AdObjectFlags.UfDontExpirePasswd;
                             Trace.WriteLine("Works fine but user has NeverExpires = true");
                             if (taskInfo.BIgnorePwdNeveExpUsers)
                                 return true;
@@ -1086,7 +1084,7 @@ namespace PENLib
                     }
                     if (user.pwdAge == TimeSpan.MinValue)
                     {
-                        user.NFlags = user.NFlags | 65536; //UF_DONT_EXPIRE_PASSWD
+                        user.NFlags = user.NFlags | (int)AdObjectFlags.UfDontExpirePasswd;
                         Trace.WriteLine("Works fine but user has NeverExpires = true");
                         if (taskInfo.BIgnorePwdNeveExpUsers)
                             return true;
@@ -1118,7 +1116,7 @@ namespace PENLib
                         user.pwdAge = userPasswordExpiryTimeComputed == Int64.MaxValue ? TimeSpan.MinValue : new TimeSpan(userPasswordExpiryTimeComputed - user.NPwdLastSet);
                         if (user.pwdAge == TimeSpan.MinValue)
                         {
-                            user.NFlags = user.NFlags | 65536; //UF_DONT_EXPIRE_PASSWD
+                            user.NFlags = user.NFlags | (int)AdObjectFlags.UfDontExpirePasswd;
                             Trace.WriteLine("Works fine but user has NeverExpires = true");
                             if (taskInfo.BIgnorePwdNeveExpUsers)
                                 return true;
@@ -1425,7 +1423,7 @@ namespace PENLib
         {
             // Reads userAccountControl unguarded; an entry without it throws and is skipped by the
             // caller's catch.
-            if ( ( (int)searchResult.Properties["userAccountControl"][0] & 65536 ) != 0 )
+            if ( ( (int)searchResult.Properties["userAccountControl"][0] & (int)AdObjectFlags.UfDontExpirePasswd ) != 0 )
             {
                 if ( Program.TraceLevel > 0 )
                     Trace.TraceInformation( "Password of {0} has UF_DONT_EXPIRE_PASSWD flag, skipping..." , user.SAmAccountName );
