@@ -523,22 +523,21 @@ namespace PENLib
                 ReportProgress();
                 LogElapsed(stopWatch, "t: {0}");
 
-                var mySearchResultPE = searchResult;
                 LogElapsed(stopWatch, "CopyUserInfo: {0}");
 
                 SUserInfo data;
-                if (ReadUserInfo(searchResult, mySearchResultPE, out data))
+                if (ReadUserInfo(searchResult, searchResult, out data))
                     return;
 
                 LogElapsed(stopWatch, "GetUserInfo: {0}");
-                if (ResolvePwdAge(mySearchResultPE, data))
+                if (ResolvePwdAge(searchResult, data))
                     return;
 
                 LogElapsed(stopWatch, "GetFineGrainedPolicy: {0}");
-                ReadUserSid(mySearchResultPE, data);
+                ReadUserSid(searchResult, data);
 
                 LogElapsed(stopWatch, "GetUserSID: {0}");
-                TraceUserIdentity(mySearchResultPE, data);
+                TraceUserIdentity(searchResult, data);
 
                 LogElapsed(stopWatch, "CopyExtensibleProperties: {0}");
                 // Console runs set the task's periods to each user's own days left, so those
@@ -546,10 +545,10 @@ namespace PENLib
                 if (Program.IsConsoleRun)
                 {
                     lock (taskInfo)
-                        EvaluateUser(mySearchResultPE, data);
+                        EvaluateUser(searchResult, data);
                 }
                 else
-                    EvaluateUser(mySearchResultPE, data);
+                    EvaluateUser(searchResult, data);
 
                 LogElapsed(stopWatch, "End SearchResultElaborate: {0}");
 
@@ -560,12 +559,11 @@ namespace PENLib
             }
         }
 
-        private void LogElapsed(Stopwatch stopWatch, string v)
+        private void LogElapsed(Stopwatch stopWatch, string label)
         {
-            var sw = stopWatch;
-            sw.Stop();
+            stopWatch.Stop();
             if (Program.TraceLevel > 6)
-                Trace.TraceInformation(v + stopWatch.Elapsed);
+                Trace.TraceInformation(label + stopWatch.Elapsed);
 
             stopWatch.Reset();
             stopWatch.Start();
@@ -603,12 +601,11 @@ namespace PENLib
                 TimeSpan ts = GetTimeToExpiration(user, searchResult, user.pwdAge, out user.accountExpires);
                 // Password-only days left are kept apart from ts, which may reflect account
                 // expiry, because admin notices may need the password figure.
-                TimeSpan pt = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, user.pwdAge);
-                TimeSpan pTimeSpanForMail = pt;
+                TimeSpan pTimeSpanForMail = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, user.pwdAge);
 
                 user.NDaysToExp = ts.Days;
 
-                bool isAccountExpired = IsNotificationAllowed(user, taskInfo, ts);
+                bool isNotificationAllowed = IsNotificationAllowed(user, taskInfo, ts);
                 ClampDaysToExp(user);
                 if ( userTemplates != null && (taskInfo.BNotifyUser || taskInfo.BSingleAccountExp) && notifyUsers != null )
                 {
@@ -619,9 +616,9 @@ namespace PENLib
                             // Single-expiration mode sends once whenever days left are at or below
                             // the first period; the multi-template loop further down instead needs
                             // an exact day match.
-                            if ( isAccountExpired && taskInfo.NDayExpPeriodNotify[0] >=  user.NDaysToExp)
+                            if ( isNotificationAllowed && taskInfo.NDayExpPeriodNotify[0] >=  user.NDaysToExp)
                             {
-                                if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                                if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                                 {
                                     if ( Program.TraceLevel > 0 )
                                     {
@@ -653,9 +650,9 @@ namespace PENLib
                         }
                         if (taskInfo.BSingleAccountExp && user.accountExpires)
                         {
-                            if ( isAccountExpired && taskInfo.nDayAccountExpPeriod >=  user.NDaysToExp)
+                            if ( isNotificationAllowed && taskInfo.nDayAccountExpPeriod >=  user.NDaysToExp)
                             {
-                                if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                                if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                                 {
                                     if ( Program.TraceLevel > 0 )
                                     {
@@ -692,13 +689,13 @@ namespace PENLib
                         // entries as userTemplates.
                         for (int i = 1; i < userTemplates.Length; i++)
                         {
-                            if ( isAccountExpired && taskInfo.NDayExpPeriodNotify[i] ==  user.NDaysToExp)
+                            if ( isNotificationAllowed && taskInfo.NDayExpPeriodNotify[i] ==  user.NDaysToExp)
                             {
                                 var mcr = new CustomMailReport(userTemplates[i], Program.MbFullVersion);
                                 var rawHeader = string.IsNullOrEmpty(mcr.Header) ? Resources2.GetResourceString34() : mcr.Header;
                                 var rawSubject = string.IsNullOrEmpty(mcr.Subject) ? Resources2.GetResourceString34() : mcr.Subject;
                                 var strList = ExtractBracketedNames(rawSubject + rawHeader);
-                                if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                                if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                                 {
                                     if ( Program.TraceLevel > 0 )
                                     {
@@ -732,9 +729,9 @@ namespace PENLib
                         }
                     }
                 }
-                if (( isAccountExpired && taskInfo.NDayExpPeriodAdmNotify >=  user.NDaysToExp ) && adminUsers != null)
+                if (( isNotificationAllowed && taskInfo.NDayExpPeriodAdmNotify >=  user.NDaysToExp ) && adminUsers != null)
                 {
-                    if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                    if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                     {
                         if ( Program.TraceLevel > 0 )
                         {
@@ -770,9 +767,9 @@ namespace PENLib
                 {
                     if (taskInfo.BSmsSingleUsrExp)
                     {
-                        if ( isAccountExpired && taskInfo.NSmsDayExpPeriodNotify[0] >=  user.NDaysToExp)
+                        if ( isNotificationAllowed && taskInfo.NSmsDayExpPeriodNotify[0] >=  user.NDaysToExp)
                         {
-                            if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                            if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                             {
                                 if ( Program.TraceLevel > 0 )
                                 {
@@ -828,13 +825,13 @@ namespace PENLib
                     {
                         for (int i = 1; i < taskInfo.UserSmsReportTemplates.Length; i++)
                         {
-                            if ( isAccountExpired && taskInfo.NSmsDayExpPeriodNotify[i] ==  user.NDaysToExp)
+                            if ( isNotificationAllowed && taskInfo.NSmsDayExpPeriodNotify[i] ==  user.NDaysToExp)
                             {
                                 var mcr = new CustomMailReport(taskInfo.UserSmsReportTemplates[i], Program.MbFullVersion);
                                 var rawHeader = string.IsNullOrEmpty(mcr.Header) ? Resources2.GetResourceString34() : mcr.Header;
                                 var rawSubject = string.IsNullOrEmpty(mcr.Subject) ? Resources2.GetResourceString34() : mcr.Subject;
                                 var strList = ExtractBracketedNames(rawSubject + rawHeader);
-                                if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                                if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                                 {
                                     if ( Program.TraceLevel > 0 )
                                     {
@@ -870,13 +867,13 @@ namespace PENLib
                     {
                         for (int i = 1; i < userTemplates.Length; i++)
                         {
-                            if ( isAccountExpired && taskInfo.NSmsDayExpPeriodNotify[i] ==  user.NDaysToExp)
+                            if ( isNotificationAllowed && taskInfo.NSmsDayExpPeriodNotify[i] ==  user.NDaysToExp)
                             {
                                 var mcr = new CustomMailReport(userTemplates[i], Program.MbFullVersion);
                                 var rawHeader = string.IsNullOrEmpty(mcr.Header) ? Resources2.GetResourceString34() : mcr.Header;
                                 var rawSubject = string.IsNullOrEmpty(mcr.Subject) ? Resources2.GetResourceString34() : mcr.Subject;
                                 var strList = ExtractBracketedNames(rawSubject + rawHeader);
-                                if (taskInfo.BFilterByAccountName && !Contains(user.SAmAccountName, taskInfo.LstUsersWildcards))
+                                if (taskInfo.BFilterByAccountName && !MatchesAnyWildcard(user.SAmAccountName, taskInfo.LstUsersWildcards))
                                 {
                                     if ( Program.TraceLevel > 0 )
                                     {
@@ -1910,41 +1907,40 @@ namespace PENLib
             return escaped.ToString();
         }
 
-        private static void FillReportProperties(IEnumerable<string> aLstReportProperties, ref SUserInfo user, SearchResult mySearchResultPE)
+        private static void FillReportProperties(IEnumerable<string> aLstReportProperties, ref SUserInfo user, SearchResult searchResult)
         {
-            foreach (var s in aLstReportProperties)
+            foreach (var propertyName in aLstReportProperties)
             {
-                if (s.Equals("NSP", StringComparison.OrdinalIgnoreCase))
+                if (propertyName.Equals("NSP", StringComparison.OrdinalIgnoreCase))
                     continue;
-                if ( !user.MProps.Contains( s ) )
+                if ( !user.MProps.Contains( propertyName ) )
                 {
-                    if (string.CompareOrdinal(s, "$NSP") == 0)
-                        user.MProps[s] = user.NDaysToExp.ToString();
-                    else if (mySearchResultPE.Properties.Contains(s))
-                        user.MProps[s] = mySearchResultPE.Properties[s][0].ToString();
+                    if (string.CompareOrdinal(propertyName, "$NSP") == 0)
+                        user.MProps[propertyName] = user.NDaysToExp.ToString();
+                    else if (searchResult.Properties.Contains(propertyName))
+                        user.MProps[propertyName] = searchResult.Properties[propertyName][0].ToString();
                     else
                     {
-                        Trace.TraceWarning(string.Format("The user '{0}' doesn't have attribute '{1}' so it will be omitted", user.SAmAccountName, s));
+                        Trace.TraceWarning(string.Format("The user '{0}' doesn't have attribute '{1}' so it will be omitted", user.SAmAccountName, propertyName));
                     }
                 }
             }
         }
 
-        private static bool Contains(string accountName, ArrayList wildcards)
+        private static bool MatchesAnyWildcard(string accountName, ArrayList wildcards)
         {
             // Wildcards become anchored regexes: '*' matches any run of characters, backslashes
             // are escaped, an empty entry matches everything, and matching ignores case. Other
             // regex characters pass through unescaped.
-            foreach (string lc in wildcards)
+            foreach (string wildcard in wildcards)
             {
-                string lf = lc;
-                lf = lf.Trim();
-                lf = lf.Replace("\\", "\\\\");
-                lf = lf.Replace("*", ".*");
-                lf = lf.Replace(".**", ".*");
-                if (lf.Length == 0)
-                    lf = ".*";
-                if (Regex.IsMatch(accountName, string.Format(@"^{0}$", lf), RegexOptions.IgnoreCase))
+                string pattern = wildcard.Trim();
+                pattern = pattern.Replace("\\", "\\\\");
+                pattern = pattern.Replace("*", ".*");
+                pattern = pattern.Replace(".**", ".*");
+                if (pattern.Length == 0)
+                    pattern = ".*";
+                if (Regex.IsMatch(accountName, string.Format(@"^{0}$", pattern), RegexOptions.IgnoreCase))
                     return true;
             }
             return false;
@@ -2061,10 +2057,9 @@ namespace PENLib
         }
 
         // Absolute value of the maximum password age in ticks
-        private static long GetMaxPwdAge(object objectAll)
+        private static long GetMaxPwdAge(object maxPwdAge)
         {
-            object value = objectAll;
-            return Math.Abs((long)value);
+            return Math.Abs((long)maxPwdAge);
         }
 
         private static string GetAccountTypeFilter()
@@ -2172,8 +2167,7 @@ namespace PENLib
                     int idx = 0;
                     for (; idx < lines.Length; idx++)
                     {
-                        string s = lines[idx];
-                        string buf = s;
+                        string buf = lines[idx];
                         while (true)
                         {
                             int l = buf.IndexOf('{');
@@ -2203,58 +2197,58 @@ namespace PENLib
         {
             if ( templatePath == null )
                 return new List<string>();
-            ConfigParser ba;
+            ConfigParser parser;
             if ( Program.MbFullVersion && File.Exists( templatePath ) )
             {
-                var tsrTmpl = File.ReadAllText( templatePath );
-                ba = new ConfigParser( tsrTmpl );
+                var templateText = File.ReadAllText( templatePath );
+                parser = new ConfigParser( templateText );
             }
             else
-                ba = new ConfigParser();
-            var qq = new List<string>( ba.GetLookup().Keys.Count );
+                parser = new ConfigParser();
+            var keys = new List<string>( parser.GetLookup().Keys.Count );
             if ( Program.TraceLevel > 2 )
                 Trace.WriteLine( "Parsing file " + templatePath );
-            foreach ( string f1 in ba.GetLookup().Keys )
+            foreach ( string key in parser.GetLookup().Keys )
             {
                 // A "Mail_" prefix on template keys is stripped so the rest matches the attribute
                 // name.
-                qq.Add( f1.StartsWith( "Mail_", StringComparison.OrdinalIgnoreCase ) ? f1.Substring( "Mail_".Length ) : f1);
+                keys.Add( key.StartsWith( "Mail_", StringComparison.OrdinalIgnoreCase ) ? key.Substring( "Mail_".Length ) : key);
                 if ( Program.TraceLevel > 2 )
-                    Trace.WriteLine( f1 );
+                    Trace.WriteLine( key );
             }
 
-            return qq;
+            return keys;
         }
 
         private static string[] SplitPath(string path)
         {
-            string y = path;
-            var ld = new List<string>();
-			int ld1 = 0;
-            while ((ld1 = y.IndexOf('/',ld1))!=-1)
+            string rest = path;
+            var parts = new List<string>();
+			int slashIndex = 0;
+            while ((slashIndex = rest.IndexOf('/',slashIndex))!=-1)
             {
-				if(ld1 > 0)
+				if(slashIndex > 0)
 				{
 					// A '/' preceded by a backslash is part of a name, not a separator; e.g.
 					// "dom.local/A\/B/C" splits into "dom.local", "A\/B", "C".
-					if (y[ld1-1] != '\\')
+					if (rest[slashIndex-1] != '\\')
 					{
-						string ld2 = y.Substring(0, ld1);
-						y = y.Substring(ld1+1);
-						ld1 = 0;
-						ld.Add(ld2);
+						string part = rest.Substring(0, slashIndex);
+						rest = rest.Substring(slashIndex+1);
+						slashIndex = 0;
+						parts.Add(part);
 					}
-					else ld1++;
+					else slashIndex++;
 				}
 				else
 				{
-					y = y.Substring(1);
-					ld1++;
+					rest = rest.Substring(1);
+					slashIndex++;
 				}
             }
-            ld.Add(y);
+            parts.Add(rest);
 
-            return ld.ToArray();
+            return parts.ToArray();
         }
 
         private static string ConvertOuToLdapPath(string ouName)
