@@ -57,7 +57,7 @@ namespace PENLib
 
         private static IEnumerable<string> ExtractBracketedNames(string text)
         {
-            var final = new List<string>();
+            var names = new List<string>();
 
             while (true)
             {
@@ -70,14 +70,14 @@ namespace PENLib
 
                 if (mustEndStrIndex != -1)
                 {
-                    final.Add(text.Substring(mustStartStrIndex + 1, mustEndStrIndex - mustStartStrIndex - 1));
+                    names.Add(text.Substring(mustStartStrIndex + 1, mustEndStrIndex - mustStartStrIndex - 1));
 
                     text = text.Substring(mustEndStrIndex + 1);
                 }
                 else
                     break;
             }
-            return final;
+            return names;
         }
 
         public bool CollectUsers(CTaskInfo tiInternal, ref ArrayList lstUsersPassInternal, ref ArrayList lstUsersForAdmPass, out Hashtable htManagers, out List<SUserInfo> usersWithAccountExpires)
@@ -101,7 +101,7 @@ namespace PENLib
 
                 string sQuery = BuildUserFilter(taskInfo);
 
-                var ht = new Hashtable();
+                var mergedManagers = new Hashtable();
                 if (taskInfo.BFilterByOU)
                 {
                     if (Program.TraceLevel > 5)
@@ -111,14 +111,14 @@ namespace PENLib
                     bool returned = false;
                     foreach (string sOuName in taskInfo.LstOUs)
                     {
-                        var psAdPath = ConvertOuToLdapPath(sOuName); // from OU in short format to Active Directory Path
+                        var ouLdapPath = ConvertOuToLdapPath(sOuName); // from OU in short format to Active Directory Path
 
-                        var dsQuery = CreateOuSearcher(psAdPath, taskInfo);
+                        var ouSearcher = CreateOuSearcher(ouLdapPath, taskInfo);
                         if (Program.TraceLevel > 1)
                         {
                             Trace.WriteLine(string.Format("Check OU {0}", sOuName));
                         }
-                        if (dsQuery != null)
+                        if (ouSearcher != null)
                         {
                             ArrayList tempUsers = new ArrayList();
                             ArrayList tempUsersAdmin = new ArrayList();
@@ -127,30 +127,30 @@ namespace PENLib
                                 Trace.WriteLine(
                                     string.Format(
                                         "Before DoQuery pwdAge: {0}, tiInternal={1}, lstTotal={2}, lstTotalForAdm={3}, templates= {4}",
-                                        sQuery, dsQuery, maxPwdAge, taskInfo, tempUsers, tempUsersAdmin, taskInfo.UserReportTemplates));
+                                        sQuery, ouSearcher, maxPwdAge, taskInfo, tempUsers, tempUsersAdmin, taskInfo.UserReportTemplates));
                             }
                             // Each OU gets its own query; manager lists from all OUs are merged by
                             // DN without duplicate users, and the collected lists build up across
                             // OUs.
-                            returned |= DoQuery(sQuery, dsQuery, maxPwdAge, taskInfo, ref tempUsers, ref tempUsersAdmin, taskInfo.UserReportTemplates, out htManagers, out usersWithAccountExpires);
+                            returned |= DoQuery(sQuery, ouSearcher, maxPwdAge, taskInfo, ref tempUsers, ref tempUsersAdmin, taskInfo.UserReportTemplates, out htManagers, out usersWithAccountExpires);
                             foreach (DictionaryEntry de in htManagers)
                             {
-                                if (ht.ContainsKey(de.Key))
+                                if (mergedManagers.ContainsKey(de.Key))
                                 {
-                                    var tempDe = de.Value as ArrayList;
-                                    if (tempDe != null)
+                                    var managerUsers = de.Value as ArrayList;
+                                    if (managerUsers != null)
                                     {
-                                        foreach (SUserInfo temp in tempDe)
+                                        foreach (SUserInfo user in managerUsers)
                                         {
-                                            if (!((ArrayList) ht[de.Key]).Contains(temp))
+                                            if (!((ArrayList) mergedManagers[de.Key]).Contains(user))
                                             {
-                                                ((ArrayList) ht[de.Key]).Add(temp);
+                                                ((ArrayList) mergedManagers[de.Key]).Add(user);
                                             }
                                         }
                                     }
                                 }
                                 else
-                                    ht.Add(de.Key, de.Value);
+                                    mergedManagers.Add(de.Key, de.Value);
                             }
 
                             if (collectedUsers != null)
@@ -162,7 +162,7 @@ namespace PENLib
                                 collectedAccountExpiresUsers.AddRange(usersWithAccountExpires);
                         }
                     }
-                    htManagers = ht;
+                    htManagers = mergedManagers;
                     lstUsersPassInternal = collectedUsers;
                     usersWithAccountExpires = collectedAccountExpiresUsers;
 
@@ -183,8 +183,7 @@ namespace PENLib
                         "Before DoQuery pwdAge: {0}, tiInternal={1}, lstTotal={2}, lstTotalForAdm={3}, templates= {4}",
                         sQuery, mySearcher, maxPwdAge, taskInfo, notifyUsers, lstUsersForAdmPass, taskInfo.UserReportTemplates));
                 }
-                var ret = DoQuery(sQuery, mySearcher, maxPwdAge, taskInfo, ref notifyUsers, ref lstUsersForAdmPass, taskInfo.UserReportTemplates, out htManagers, out usersWithAccountExpires);
-                return ret;
+                return DoQuery(sQuery, mySearcher, maxPwdAge, taskInfo, ref notifyUsers, ref lstUsersForAdmPass, taskInfo.UserReportTemplates, out htManagers, out usersWithAccountExpires);
             }
             catch ( Exception ex )
             {
@@ -367,7 +366,7 @@ namespace PENLib
             mySearcher.Filter = strFilter;
 
             propertiesToLoad = GetPropertiesToLoad();
-            var tempaLstPropertiesAttrib = new List<string>();
+            var attributesToLoad = new List<string>();
             try
             {
                 // Bracketed names in the first template's subject and header become extra
@@ -377,12 +376,12 @@ namespace PENLib
                     var mcr = new CustomMailReport(userTemplates[0], Program.MbFullVersion);
                     var rawHeader = string.IsNullOrEmpty(mcr.Header) ? Resources2.GetResourceString34() : mcr.Header;
                     var rawSubject = string.IsNullOrEmpty(mcr.Subject) ? Resources2.GetResourceString34() : mcr.Subject;
-                    var tempStrAll = ExtractBracketedNames(rawSubject + rawHeader);
+                    var bracketedNames = ExtractBracketedNames(rawSubject + rawHeader);
 
-                    foreach (var tempStr in tempStrAll)
+                    foreach (var name in bracketedNames)
                     {
-                        if (!tempaLstPropertiesAttrib.Contains(tempStr))
-                            tempaLstPropertiesAttrib.Add(tempStr);
+                        if (!attributesToLoad.Contains(name))
+                            attributesToLoad.Add(name);
                     }
                 }
             }
@@ -398,11 +397,11 @@ namespace PENLib
             {
                 // tokenGroups is left out of the search properties because a subtree search cannot
                 // return it; IsExcludedByGroup reads it per entry.
-                if (str != "tokenGroups" && !tempaLstPropertiesAttrib.Contains(str)) { tempaLstPropertiesAttrib.Add(str);}
+                if (str != "tokenGroups" && !attributesToLoad.Contains(str)) { attributesToLoad.Add(str);}
             }
-            propertiesToLoad = tempaLstPropertiesAttrib;
+            propertiesToLoad = attributesToLoad;
 
-            mySearcher.PropertiesToLoad.AddRange(tempaLstPropertiesAttrib.ToArray());
+            mySearcher.PropertiesToLoad.AddRange(attributesToLoad.ToArray());
 
             TraceTaskSettings(strFilter);
 
@@ -418,7 +417,7 @@ namespace PENLib
                 domainPwdAge = maxPwdAge;
                 TraceSearchSummary(mySearchResultColl);
 
-                var tmtPool = new List<Thread>(Environment.ProcessorCount);
+                var workers = new List<Thread>(Environment.ProcessorCount);
 
                 // Results go into one shared stack so that one worker per processor can pop them
                 // in parallel; the processing order is the reverse of the search order.
@@ -437,11 +436,11 @@ namespace PENLib
 
                 for (int i = 0; i < Environment.ProcessorCount; i++)
                 {
-                    tmtPool.Add(new Thread(ProcessResultsWorker));
-                    tmtPool[i].Start();
+                    workers.Add(new Thread(ProcessResultsWorker));
+                    workers[i].Start();
                 }
 
-                foreach (Thread thr in tmtPool)
+                foreach (Thread thr in workers)
                     thr.Join();
 
                 if (LclIsCanceled)
