@@ -1202,17 +1202,17 @@ namespace PENLib
             try
             {
                 if (searchResult.Properties.PropertyNames != null)
-                    foreach (var propertyName in searchResult.Properties.PropertyNames)
+                    foreach (string propertyName in searchResult.Properties.PropertyNames)
                     {
                         // Only the first value of each attribute is kept; a duplicate name would
                         // throw ArgumentException and stop the loop, which the outer catch logs.
-                        user.CustomProperties.Add((string)propertyName, searchResult.Properties[(string)propertyName][0].ToString());
+                        user.CustomProperties.Add(propertyName, searchResult.Properties[propertyName][0].ToString());
 
                         if (Program.TraceLevel > 5)
                         {
                             try
                             {
-                                Trace.WriteLine((string)propertyName + ":" + searchResult.Properties[(string)propertyName][0]);
+                                Trace.WriteLine(propertyName + ":" + searchResult.Properties[propertyName][0]);
                             }
                             catch (Exception ex)
                             {
@@ -1232,30 +1232,30 @@ namespace PENLib
 
         private string GetParentPath(string path)
         {
-            var lc = path;
-            int lf1, lf2;
+            var parent = path;
+            int slashIndex, commaIndex;
             do
             {
                 // Skips leading path parts while the escaped separator and the comma line up, then
                 // cuts at the first position where they differ to get the parent container name;
                 // parents under OU=Builtin are reported as null.
-                lf1 = path.IndexOf(@"\/");
-                lf2 = path.IndexOf(@",") + 1;
-                path = path.Substring(lf1 + 1);
-            } while (lf1 == lf2);
-            lf1 = lf2 = 0;
+                slashIndex = path.IndexOf(@"\/");
+                commaIndex = path.IndexOf(@",") + 1;
+                path = path.Substring(slashIndex + 1);
+            } while (slashIndex == commaIndex);
+            slashIndex = commaIndex = 0;
             while (true)
             {
-                lf1 = path.IndexOf(@"\/", lf1 + 1, StringComparison.Ordinal);
-                lf2 = path.IndexOf(@",", lf2, StringComparison.Ordinal) + 1;
-                if (lf1 != lf2)
+                slashIndex = path.IndexOf(@"\/", slashIndex + 1, StringComparison.Ordinal);
+                commaIndex = path.IndexOf(@",", commaIndex, StringComparison.Ordinal) + 1;
+                if (slashIndex != commaIndex)
                     break;
             }
-            if (lf1 > 0)
-                lc = path.Substring(0, lf1);
-            if ( lc.StartsWith( @"OU=Builtin," ) )
-                lc = null;
-            return lc;
+            if (slashIndex > 0)
+                parent = path.Substring(0, slashIndex);
+            if ( parent.StartsWith( @"OU=Builtin," ) )
+                parent = null;
+            return parent;
         }
 
         private void ReadPwdLastSet(SearchResult searchResult, SUserInfo user)
@@ -1302,8 +1302,8 @@ namespace PENLib
         {
             if (searchResult.Properties.Contains("mail") && (searchResult.Properties["mail"].Count > 0))
             {
-                List<string> lc = new List<string>();
-                lc.Add(searchResult.Properties["mail"][0].ToString());
+                List<string> addresses = new List<string>();
+                addresses.Add(searchResult.Properties["mail"][0].ToString());
                 if (Program.MbFullVersion && (!string.IsNullOrEmpty(Program.StrNotifyEmailType)))
                 {
                     if (searchResult.Properties.Contains("proxyaddresses"))
@@ -1322,12 +1322,12 @@ namespace PENLib
                             {
                                 // Addresses whose prefix matches the configured type (for example
                                 // "smtp:") are added without that prefix, case-insensitively.
-                                lc.Add(laProxyAddress.Substring(Program.StrNotifyEmailType.Length + 1));
+                                addresses.Add(laProxyAddress.Substring(Program.StrNotifyEmailType.Length + 1));
                             }
                         }
                     }
                 }
-                user.SEmail = lc.ToArray();
+                user.SEmail = addresses.ToArray();
                 if ( Program.TraceLevel > 5 )
                 {
                     Trace.WriteLine("Email Addresses: " + user.SEmail);
@@ -1362,9 +1362,9 @@ namespace PENLib
                         var lcSidString = EllaVanLib.AD_Utils.GetSidString(sid);
                         lmGroups.Add(lcSidString);
 
-                        foreach (string t in taskInfo.LstGroups)
+                        foreach (string groupSid in taskInfo.LstGroups)
                         {
-                            if (t.Equals(lcSidString, StringComparison.OrdinalIgnoreCase))
+                            if (groupSid.Equals(lcSidString, StringComparison.OrdinalIgnoreCase))
                             {
                                 isMember = true;
                                 break;
@@ -1392,9 +1392,9 @@ namespace PENLib
                             List<string> cachedSids;
                             lock ( groupSidCache )
                                 cachedSids = groupSidCache[ lcDn ];
-                            foreach ( string m in taskInfo.LstGroups )
+                            foreach ( string groupSid in taskInfo.LstGroups )
                             {
-                                if ( cachedSids.Contains( m ) )
+                                if ( cachedSids.Contains( groupSid ) )
                                 {
                                     isMember = true;
                                     break;
@@ -1651,12 +1651,12 @@ namespace PENLib
 
         private static List<string> GetGroupSidList(string strDn)
         {
-            var gbl_group_dnList = new List<string>();
-            CollectGroupSids(strDn, ref gbl_group_dnList);
-            return gbl_group_dnList;
+            var groupSids = new List<string>();
+            CollectGroupSids(strDn, ref groupSids);
+            return groupSids;
         }
 
-        private static void CollectGroupSids(string strDn, ref List<string> glb_group)
+        private static void CollectGroupSids(string strDn, ref List<string> groupSids)
         {
             try
             {
@@ -1668,13 +1668,13 @@ namespace PENLib
                     string strSid = EllaVanLib.AD_Utils.GetSidString((byte[])groupDe.Properties["objectSid"].Value);
                     // Seen SIDs stop recursion, which prevents endless loops over circular group
                     // nesting.
-                    if (!glb_group.Contains(strSid))
+                    if (!groupSids.Contains(strSid))
                     {
-                        glb_group.Add(strSid);
+                        groupSids.Add(strSid);
                         if (groupDe.Properties.Contains("memberOf"))
                         {
-                             foreach (string strDn1 in groupDe.Properties["memberOf"])
-                                 CollectGroupSids(strDn1, ref glb_group);
+                             foreach (string parentGroupDn in groupDe.Properties["memberOf"])
+                                 CollectGroupSids(parentGroupDn, ref groupSids);
                         }
                     }
                 }
@@ -1685,15 +1685,15 @@ namespace PENLib
             }
         }
 
-        private TimeSpan GetPwdAge(ResultPropertyValueCollection mySourcesResultPropertyValueCollection)
+        private TimeSpan GetPwdAge(ResultPropertyValueCollection psoAppliedValues)
         {
             // Cache is keyed on the collection instance, so it only hits when the very same
             // collection object is passed again.
             lock (psoPwdAgeCache)
             {
-                if (psoPwdAgeCache.ContainsKey(mySourcesResultPropertyValueCollection))
+                if (psoPwdAgeCache.ContainsKey(psoAppliedValues))
                 {
-                    return psoPwdAgeCache[mySourcesResultPropertyValueCollection];
+                    return psoPwdAgeCache[psoAppliedValues];
                 }
             }
             if ( Program.TraceLevel > 5 )
@@ -1702,13 +1702,13 @@ namespace PENLib
             }
             // msDS-PSOApplied may come back as an array of PSO DNs; the lowest
             // msDS-PasswordSettingsPrecedence wins, otherwise the single value is used directly.
-            if ( mySourcesResultPropertyValueCollection[0] is Array )
+            if ( psoAppliedValues[0] is Array )
             {
                 int minPrecedence = int.MaxValue;
                 string sPsoPath = string.Empty;
-                for ( int i = 0; i < ((object[])(mySourcesResultPropertyValueCollection[0])).Length; i++ )
+                for ( int i = 0; i < ((object[])(psoAppliedValues[0])).Length; i++ )
                 {
-                    string psoPath = string.Format("LDAP://{0}", ((object[])(mySourcesResultPropertyValueCollection[0]))[i]);
+                    string psoPath = string.Format("LDAP://{0}", ((object[])(psoAppliedValues[0]))[i]);
                     psoPath = EscapeLdapPsoPath(psoPath);
                     if (Program.TraceLevel > 5)
                     {
@@ -1733,12 +1733,12 @@ namespace PENLib
                     }
                 }
                 var result = GetPwdAge(sPsoPath);
-                AddToCacheSafe(psoPwdAgeCache, mySourcesResultPropertyValueCollection, result);
+                AddToCacheSafe(psoPwdAgeCache, psoAppliedValues, result);
                 return result;
             }
 
-            var result2 = GetPwdAge(string.Format("LDAP://{0}", mySourcesResultPropertyValueCollection[0]));
-            AddToCacheSafe(psoPwdAgeCache, mySourcesResultPropertyValueCollection, result2);
+            var result2 = GetPwdAge(string.Format("LDAP://{0}", psoAppliedValues[0]));
+            AddToCacheSafe(psoPwdAgeCache, psoAppliedValues, result2);
             return result2;
         }
 
@@ -1771,9 +1771,7 @@ namespace PENLib
                                       ? DateTime.MinValue
                                       : DateTime.FromFileTime(accountExpirationDate);
 
-                DateTime final = sValDT;
-
-                return final;
+                return sValDT;
             }
             catch (Exception e)
             {
@@ -1783,23 +1781,23 @@ namespace PENLib
             return DateTime.MinValue;
         }
 
-        private TimeSpan GetPwdAge(string strParameter)
+        private TimeSpan GetPwdAge(string psoPath)
         {
             try
             {
-                strParameter = EscapeLdapPsoPath(strParameter);
+                psoPath = EscapeLdapPsoPath(psoPath);
                 lock (pwdAgeCache)
                 {
-                    if (pwdAgeCache.ContainsKey(strParameter))
+                    if (pwdAgeCache.ContainsKey(psoPath))
                     {
-                        return pwdAgeCache[strParameter];
+                        return pwdAgeCache[psoPath];
                     }
                 }
                 if ( Program.TraceLevel > 5 )
                 {
-                    Trace.WriteLine("GetPwdAge:" + strParameter);
+                    Trace.WriteLine("GetPwdAge:" + psoPath);
                 }
-                using (var entry = CreateEntry(strParameter))
+                using (var entry = CreateEntry(psoPath))
                 {
                     if (!entry.Properties.Contains("msDS-MaximumPasswordAge"))
                     {
@@ -1807,24 +1805,24 @@ namespace PENLib
                     }
                     if (!entry.Properties.Contains("msDS-MaximumPasswordAge"))
                     {
-                        var sLog = "Cannot get property \"msDS-MaximumPasswordAge\" from LDAP://" + strParameter;
+                        var sLog = "Cannot get property \"msDS-MaximumPasswordAge\" from LDAP://" + psoPath;
                         Trace.WriteLine("GetPwdAge failed: " + sLog);
                         throw new Exception(sLog);
                     }
 
-                    foreach ( var objectAll in entry.Properties["msDS-MaximumPasswordAge"] )
+                    foreach ( var value in entry.Properties["msDS-MaximumPasswordAge"] )
                     {
-                        var li2 = (LargeIntegerClass)Marshal.CreateWrapperOfType(objectAll, typeof (LargeIntegerClass));
+                        var largeInteger = (LargeIntegerClass)Marshal.CreateWrapperOfType(value, typeof (LargeIntegerClass));
                         // msDS-MaximumPasswordAge is stored as a negative 100-ns interval split
                         // into two 32-bit halves; the sign is flipped so that, for example,
                         // -864000000000 (one day) becomes a positive TimeSpan of one day.
-                        var lValue = -(((long)li2.HighPart << 32) + (uint)li2.LowPart);
+                        var ticks = -(((long)largeInteger.HighPart << 32) + (uint)largeInteger.LowPart);
                         if ( Program.TraceLevel > 5 )
                         {
-                            Trace.WriteLine("msDS-MaximumPasswordAge: " + lValue);
+                            Trace.WriteLine("msDS-MaximumPasswordAge: " + ticks);
                             try
                             {
-                                Trace.WriteLine("PasswordAge: " + new TimeSpan(lValue));
+                                Trace.WriteLine("PasswordAge: " + new TimeSpan(ticks));
                             }
                             catch (Exception e)
                             {
@@ -1836,14 +1834,14 @@ namespace PENLib
                                 }
                             }
                         }
-                        Marshal.ReleaseComObject(li2);
+                        Marshal.ReleaseComObject(largeInteger);
 
                         // Int64.MinValue negated is still Int64.MinValue and cannot stand for a
                         // real age, so it maps to TimeSpan.MinValue, which callers treat as
                         // "password never expires".
-                        TimeSpan result = lValue == Int64.MinValue ? TimeSpan.MinValue : new TimeSpan(lValue);
+                        TimeSpan result = ticks == Int64.MinValue ? TimeSpan.MinValue : new TimeSpan(ticks);
 
-                        AddToCacheSafe(pwdAgeCache, strParameter, result);
+                        AddToCacheSafe(pwdAgeCache, psoPath, result);
 
                         return result;
                     }
@@ -1855,7 +1853,7 @@ namespace PENLib
             {
                 // A failed lookup is cached with the domain maximum so later users with the same
                 // path skip the directory call, yet this first caller still sees the exception.
-                AddToCacheSafe(pwdAgeCache, strParameter, maxPwdAge);
+                AddToCacheSafe(pwdAgeCache, psoPath, maxPwdAge);
                 throw;
             }
         }
