@@ -232,8 +232,7 @@ namespace PENLib
         {
             try
             {
-                string strFullDomainName = task.StrDomainName;
-                string strDomainName = strFullDomainName;
+                string strDomainName = task.StrDomainName;
 
                 // Only the server part before a backslash is used as the LDAP host.
                 if (strDomainName.Contains(@"\"))
@@ -271,8 +270,7 @@ namespace PENLib
             try
             {
                 string strFullDomainName = task.StrDomainName;
-                string filterDomainName = task.StrDomainName;
-                string strDomainName = filterDomainName;
+                string strDomainName = task.StrDomainName;
 
                 if (strDomainName.Contains(@"\"))
                 {
@@ -1881,13 +1879,13 @@ namespace PENLib
             return root + psoName + tail;
         }
 
-        public static string EscapeValueForLdap(string psoPath)
+        public static string EscapeValueForLdap(string value)
         {
             var escaped = new StringBuilder();
-            for (int ldx = 0; ldx < psoPath.Length; ldx++)
+            for (int i = 0; i < value.Length; i++)
             {
-                var buffChar = psoPath[ldx];
-                switch (buffChar)
+                var c = value[i];
+                switch (c)
                 {
                     case '/':
                         {
@@ -1896,7 +1894,7 @@ namespace PENLib
                         }
                     default:
                         {
-                            escaped.Append(buffChar);
+                            escaped.Append(c);
                             break;
                         }
                 }
@@ -2019,12 +2017,12 @@ namespace PENLib
                             throw new Exception(Resources2.GetResourceString37());
                         try
                         {
-                            var ob = GetMaxPwdAge(props["maxPwdAge"][0]);
+                            var maxPwdAgeTicks = GetMaxPwdAge(props["maxPwdAge"][0]);
                             if(Program.TraceLevel > 5)
                             {
-                                Trace.WriteLine(ob);
+                                Trace.WriteLine(maxPwdAgeTicks);
                             }
-                            return TimeSpan.FromTicks(ob);
+                            return TimeSpan.FromTicks(maxPwdAgeTicks);
                         }
                         catch
                         {
@@ -2066,10 +2064,8 @@ namespace PENLib
 
         private TimeSpan GetTimeToExpiration(SUserInfo user, SearchResult searchResult, TimeSpan pwdAge, out bool accountExpires)
         {
-            long sUserPasswordLastSet = user.NPwdLastSet;
             accountExpires = false;
-            TimeSpan pt = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(sUserPasswordLastSet, pwdAge);
-            TimeSpan result = pt;
+            TimeSpan result = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, pwdAge);
             if ( taskInfo.TrackExpiringUsers )
             {
                 DateTime accountExpirationDate = GetAccountExpirationDate( searchResult );
@@ -2077,13 +2073,13 @@ namespace PENLib
                 if ( accountExpirationDate != DateTime.MinValue )
                 {
                     // Uses local time on both sides since FromFileTime returns local time.
-                    TimeSpan t = accountExpirationDate - DateTime.Now;
+                    TimeSpan timeToAccountExpiry = accountExpirationDate - DateTime.Now;
                     // Account expiry replaces password expiry when it comes sooner in whole days,
                     // or always when the password never expires; accountExpires then marks the
                     // result as account-based.
-                    if ( user.BPwsdNwrExpires || t.Days < result.Days )
+                    if ( user.BPwsdNwrExpires || timeToAccountExpiry.Days < result.Days )
                     {
-                        result = t;
+                        result = timeToAccountExpiry;
                         accountExpires = true;
                     }
                 }
@@ -2102,14 +2098,14 @@ namespace PENLib
             {
                 dt = DateTime.FromFileTime( pwdLastSet );
             }
-            catch ( Exception al1 )
+            catch ( Exception ex )
             {
                 if ( Program.TraceLevel > 5 )
                 {
-                    while ( al1 != null )
+                    while ( ex != null )
                     {
-                        Trace.WriteLine( al1.ToString() );
-                        al1 = al1.InnerException;
+                        Trace.WriteLine( ex.ToString() );
+                        ex = ex.InnerException;
                     }
                 }
                 try
@@ -2118,14 +2114,14 @@ namespace PENLib
                     // before the exception is rethrown.
                     dt = DateTime.FromFileTime( Math.Abs( pwdLastSet ) );
                 }
-                catch ( Exception al2 )
+                catch ( Exception retryEx )
                 {
                     if ( Program.TraceLevel > 5 )
                     {
-                        while ( al2 != null )
+                        while ( retryEx != null )
                         {
-                            Trace.WriteLine( al2.ToString() );
-                            al2 = al2.InnerException;
+                            Trace.WriteLine( retryEx.ToString() );
+                            retryEx = retryEx.InnerException;
                         }
                     }
                     throw;
@@ -2318,64 +2314,63 @@ namespace PENLib
                 throw;
             }
 
-            var sbx = new StringBuilder();
+            var filter = new StringBuilder();
             try
             {
                 try
                 {
                     // The filter ORs every distinct parent DN; the capacity of 20 characters per
                     // parent is only a starting size.
-                    sbx = new StringBuilder( 20 * parents.Count );
+                    filter = new StringBuilder( 20 * parents.Count );
                 }
                 catch
                 {
                     throw new Exception( string.Format( "Can't create filter string with capacity for users = {0}", 20*parents.Count ) );
                 }
-                sbx.Append( "(&(objectCategory=container)(|" );
+                filter.Append( "(&(objectCategory=container)(|" );
                 foreach ( string s in parents )
                 {
-                    sbx.Append( "(" );
-                    sbx.Append( s );
-                    sbx.Append( ")" );
+                    filter.Append( "(" );
+                    filter.Append( s );
+                    filter.Append( ")" );
                 }
-                sbx.Append( "))" );
+                filter.Append( "))" );
             }
             catch ( Exception )
             {
-                throw new Exception( string.Format( "Can't append data to filter. length = {0}", sbx.Length ) );
+                throw new Exception( string.Format( "Can't append data to filter. length = {0}", filter.Length ) );
             }
 
-            var ld = sbx.ToString().ToLower();
+            var filterText = filter.ToString().ToLower();
 
             try
             {
-                var de = taskInfo.Credentials.UseCreds
+                var domainEntry = taskInfo.Credentials.UseCreds
                              ? new DirectoryEntry( string.Format( "LDAP://{0}", taskInfo.StrDomainName ), taskInfo.Credentials.Login,
                                                    taskInfo.Credentials.Password )
                              : new DirectoryEntry( string.Format( "LDAP://{0}", taskInfo.StrDomainName ) );
-                var deS = new DirectorySearcher(de) { PageSize = 1000 };
-                var ltsSearchTimeout = new TimeSpan(0, 0, Convert.ToInt32(NSearchTimeout));
-                deS.ClientTimeout = ltsSearchTimeout;
-                deS.Filter = ld;
-                var deRes = deS.FindAll();
-                foreach (SearchResult sResult in deRes)
+                var searcher = new DirectorySearcher(domainEntry) { PageSize = 1000 };
+                searcher.ClientTimeout = new TimeSpan(0, 0, NSearchTimeout);
+                searcher.Filter = filterText;
+                var results = searcher.FindAll();
+                foreach (SearchResult sResult in results)
                 {
-                    var deR = sResult.GetDirectoryEntry();
-                    deR.RefreshCache(propertyNames);
-                    foreach (SUserInfo mbV in users)
+                    var parentEntry = sResult.GetDirectoryEntry();
+                    parentEntry.RefreshCache(propertyNames);
+                    foreach (SUserInfo user in users)
                     {
                         // Parents are matched by entry name against each user's Parent value, and
                         // each match replaces that user's parent property map.
-                        if (mbV != null && deR.Name == mbV.Parent)
+                        if (user != null && parentEntry.Name == user.Parent)
                         {
-                            mbV.CustomParentProperties = new Dictionary<string, string>(deR.Properties.Count);
-                            foreach (string sPropertyName in deR.Properties.PropertyNames)
+                            user.CustomParentProperties = new Dictionary<string, string>(parentEntry.Properties.Count);
+                            foreach (string sPropertyName in parentEntry.Properties.PropertyNames)
                             {
                                 try
                                 {
-                                    if (deR.Properties[sPropertyName] != null && deR.Properties[sPropertyName].Count > 0)
+                                    if (parentEntry.Properties[sPropertyName] != null && parentEntry.Properties[sPropertyName].Count > 0)
                                     {
-                                        mbV.CustomParentProperties.Add(sPropertyName, deR.Properties[sPropertyName][0].ToString());
+                                        user.CustomParentProperties.Add(sPropertyName, parentEntry.Properties[sPropertyName][0].ToString());
                                     }
                                 }
                                 catch (COMException ex)
@@ -2413,19 +2408,19 @@ namespace PENLib
         /// </summary>
         private static int GetSearchTimeout()
         {
-            RegistryKey monitorOne = null;
+            RegistryKey openedKey = null;
             var searchTimeoutValue = 60;
 
             try
             {
-                RegistryKey monitorTwo = Registry.LocalMachine.OpenSubKey(string.Format(@"Software\EllaVan\Products\PEN", Program.Productcode), false) ??
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(string.Format(@"Software\EllaVan\Products\PEN", Program.Productcode), false) ??
                                    Registry.LocalMachine.OpenSubKey(string.Format(@"Software\Wow6432Node\EllaVan\Products\PEN", Program.Productcode), false);
-                if (monitorTwo != null)
+                if (key != null)
                 {
-                    monitorOne = monitorTwo;
+                    openedKey = key;
                     // The registry value must be a DWORD; any other type throws in the cast and
                     // the default of 60 seconds stays.
-                    searchTimeoutValue = (int)monitorOne.GetValue("SearchTimeout", searchTimeoutValue);
+                    searchTimeoutValue = (int)openedKey.GetValue("SearchTimeout", searchTimeoutValue);
                 }
             }
             catch (Exception exc)
@@ -2434,8 +2429,8 @@ namespace PENLib
             }
             finally
             {
-                if (monitorOne != null)
-                    monitorOne.Close();
+                if (openedKey != null)
+                    openedKey.Close();
             }
 
             return searchTimeoutValue;
@@ -2443,8 +2438,7 @@ namespace PENLib
 
         private static string ToStringValue(object value)
         {
-            object y = value;
-            return (string) y;
+            return (string)value;
         }
     }
 }
