@@ -74,17 +74,17 @@ namespace PENLib
         /// Unchanged input string
         /// Users data
         /// Modified string with user info placed
-        private static string ReplaceProperties(string orig, SUserInfo user)
+        private static string ReplaceProperties(string text, SUserInfo user)
         {
             // Placeholders are replaced in this order: MProps, then CustomProperties, then
             // CustomParentProperties, then %Login%. A key that appears in two sources takes the
             // value from the first one that replaces it.
-            string localOrig = orig;
+            string result = text;
             if (user.MProps != null)
             {
-                foreach (DictionaryEntry o in user.MProps)
+                foreach (DictionaryEntry property in user.MProps)
                 {
-                    localOrig = localOrig.Replace(@"%" + o.Key + @"%", o.Value.ToString());
+                    result = result.Replace(@"%" + property.Key + @"%", property.Value.ToString());
                 }
             }
 
@@ -92,7 +92,7 @@ namespace PENLib
             {
                 foreach (KeyValuePair<string, string> kv in user.CustomProperties)
                 {
-                    localOrig = localOrig.Replace(@"%" + kv.Key + @"%", kv.Value.ToString());
+                    result = result.Replace(@"%" + kv.Key + @"%", kv.Value.ToString());
                 }
             }
 
@@ -100,12 +100,12 @@ namespace PENLib
             {
                 foreach (KeyValuePair<string, string> kv in user.CustomParentProperties)
                 {
-                    localOrig = localOrig.Replace(@"%" + kv.Key + @"%", kv.Value.ToString());
+                    result = result.Replace(@"%" + kv.Key + @"%", kv.Value.ToString());
                 }
             }
 
-            localOrig = localOrig.Replace(@"%Login%", user.SAmAccountName);
-            return localOrig;
+            result = result.Replace(@"%Login%", user.SAmAccountName);
+            return result;
         }
         ///
         /// Отправка отчета менеджерам
@@ -113,46 +113,45 @@ namespace PENLib
         public void SendMailToManagers(CTaskInfo ti, Hashtable managers, string body)
         {
             if (!ti.BNotifyManagers) return;
-            foreach (DictionaryEntry o in managers)
+            foreach (DictionaryEntry manager in managers)
             {
-                string strManagerName = o.Key as string;
+                string strManagerName = manager.Key as string;
                 try
                 {
-                    string strLogin = string.Empty;
-                    string strUserPath = string.Format(@"LDAP://{0}", ti.StrDomainName);
+                    string strManagerEmail = string.Empty;
+                    string strDomainPath = string.Format(@"LDAP://{0}", ti.StrDomainName);
                     DirectoryEntry user = null;
                     try
                     {
-                        DirectoryEntry usersEntry = ti.Credentials.UseCreds 
-                                    ? new DirectoryEntry(string.Format(@"LDAP://{0}", o.Key), ti.Credentials.Login, ti.Credentials.Password) 
-                                    : new DirectoryEntry(string.Format(@"LDAP://{0}",o.Key));
-                        user = usersEntry;
-                        if (user.Properties.Contains("mail")) strLogin = (string)user.Properties["mail"][0];
+                        user = ti.Credentials.UseCreds 
+                                    ? new DirectoryEntry(string.Format(@"LDAP://{0}", manager.Key), ti.Credentials.Login, ti.Credentials.Password) 
+                                    : new DirectoryEntry(string.Format(@"LDAP://{0}",manager.Key));
+                        if (user.Properties.Contains("mail")) strManagerEmail = (string)user.Properties["mail"][0];
                         if (user.Properties.Contains("displayName")) strManagerName = (string)user.Properties["displayName"][0];
-                        usersEntry.Dispose();
+                        user.Dispose();
 
-                        if (String.IsNullOrEmpty(strLogin))
+                        if (String.IsNullOrEmpty(strManagerEmail))
                         {
-                            Trace.TraceError(string.Format(StringDecoder.DecodeString(-1679862938), o.Key));
+                            Trace.TraceError(string.Format(StringDecoder.DecodeString(-1679862938), manager.Key));
                         }
                     }
                     catch
                     {
-                        Trace.TraceError(String.Format("SendMailToManagers: Error issue search {0}", o.Key));
+                        Trace.TraceError(String.Format("SendMailToManagers: Error issue search {0}", manager.Key));
                     }
 
-                    if (String.IsNullOrEmpty(strLogin))
+                    if (String.IsNullOrEmpty(strManagerEmail))
                     {
                         string[] props =  new[] {"displayName", "mail"};
 
-                        DirectoryEntry u = ti.Credentials.UseCreds 
-                        ? new DirectoryEntry(strUserPath, ti.Credentials.Login, ti.Credentials.Password) 
-                        : new DirectoryEntry(strUserPath);
+                        DirectoryEntry domainEntry = ti.Credentials.UseCreds 
+                        ? new DirectoryEntry(strDomainPath, ti.Credentials.Login, ti.Credentials.Password) 
+                        : new DirectoryEntry(strDomainPath);
 
                         // This is the fallback when the entry built from the key yields no mail.
                         // The key is lower-cased and cut at the two decoded markers to get an
                         // account name, which is then searched in the whole domain.
-                        string accountName = o.Key.ToString();
+                        string accountName = manager.Key.ToString();
                         accountName = accountName.ToLower();
                         int index = accountName.IndexOf(StringDecoder.DecodeString(-1679854624));
                         if (index >= 0)
@@ -169,7 +168,7 @@ namespace PENLib
 
                         // The name is escaped before it goes into the filter, so a name containing
                         // * or parentheses cannot widen or break the search.
-                        DirectorySearcher search = new DirectorySearcher(u, string.Format(@"(&(objectClass=user)(sAMAccountName={0}))", EscapeLdapFilterValue(accountName)),
+                        DirectorySearcher search = new DirectorySearcher(domainEntry, string.Format(@"(&(objectClass=user)(sAMAccountName={0}))", EscapeLdapFilterValue(accountName)),
                                                                          props, SearchScope.Subtree);
 
                         SearchResult res = search.FindOne();
@@ -178,21 +177,20 @@ namespace PENLib
                         // reported below as having no email address.
                         if (res != null)
                         {
-                            DirectoryEntry user1 = res.GetDirectoryEntry();
-                            user = user1;
+                            user = res.GetDirectoryEntry();
 
-                            if (user.Properties.Contains("mail")) strLogin = (string) user.Properties["mail"][0];
-                            user1.Dispose();
+                            if (user.Properties.Contains("mail")) strManagerEmail = (string) user.Properties["mail"][0];
+                            user.Dispose();
                         }
                         search.Dispose();
-                        u.Dispose();
+                        domainEntry.Dispose();
                     }
 
-                    var arr = (ArrayList)o.Value;
-                    if (arr.Count > 0)
+                    var managedUsers = (ArrayList)manager.Value;
+                    if (managedUsers.Count > 0)
                     {
-                        arr.Sort(new PenObjectComparer());
-                        if (!string.IsNullOrEmpty(strLogin))
+                        managedUsers.Sort(new PenObjectComparer());
+                        if (!string.IsNullOrEmpty(strManagerEmail))
                         {
                             MailMessage mess = new MailMessage();
                             var template = OpenPenTemplate(ti.ManagerReportTemplate);
@@ -203,7 +201,7 @@ namespace PENLib
                             // A non-empty body given by the caller is sent to every manager as is;
                             // otherwise each manager's body is built from that manager's sorted
                             // list.
-                            mess.Body = body.Length > 0? body : CReport.CreateReportBodyForManager(ti, arr);
+                            mess.Body = body.Length > 0? body : CReport.CreateReportBodyForManager(ti, managedUsers);
                             if (String.IsNullOrEmpty(mess.Body))
                             {
                                 // An empty generated body skips this manager without recording any
@@ -212,7 +210,7 @@ namespace PENLib
                             }
                             try
                             {
-                                mess.To.Add(strLogin);
+                                mess.To.Add(strManagerEmail);
                                 var mailSender = new MailSender(ti, mess, Program.SMTPTimeout);
                                 mailSender.SmartSendMail();
                             }
@@ -228,7 +226,7 @@ namespace PENLib
                         {
                             lastError += @"Problem with sending report to '" + strManagerName + @"': there is no email address " + Environment.NewLine;
                             sentErrors.Add(@"Problem with sending report to '" + strManagerName + @"': there is no email address ");
-                            Trace.TraceWarning(string.Format("SendMailToManagers: There is no strLogins for manager {0}", o.Key));
+                            Trace.TraceWarning(string.Format("SendMailToManagers: There is no strLogins for manager {0}", manager.Key));
                         }
                     }
                 }
@@ -722,18 +720,18 @@ namespace PENLib
             MailMessage mess = new MailMessage();
             if (isNotSms)
             {
-                foreach (string o in user.SEmail)
+                foreach (string address in user.SEmail)
                 {
                     try
                     {
                         // An address that MailAddressCollection rejects is only traced. The
                         // message may end up with no recipients, and the error then surfaces at
                         // send time.
-                        mess.To.Add(o);
+                        mess.To.Add(address);
                     }
                     catch (Exception)
                     {
-                        Trace.TraceWarning("Error when sending Email to: " + user.SAmAccountName + " " + o);
+                        Trace.TraceWarning("Error when sending Email to: " + user.SAmAccountName + " " + address);
                     }
                 }
             }
@@ -778,8 +776,8 @@ namespace PENLib
                 var linkedResources = GetListOfLinkedResources(ref body);
                 AlternateView av = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
 
-                foreach (var lres in linkedResources)
-                    av.LinkedResources.Add(lres);
+                foreach (var linkedResource in linkedResources)
+                    av.LinkedResources.Add(linkedResource);
 
                 mess.AlternateViews.Add(av);
                 mess.IsBodyHtml = true;
@@ -797,22 +795,22 @@ namespace PENLib
         ///
         /// строка для тела письма
         /// возвращает список линкед ресурсов из исходной строки
-        private static IEnumerable<LinkedResource> GetListOfLinkedResources(ref string s)
+        private static IEnumerable<LinkedResource> GetListOfLinkedResources(ref string body)
         {
             Regex imageRx = null;
             List<LinkedResource> list = new List<LinkedResource>();
-            string result = s;
+            string result = body;
 
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(body))
                 return list;
             
             try
             {
                 imageRx = new Regex("]+(?( )|>))");
-                for (Match mk = imageRx.Match(s); mk.Success; mk = mk.NextMatch())
-                    if (mk.Groups.Count > 1)
+                for (Match match = imageRx.Match(body); match.Success; match = match.NextMatch())
+                    if (match.Groups.Count > 1)
                     {
-                        string filepath = mk.Groups[1].Value;
+                        string filepath = match.Groups[1].Value;
                         string extension = Path.GetExtension(filepath);
 
                         if (File.Exists(filepath) && extension != null)
@@ -842,11 +840,11 @@ namespace PENLib
                 // On any failure the original text is kept and all collected resources are
                 // dropped, so the mail goes out without inline images rather than with broken
                 // references.
-                result = s;
+                result = body;
                 list.Clear();
             }
 
-           s = result;
+           body = result;
             return list;
         }
 
