@@ -13,14 +13,14 @@ namespace PENLib
     public static class CReport
     {
 
-        private static ConfigParser CreateReport(string FileName)
+        private static ConfigParser CreateReport(string fileName)
         {
             ConfigParser Report;
             // A template file is read only in the full version and only when the file exists. In
             // every other case an empty ConfigParser is used.
-            if (Program.MbFullVersion && File.Exists(FileName))
+            if (Program.MbFullVersion && File.Exists(fileName))
             {
-                string sText = File.ReadAllText(FileName);
+                string sText = File.ReadAllText(fileName);
                 Report = new ConfigParser(sText);
             }
             else
@@ -209,16 +209,16 @@ namespace PENLib
             }
             catch (Exception ex)
             {
-                string s4 = string.Format(Resources2.GetResourceString21(), ex.Message, ex.StackTrace);
-                Trace.TraceWarning(s4);
-                return s4;
+                string sMessage = string.Format(Resources2.GetResourceString21(), ex.Message, ex.StackTrace);
+                Trace.TraceWarning(sMessage);
+                return sMessage;
             }
         }
 
         /// <summary>
         /// Create publish report for admin
         /// </summary>
-        public static string CreateReportBodyForAdmin(CTaskInfo ti, ArrayList lstUsers, string[] fails, bool tmp)
+        public static string CreateReportBodyForAdmin(CTaskInfo ti, ArrayList lstUsers, string[] fails, bool includeUserTable)
         {
             try
             {
@@ -263,9 +263,9 @@ namespace PENLib
                 //build report body
                 if (lstUsers != null)
                 {
-                    // The user table is built only when tmp is true. When tmp is false, no user
+                    // The user table is built only when includeUserTable is true. Otherwise no user
                     // section is added even though lstUsers is not null.
-                    if (tmp)
+                    if (includeUserTable)
                     {
                         if (lstUsers.Count == 0)
                         {
@@ -472,9 +472,9 @@ namespace PENLib
             {
                 // Unlike the report methods above, this catch leaves the stack trace out of the
                 // message.
-                string s4 = string.Format(Resources2.GetResourceString21(), ex.Message, string.Empty);
-                Trace.TraceWarning(s4);
-                return s4;
+                string sMessage = string.Format(Resources2.GetResourceString21(), ex.Message, string.Empty);
+                Trace.TraceWarning(sMessage);
+                return sMessage;
             }
         }
 
@@ -536,9 +536,9 @@ namespace PENLib
             }
             catch (Exception ex)
             {
-                string s4 = string.Format(Resources2.GetResourceString21(), ex.Message, string.Empty);
-                Trace.TraceWarning(s4);
-                return s4;
+                string sMessage = string.Format(Resources2.GetResourceString21(), ex.Message, string.Empty);
+                Trace.TraceWarning(sMessage);
+                return sMessage;
             }
         }
 
