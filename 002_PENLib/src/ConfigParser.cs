@@ -13,8 +13,8 @@ internal sealed class ConfigParser {
     /// On a failed parse, the built-in template is parsed as well, and any head, tail or label
     /// already gathered is kept and appended to.
     /// </summary>
-    public ConfigParser(String x) {
-        if (Parse(x)) {
+    public ConfigParser(String templateText) {
+        if (Parse(templateText)) {
             return;
         }
         fallback = true;
@@ -38,70 +38,70 @@ internal sealed class ConfigParser {
     public Boolean IsFallback() {
         return fallback;
     }
-    private Boolean Parse(String x) {
-        if (String.IsNullOrEmpty(x)) {
+    private Boolean Parse(String text) {
+        if (String.IsNullOrEmpty(text)) {
             return false;
         }
-        Boolean y = true;
+        Boolean inHead = true;
         // Lines are split on Environment.NewLine only, so a text with other line endings arrives
         // as a single line.
-        String[] SplitService = x.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-        String[] serviceControlListRawValues = null, serviceControlListRawKeys = null;
-        foreach (String j in SplitService) {
-            String h = j.Trim();
-            if (h.StartsWith(StringDecoder.DecodeString(-1679855171))) {
+        String[] lines = text.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        String[] values = null, keys = null;
+        foreach (String rawLine in lines) {
+            String line = rawLine.Trim();
+            if (line.StartsWith(StringDecoder.DecodeString(-1679855171))) {
                 continue;
             }
-            if (h.StartsWith(StringDecoder.DecodeString(-1679855179))) {
-                label = h.Substring(StringDecoder.DecodeString(-1679855179).Length);
+            if (line.StartsWith(StringDecoder.DecodeString(-1679855179))) {
+                label = line.Substring(StringDecoder.DecodeString(-1679855179).Length);
                 continue;
             }
-            if (h.StartsWith(StringDecoder.DecodeString(-1679855226))) {
-                serviceControlListRawValues = SplitList(h.Substring(StringDecoder.DecodeString(-1679855226).Length), false);
-                y = false;
+            if (line.StartsWith(StringDecoder.DecodeString(-1679855226))) {
+                values = SplitList(line.Substring(StringDecoder.DecodeString(-1679855226).Length), false);
+                inHead = false;
                 continue;
             }
-            if (h.StartsWith(StringDecoder.DecodeString(-1679855255))) {
-                serviceControlListRawKeys = SplitList(h.Substring(StringDecoder.DecodeString(-1679855255).Length), true);
-                y = false;
+            if (line.StartsWith(StringDecoder.DecodeString(-1679855255))) {
+                keys = SplitList(line.Substring(StringDecoder.DecodeString(-1679855255).Length), true);
+                inHead = false;
                 continue;
             }
             // Lines before the first list line go to head and the rest to tail, joined with no
             // separator.
-            if (y) {
-                head += h;
+            if (inHead) {
+                head += line;
                 continue;
             }
-            tail += h;
+            tail += line;
         }
-        if (serviceControlListRawKeys == null || serviceControlListRawValues == null) {
+        if (keys == null || values == null) {
             return false;
         }
         // Keys and values pair up by index up to the shorter list, so extra items are dropped.
-        Int32 autoPilotCoreCount = serviceControlListRawValues.Length > serviceControlListRawKeys.Length ? serviceControlListRawKeys.Length : serviceControlListRawValues.Length;
-        lookup = new Dictionary<String, String>(autoPilotCoreCount);
+        Int32 pairCount = values.Length > keys.Length ? keys.Length : values.Length;
+        lookup = new Dictionary<String, String>(pairCount);
         try {
-            for (Int32 i = 0; i < autoPilotCoreCount; i++) {
+            for (Int32 i = 0; i < pairCount; i++) {
                 // Empty keys are skipped, and for a duplicate key the first value wins.
-                if (String.IsNullOrEmpty(serviceControlListRawKeys[i]) || lookup.ContainsKey(serviceControlListRawKeys[i])) {
+                if (String.IsNullOrEmpty(keys[i]) || lookup.ContainsKey(keys[i])) {
                     continue;
                 }
-                lookup.Add(serviceControlListRawKeys[i], serviceControlListRawValues[i]);
+                lookup.Add(keys[i], values[i]);
             }
         }
-        catch (ArgumentException g) {
-            Trace.TraceError(StringDecoder.DecodeString(-1679855235) + g);
+        catch (ArgumentException ex) {
+            Trace.TraceError(StringDecoder.DecodeString(-1679855235) + ex);
             return false;
         }
         // A template that yields no pairs counts as a failure.
         return lookup.Count != 0;
     }
-    private static String[] SplitList(String x, Boolean y) {
-        if (y) {
-            x = x.Replace(StringDecoder.DecodeString(-1679855276), String.Empty);
-            x = x.Replace(StringDecoder.DecodeString(-1679855316), String.Empty);
-            x = x.Replace(StringDecoder.DecodeString(-1679855324), String.Empty);
+    private static String[] SplitList(String list, Boolean isKeyList) {
+        if (isKeyList) {
+            list = list.Replace(StringDecoder.DecodeString(-1679855276), String.Empty);
+            list = list.Replace(StringDecoder.DecodeString(-1679855316), String.Empty);
+            list = list.Replace(StringDecoder.DecodeString(-1679855324), String.Empty);
         }
-        return x.Split(new[] { ',' });
+        return list.Split(new[] { ',' });
     }
 }
