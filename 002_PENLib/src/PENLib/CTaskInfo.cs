@@ -69,12 +69,12 @@ namespace PENLib
                 // goes to the registry again.
                 if (!notifyManagersOnlyAboutAccounts.HasValue)
                 {
-                    bool tmp;
+                    bool parsed;
 
                     var value = HelperFunc.GetRegistryValue(Profile, "AppTracker_NotifyManagersByEmailsIfAccountsExpires");
-                    if (bool.TryParse(value == null ? null : value.ToString(), out tmp))
+                    if (bool.TryParse(value == null ? null : value.ToString(), out parsed))
                     {
-                        notifyManagersOnlyAboutAccounts = tmp;
+                        notifyManagersOnlyAboutAccounts = parsed;
                     }
                     else
                     {

@@ -143,9 +143,9 @@ public class CredentialControl : System.Windows.Forms.UserControl {
     }
 
     private void OnUseCredentialsChecked() {
-        bool bVal = m_ChkUseCreds.Checked;
+        bool useCredentials = m_ChkUseCreds.Checked;
         m_TxtPassword.Enabled =
-        m_TxtLogin.Enabled = bVal;
+        m_TxtLogin.Enabled = useCredentials;
     }
 
     #endregion

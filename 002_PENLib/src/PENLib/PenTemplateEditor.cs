@@ -171,7 +171,7 @@ namespace PENLib
         /// <summary>
         /// Save template
         /// </summary>
-        private void OnbtnOk_Click(object x, EventArgs y)
+        private void OnbtnOk_Click(object sender, EventArgs e)
         {
             // A save error is shown by SaveTemplate and the dialog stays open, so it closes with
             // OK only when the file was written.
@@ -197,7 +197,7 @@ namespace PENLib
         /// <summary>
         /// Test template
         /// </summary>
-        private void OnbtnTest_Click(object x, EventArgs y)
+        private void OnbtnTest_Click(object sender, EventArgs e)
         {
             // Test works on a sibling copy so the unsaved text can be tried without overwriting
             // the real template.
@@ -298,7 +298,7 @@ namespace PENLib
 
             // NSearchTimeout is read as whole seconds; a value of 30 gives a 30-second client
             // timeout.
-            dsLDAPUsersSrch.ClientTimeout = new TimeSpan(0, 0, Convert.ToInt32(expPassFinder.NSearchTimeout));
+            dsLDAPUsersSrch.ClientTimeout = new TimeSpan(0, 0, expPassFinder.NSearchTimeout);
 
             //set progress bar allocation
             expPassFinder.Pbar = null;

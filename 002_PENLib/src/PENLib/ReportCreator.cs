@@ -31,10 +31,10 @@ namespace PENLib
         public void Initialize(IChangeReporterSession firstSession,
             IChangeReporterSession secondSession,
             string strReportFilePath,
-            DateTime dt1, DateTime dt2, object obj) {
+            DateTime fromInterval, DateTime toInterval, object providerInnerData) {
             // Anything that is not a string becomes null, and the argument then ends with "\"
             // alone.
-            m_strCallString = obj as string;
+            m_strCallString = providerInnerData as string;
             m_strReportPath = strReportFilePath;
         }
 

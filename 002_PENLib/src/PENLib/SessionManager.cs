@@ -30,8 +30,8 @@ namespace PENLib
 
             // Characters invalid in file names are escaped so any object name gives a usable file
             // name.
-            string strPath = AD_Utils.EscapeString(managedObjectName,new string(Path.GetInvalidFileNameChars())) + ".xml";
-            m_strSessionPath = Path.Combine(m_strSessionPath,strPath);
+            string fileName = AD_Utils.EscapeString(managedObjectName,new string(Path.GetInvalidFileNameChars())) + ".xml";
+            m_strSessionPath = Path.Combine(m_strSessionPath,fileName);
 
             if (File.Exists(m_strSessionPath)) {
                 try {

@@ -47,7 +47,7 @@ namespace PENLib
         /// Turns each stored session into a SessionNMC; a failure stops the conversion and keeps
         /// the sessions already added.
         /// </summary>
-        public void Initialize(string reposPath, string strManagedObject, eSessionProvider ptt) {
+        public void Initialize(string reposPath, string strManagedObject, eSessionProvider provider) {
             managedObjectName = strManagedObject;
             m_Sessions = new List<SessionNMC>();
             m_statuslist = new List<string>();
@@ -58,7 +58,7 @@ namespace PENLib
                     SessionNMC sess = new SessionNMC();
                     //session date logged in local time
                     sess.DateTimeGenerated = s.Date.ToLocalTime();
-                    sess.Provider = ptt;
+                    sess.Provider = provider;
 
                     // An unrecognised result leaves Status at the enum's default value.
                     switch (s.Result) {

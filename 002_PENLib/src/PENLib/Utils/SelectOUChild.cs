@@ -67,7 +67,7 @@ namespace PENLib.Utils
 			this.btn_Ok.Text = @"OK";
 			this.btn_Ok.UseVisualStyleBackColor = true;
 			this.btn_Ok.Click += new EventHandler(
-				delegate(object obj, EventArgs e)
+				delegate(object sender, EventArgs e)
 				{
 					// Proceeds when either the text box or the combo box has a value, so in
 					// services mode a typed entry counts even when the combo is unused.
@@ -211,7 +211,7 @@ namespace PENLib.Utils
 			this.btBrowse.Text = Resource.STR_BROWSE;
 			this.btBrowse.UseVisualStyleBackColor = true;
 			this.btBrowse.Click += new EventHandler(
-				delegate(object obj, EventArgs e)
+				delegate(object sender, EventArgs e)
 				{
 				    DSBrowseInfo bi = new DSBrowseInfo();
 					bi.dlgOwner = this.Handle;
@@ -425,7 +425,7 @@ namespace PENLib.Utils
 			return outype;
 		}
 
-		private void btnCancel_Click(object obj, EventArgs e)
+		private void btnCancel_Click(object sender, EventArgs e)
 		{
 			this.Close();
 		}
