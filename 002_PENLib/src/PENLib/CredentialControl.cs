@@ -124,7 +124,7 @@ public class CredentialControl : System.Windows.Forms.UserControl {
         }
     }
 
-    public void SelectPwfField(){
+    public void SelectLoginField(){
         m_TxtLogin.Select();
     }
 
