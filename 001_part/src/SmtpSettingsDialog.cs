@@ -447,7 +447,7 @@ public sealed class SmtpSettingsDialog : Form
             {
                 MessageBox.Show(CLocalization.SIGN_IN_CRED_USERNAME_REQUIRED, DialogMessages.Caption(), MessageBoxButtons.OK,
                                 MessageBoxIcon.Warning);
-                cred.SelectPwfField();
+                cred.SelectLoginField();
             }
             else
             {

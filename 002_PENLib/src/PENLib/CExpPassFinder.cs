@@ -574,7 +574,7 @@ namespace PENLib
             if ( Program.IsConsoleRun )
             {
                 TimeSpan ts = GetTimeToExpiration(user, searchResult, user.pwdAge, out user.accountExpires);
-                if ( !user.BPwsdNwrExpires )
+                if ( !user.BPwdNeverExpires )
                 {
                     GetTimeToPwdExpiration(user.NPwdLastSet, user.pwdAge);
                 }
@@ -598,7 +598,7 @@ namespace PENLib
                 TimeSpan ts = GetTimeToExpiration(user, searchResult, user.pwdAge, out user.accountExpires);
                 // Password-only days left are kept apart from ts, which may reflect account
                 // expiry, because admin notices may need the password figure.
-                TimeSpan pTimeSpanForMail = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, user.pwdAge);
+                TimeSpan pTimeSpanForMail = user.BPwdNeverExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, user.pwdAge);
 
                 user.NDaysToExp = ts.Days;
 
@@ -1017,7 +1017,7 @@ namespace PENLib
         {
             // TimeSpan.MinValue marks a password that never expires; returning true tells the
             // caller to stop processing this user.
-            if (user.BPwsdNwrExpires)
+            if (user.BPwdNeverExpires)
             {
                 user.pwdAge = TimeSpan.MinValue;
                 return taskInfo.BIgnorePwdNeveExpUsers;
@@ -1152,7 +1152,7 @@ namespace PENLib
                 return true;
             }
 
-            user.BPwsdNwrExpires = dontExpire;
+            user.BPwdNeverExpires = dontExpire;
 
             LogElapsed(stopWatch, "Start Group Handling: {0}");
 
@@ -2065,7 +2065,7 @@ namespace PENLib
         private TimeSpan GetTimeToExpiration(SUserInfo user, SearchResult searchResult, TimeSpan pwdAge, out bool accountExpires)
         {
             accountExpires = false;
-            TimeSpan result = user.BPwsdNwrExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, pwdAge);
+            TimeSpan result = user.BPwdNeverExpires ? new TimeSpan(0, 0, 0, 0) : GetTimeToPwdExpiration(user.NPwdLastSet, pwdAge);
             if ( taskInfo.TrackExpiringUsers )
             {
                 DateTime accountExpirationDate = GetAccountExpirationDate( searchResult );
@@ -2077,7 +2077,7 @@ namespace PENLib
                     // Account expiry replaces password expiry when it comes sooner in whole days,
                     // or always when the password never expires; accountExpires then marks the
                     // result as account-based.
-                    if ( user.BPwsdNwrExpires || timeToAccountExpiry.Days < result.Days )
+                    if ( user.BPwdNeverExpires || timeToAccountExpiry.Days < result.Days )
                     {
                         result = timeToAccountExpiry;
                         accountExpires = true;

@@ -138,9 +138,9 @@ namespace PENLib
                                     {
                                         // An account expiry shows the day count alone. A
                                         // password expiry shows the count followed by "(pwd: )",
-                                        // with "NWR" inside when BPwsdNwrExpires is set.
+                                        // with "NWR" inside when BPwdNeverExpires is set.
                                         sReport.Append("<td>" + info.NDaysToExp + (info.accountExpires ? string.Empty : "(pwd: "
-                                               + (info.BPwsdNwrExpires ? "NWR" : string.Empty) + ")") + "</td>");
+                                               + (info.BPwdNeverExpires ? "NWR" : string.Empty) + ")") + "</td>");
                                     }
                                     else
                                     {
@@ -323,7 +323,7 @@ namespace PENLib
                                     else if ( key.Equals("#MAKEPENDAYSTOEXPIRE#") )
                                     {
                                         sReport.Append("<td>" + info.NDaysToExp + (info.accountExpires ? string.Empty : "(pwd: "
-                                                       + (info.BPwsdNwrExpires ? "NWR" : string.Empty) + ")") + "</td>");
+                                                       + (info.BPwdNeverExpires ? "NWR" : string.Empty) + ")") + "</td>");
                                     }
                                     else
                                     {

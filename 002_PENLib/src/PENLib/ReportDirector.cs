@@ -61,7 +61,7 @@ namespace PENLib
             // second slot of the format.
             expirationItemBuilder.Append(user.accountExpires ? Resources2.GetResourceString01() : Resources2.GetResourceString18());
 
-            if (user.BPwsdNwrExpires) {
+            if (user.BPwdNeverExpires) {
                 expirationItemBuilder.AppendFormat(" ({0})", Resources2.GetResourceString16());
             }
 

@@ -22,7 +22,7 @@ namespace PENLib
         public long NPwdLastSet;
         public TimeSpan pwdAge;
         public int NFlags;
-        public bool BPwsdNwrExpires;
+        public bool BPwdNeverExpires;
         public bool accountExpires;
         /// <summary>
         /// The name of the container the account is in.
