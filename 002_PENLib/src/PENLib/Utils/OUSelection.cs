@@ -240,7 +240,7 @@ namespace PENLib.Utils
 			return result;
 		}
 
-		private string SIDToAccName(string account)
+		private string SIDToAccName(string sidText)
 		{
 			SecurityIdentifier sid = null;
 			NTAccount acc = null;
@@ -248,7 +248,7 @@ namespace PENLib.Utils
 
 			try
 			{
-				sid = new SecurityIdentifier(account);
+				sid = new SecurityIdentifier(sidText);
 				Trace.TraceInformation("SIDToAccName: will be translated SID = " + sid);
 				acc = sid.Translate(typeof(NTAccount)) as NTAccount;
 				Trace.TraceInformation("SIDToAccName: The NT account for the SID is: " + acc.Value);
@@ -264,7 +264,7 @@ namespace PENLib.Utils
 			{
 				// If translation fails, the SID string itself is shown.
 				Trace.TraceWarning("SIDToAccName: " + e);
-				result = account;
+				result = sidText;
 			}
 
 			return result;
@@ -285,9 +285,9 @@ namespace PENLib.Utils
 			
 				// An unresolved line gives a null SID; AccNameToSID has shown its error and the line
 				// is skipped, so the other lines are still imported.
-				foreach (string str in candidatesForSID)
+				foreach (string accountName in candidatesForSID)
 				{
-					SecurityIdentifier accountSID = AccNameToSID(str);
+					SecurityIdentifier accountSID = AccNameToSID(accountName);
 					if (accountSID != null)
 						SIDs.Add(accountSID.ToString());
 				}
@@ -295,7 +295,7 @@ namespace PENLib.Utils
 			catch (Exception e)
 			{
 				Trace.TraceWarning("GetSIDsFromText: " + e);
-				return (IEnumerable<string>) new List<string>();
+				return new List<string>();
 			}
 
 			return SIDs;
@@ -303,19 +303,11 @@ namespace PENLib.Utils
 
 		private void Import_Click(object sender, System.EventArgs e)
 		{
-			string filePath  = string.Empty;
-			string fileName  = string.Empty;
-			string directory = string.Empty;
-
 			OpenFileDialog dlg = new OpenFileDialog();
 			dlg.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
 			
 			if (dlg.ShowDialog() == DialogResult.OK)
 			{
-				filePath  = dlg.FileName;
-				fileName  = Path.GetFileName(dlg.FileName);
-				directory = Path.GetDirectoryName(dlg.FileName);
-
 				// Both branches read the file with the system default ANSI code page.
 				using (StreamReader sr = new StreamReader(dlg.FileName, System.Text.Encoding.Default)) 
 				{
@@ -351,16 +343,16 @@ namespace PENLib.Utils
 						}
 						return;
 					}
-					string account = sr.ReadToEnd();
-					List<string> sids = (List<string>) GetSIDsFromText(account);
+					string fileText = sr.ReadToEnd();
+					List<string> sids = (List<string>) GetSIDsFromText(fileText);
 					string sAccountName = string.Empty;
 				
-					foreach (string sAcc in sids)
+					foreach (string sid in sids)
 					{
 						// SIDs go straight into the caller's list, while the view shows account
 						// names. Ok_Click later rebuilds the list from the view texts.
-						list.Add(sAcc);
-						sAccountName = SIDToAccName(sAcc);
+						list.Add(sid);
+						sAccountName = SIDToAccName(sid);
 						bool isListItemContains = false;
 						foreach (ListViewItem lvi in listView1.Items)
 						{
@@ -518,28 +510,28 @@ namespace PENLib.Utils
 
 						string str_path = string.Empty; 
 
-						DirectoryObject[] obj = dlg.SelectedObjects;
+						DirectoryObject[] selectedObjects = dlg.SelectedObjects;
 
-						DirectoryEntry ent = new DirectoryEntry(obj[0].Path);
+						DirectoryEntry ent = new DirectoryEntry(selectedObjects[0].Path);
 						if(ent == null)
 							return;
 
-						string[] args = new string[]{"msExchRecipientDisplayType", "msExchUserAccountControl"};
-						ent.RefreshCache(args);
+						string[] attributeNames = new string[]{"msExchRecipientDisplayType", "msExchUserAccountControl"};
+						ent.RefreshCache(attributeNames);
 
-						if(ent.Properties.Contains(args[0]) && ent.Properties.Contains(args[1]))
+						if(ent.Properties.Contains(attributeNames[0]) && ent.Properties.Contains(attributeNames[1]))
 						{
-							string domainName = ent.Properties[args[1]][0].ToString();
+							string domainName = ent.Properties[attributeNames[1]][0].ToString();
 							domainName = domainName.Remove(domainName.IndexOf('/'));
 							domainName = @"LDAP://CN=Partitions,CN=Configuration" +  domainName.Replace(@"DC=", @",DC=");
-							string domainParam = EllaVanLib.AD_Utils.GetDomainNetBiosName(domainName);
-							if (string.IsNullOrEmpty(domainParam))
+							string netBiosName = EllaVanLib.AD_Utils.GetDomainNetBiosName(domainName);
+							if (string.IsNullOrEmpty(netBiosName))
 							{
-								MessageBox.Show(ent.Properties[args[1]][0].ToString() + " - the domain is not correct.", ResourceStrings.GetText215(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								MessageBox.Show(ent.Properties[attributeNames[1]][0].ToString() + " - the domain is not correct.", ResourceStrings.GetText215(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 							}
 							else
 							{
-								str_path = EllaVanLib.AD_Utils.GetDomainNetBiosName(domainName) + @"\" + ent.Properties[args[0]][0].ToString();
+								str_path = EllaVanLib.AD_Utils.GetDomainNetBiosName(domainName) + @"\" + ent.Properties[attributeNames[0]][0].ToString();
 							}
 						}
 						if (!string.IsNullOrEmpty(str_path))
@@ -556,7 +548,7 @@ namespace PENLib.Utils
 								}
 							}
 							listView1.Items.Add(str_path);
-							this.Paths.Add(obj[0].Path);
+							this.Paths.Add(selectedObjects[0].Path);
 						}
 					}
 				}
