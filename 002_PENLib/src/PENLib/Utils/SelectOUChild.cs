@@ -265,13 +265,12 @@ namespace PENLib.Utils
 
 					if (!string.IsNullOrEmpty(adsPath))
 					{
-                        string st = string.Empty;
                         // The text box shows the distinguished name, while the full ADsPath is
                         // kept in selectedPath.
-                        st = GetOuNameFromADsPath(adsPath);
-						if (!string.IsNullOrEmpty(st))
+                        string distinguishedName = GetOuNameFromADsPath(adsPath);
+						if (!string.IsNullOrEmpty(distinguishedName))
 						{
-							txtBoxPath.Text = st;
+							txtBoxPath.Text = distinguishedName;
 							selectedPath = adsPath;
 						}
 					}
@@ -393,27 +392,25 @@ namespace PENLib.Utils
 		/// </summary>
 		private string GetOuNameFromADsPath(string adsPath)
 		{
-			DirectoryEntry deRoot = null;
 			string[] propsList = null;
-			string outype = string.Empty;
+			string distinguishedName = string.Empty;
 			if (!string.IsNullOrEmpty(adsPath))
 			{
 				try
 				{
 					DirectoryEntry de = new DirectoryEntry(adsPath);
-					deRoot = de;
 					propsList = new string[3];
 					propsList[0] = "distinguishedName";
 					propsList[1] = "objectClass";
 					propsList[2] = "adspath";
 					string filter = "(objectClass=*)";
-					DirectorySearcher deSearch = new DirectorySearcher(deRoot, filter, propsList, SearchScope.Base);
-					SearchResult reslt = deSearch.FindOne();
-					if (reslt != null
-						&& reslt.Properties.Contains(@"adspath")
-						&& reslt.Properties.Contains(@"distinguishedName"))
+					DirectorySearcher deSearch = new DirectorySearcher(de, filter, propsList, SearchScope.Base);
+					SearchResult result = deSearch.FindOne();
+					if (result != null
+						&& result.Properties.Contains(@"adspath")
+						&& result.Properties.Contains(@"distinguishedName"))
 					{
-						outype = reslt.Properties["distinguishedName"][0].ToString();
+						distinguishedName = result.Properties["distinguishedName"][0].ToString();
 					}
 					deSearch.Dispose();
 					de.Dispose();
@@ -422,7 +419,7 @@ namespace PENLib.Utils
 				{
 				}
 			}
-			return outype;
+			return distinguishedName;
 		}
 
 		private void btnCancel_Click(object sender, EventArgs e)
@@ -438,7 +435,7 @@ namespace PENLib.Utils
 		{
 			// If the root cannot be resolved this is empty, and a bare "\\" or separator alone
 			// then matches.
-			string filePath = GetOuNameFromADsPath(_rootADsPath);
+			string rootDistinguishedName = GetOuNameFromADsPath(_rootADsPath);
 			string[] stringsForCompare = new string[] {
 				@"\\",       //\\Server
 				"\\\\?\\",   //\\?\C:\   
@@ -448,11 +445,10 @@ namespace PENLib.Utils
 
 			foreach (string s in stringsForCompare)
 			{
-				if (adsPath.ToUpperInvariant() == (filePath + s).ToUpperInvariant())
+				if (adsPath.ToUpperInvariant() == (rootDistinguishedName + s).ToUpperInvariant())
 				{
 					return true;
 				}
-				continue;
 			}
 			return false;
 		}
